@@ -1,0 +1,12 @@
+using Common;
+
+namespace MusicStudio.Interfaces
+{
+    /// <summary>
+    /// Wizard page that also supplies a title for display.
+    /// </summary>
+    public interface IMusicStudioWizardPage : IWizardPage
+    {
+        string PageTitle { get; }
+    }
+}

@@ -1,0 +1,10 @@
+namespace MusicStudio.Interfaces
+{
+    /// <summary>
+    /// Project that has one selected playlist format.
+    /// </summary>
+    public interface ISelectedPlaylistExtension
+    {
+        IExtension PlaylistExtension { get; set; }
+    }
+}
