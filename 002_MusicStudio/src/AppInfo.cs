@@ -11,7 +11,6 @@ using Common.Logging.Classes;
 using MusicStudio.Controls;
 using MusicStudio.Interop;
 using MusicStudio.Interfaces;
-using Portal;
 using Common;
 
 namespace MusicStudio

@@ -20,6 +20,7 @@ namespace MusicStudio
 			RC1,
 			RC2,
 			RC3,
+			Release,
 			Stable
 		}
 		/// <summary>

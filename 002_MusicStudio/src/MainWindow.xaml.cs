@@ -138,7 +138,7 @@ namespace MusicStudio
                 {
                     bDoIt = MusicStudioMessagebox.ShowMessage(AppInfo.MainWindow,
                         Lang._("MusicStudio.Messages.Information.Caption", "Information"),
-                        Lang._("MusicStudio.Pages.MainWindow.Message.Close", "If you proceed you will lose all changes.\nDo you really want to do this?"));
+                        Lang._("MusicStudio.Pages.MainWindow.Message.Close", "If you proceed you will lose all changes.\nDo you really want to do this?"), true);
                 }
 
                 if (bDoIt)
@@ -249,7 +249,7 @@ namespace MusicStudio
         {
             bool result = MusicStudioMessagebox.ShowMessage(AppInfo.MainWindow,
                                                 BackToHomeMessageCaption,
-                                                BackToHomeMessageMessage);
+                                                BackToHomeMessageMessage, true);
 
             if (result)
             {
@@ -316,7 +316,7 @@ namespace MusicStudio
                     if ((!AshInetHelper.IsVNR()) && (AshInetHelper.GetVersionFeatures() != AshInetHelper.VersionFeatures.FULL))
                     {
                         iCount++;
-                        int iMenuID = (int)Ash_Inet.Ash_Inet2.AinetMenuID.AINET_MENUID_BUYNOW;
+                        int iMenuID = (int)Ash_Inet.Ash_Inet2.AinetMenuID.BuyNow;
                         IntPtr pBuyNowMenuTextPtr = Ash_Inet2.ainet_GetMenuItemsTextByMenuID(iMenuID);
                         String sBuyNowMenuText = Marshal.PtrToStringUni(pBuyNowMenuTextPtr);
                         WizardTitleCtrl.BuyNowButtonText = sBuyNowMenuText;

@@ -10,7 +10,6 @@ using MusicStudio.Classes;
 using MusicStudio.Controls;
 using System.Windows.Threading;
 
-using Portal.Interop;
 using Playlist.Interop;
 using System.Runtime.InteropServices.ComTypes;
 using Common.Logging.Interfaces;

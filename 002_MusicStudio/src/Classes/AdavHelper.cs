@@ -7,7 +7,6 @@ using Common.Logging.Classes;
 using Common.Logging.Interfaces;
 using MusicStudio.Dialogs;
 using MusicStudio.Interfaces;
-using Adav2.Interop.Interfaces;
 using Ash_Lang2.Interop;
 
 namespace MusicStudio.Classes
@@ -174,7 +173,7 @@ namespace MusicStudio.Classes
             Adav2.Interop.Disc disc = drive.BaseDrive.Disc;
             // Only the medium type is checked, so a CD-R or CD-RW that already holds data still
             // passes.
-            if (disc.MediumType != Adav2.Interop.Types.MediumType.CdR && disc.MediumType != Adav2.Interop.Types.MediumType.CdRw)
+            if (disc.MediumType != Adav2.Interop.Types.MediumType.CD_R && disc.MediumType != Adav2.Interop.Types.MediumType.CD_RW)
             {
                 MusicStudioMessagebox.ShowMessage(
                     AppInfo.MainWindow,

@@ -7,9 +7,6 @@ using System.Windows.Media.Imaging;
 using Ash_Inet;
 using Common.Logging.Classes;
 using Common.Logging.Interfaces;
-using MusicStudio.Core.Constants;
-using MusicStudio.Music_Studio.Constants;
-using MusicStudio.Music_Studio.Views.Dialogs;
 
 namespace MusicStudio.Classes
 {
@@ -136,7 +133,7 @@ namespace MusicStudio.Classes
             {
                 (Application.Current as App).AddAshInetCrashReports();
             }
-            else if (menuID == Ash_Inet.Ash_Inet2.AinetMenuID.E_AINET_BUY_NOW)
+            else if (menuID == Ash_Inet.Ash_Inet2.AinetMenuID.BuyNow)
             {
                 // Buy Now returns early and never reaches the generic native call, because it runs
                 // its own variant with the position tag.
@@ -179,8 +176,8 @@ namespace MusicStudio.Classes
 
             Ash_Inet.Ash_Inet2.AinetResult eResult = ExecuteAshInetMenuID(eMenuID);
             // Both close-app results end the whole application, the crash-log variant included.
-            if (eResult == Ash_Inet.Ash_Inet2.AinetResult.E_AINET_RESULT_CLOSE_APP_NESSESSARY ||
-                eResult == Ash_Inet.Ash_Inet2.AinetResult.E_AINET_RESULT_CLOSE_APP_NESSESSARY_CRASHLOGS)
+            if (eResult == Ash_Inet.Ash_Inet2.AinetResult.EXIT ||
+                eResult == Ash_Inet.Ash_Inet2.AinetResult.EXIT_PELMEREL)
             {
                 Application.Current.Shutdown();
                 return;

@@ -3,7 +3,6 @@ using System.ComponentModel;
 using System.IO;
 using System.Threading;
 using Ash_Lang2.Interop;
-using Common.DataBinding;
 using Common.Logging.Classes;
 using Common.Logging.Interfaces;
 using MusicStudio.Codecs;

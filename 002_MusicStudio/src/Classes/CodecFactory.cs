@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using MusicStudio.Interfaces;
-using Ash_Inet2.Interop;
 
 namespace MusicStudio.Classes
 {

@@ -3,8 +3,6 @@ using System.Windows;
 using System.Windows.Interop;
 using System.Windows.Controls;
 using System.Windows.Media;
-using Peru.Interop;
-using Ash_Inet2.Interop;
 using MusicStudio.Interop;
 using System.Runtime.InteropServices;
 

@@ -8,7 +8,6 @@ using Common.Logging.Classes;
 using Common.Logging.Interfaces;
 using MusicStudio.Interop.Classes;
 using Peru;
-using Peru.ID3;
 
 namespace MusicStudio.Classes
 {

@@ -1,8 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using AdavHelper;
-using Ash_Inet2.Interop;
+using static MusicStudio.Classes.AdavHelper;
+using Ash_Inet.Interop;
 using Common.Logging.Interfaces;
 using Portal;
 using Portal.Discogs;

@@ -1,6 +1,4 @@
 using System.Collections.Generic;
-using AdavHelper;
-using AudioCommon.Interfaces;
 
 using Adav2.Interop;
 using Adav2.Interop.Types;

@@ -46,12 +46,12 @@ namespace MusicStudio.Classes
                 return formatedText;
             }
             else
-            if (driveSpeedUnit == DriveSpeedUnits.SPEED_UNIT_XSPEED)
+            if (driveSpeedUnit == DriveSpeedUnits.DSU_X)
             {
                 return string.Format("{0:0.#}x", Speed);
             }
             else
-            if (driveSpeedUnit == DriveSpeedUnits.SPEED_UNIT_BYTES_SEC)
+            if (driveSpeedUnit == DriveSpeedUnits.DSU_KB)
             {
                 return string.Format("{0:0.#}kB/s", Speed);
             }
@@ -62,6 +62,6 @@ namespace MusicStudio.Classes
         }
 
         string formatedText;
-        DriveSpeedUnits driveSpeedUnit = DriveSpeedUnits.SPEED_UNIT_XSPEED;
+        DriveSpeedUnits driveSpeedUnit = DriveSpeedUnits.DSU_X;
     }
 }

@@ -6,7 +6,6 @@ using System.Linq;
 using System.IO;
 using System.Windows;
 
-using Codeman;
 using MusicStudio.Interop.Classes;
 using MusicStudio.Dialogs;
 using Ash_Inet;
@@ -105,7 +104,7 @@ namespace MusicStudio.Classes
             {
                 return;
             }
-            AshInetManager.AnalyticsManagerAddInfo(Features.MUSICSTUDIO_FEATURE_USERDEFINEDGENREADDED, sGenre);
+            AshInetManager.AnalyticsManagerAddInfo(Codeman.Features.MUSICSTUDIO_FEATURE_USERDEFINEDGENREADDED, sGenre);
             AppInfo.GenreList.Add(sGenre);
         }
 
@@ -124,7 +123,7 @@ namespace MusicStudio.Classes
                     string sText = Ash_Lang2.Interop.Lang._("MusicStudio.GenreComboBox.Message.DeleteGenre.Text", "Do you really want to remove the genre '%GENRE_NAME%'?");
                     if (MusicStudioMessagebox.ShowMessage((Window)(AppInfo.MainWindow), Ash_Lang2.Interop.Lang._("MusicStudio.GenreComboBox.Message.DeleteGenre.Caption", "Delete genre"), sText.Replace("%GENRE_NAME%", _genre), true))
                     {
-                        AshInetManager.AnalyticsManagerAddInfo(Features.MUSICSTUDIO_FEATURE_USERDEFINEDGENREREMOVED, _genre);
+                        AshInetManager.AnalyticsManagerAddInfo(Codeman.Features.MUSICSTUDIO_FEATURE_USERDEFINEDGENREREMOVED, _genre);
                         AppInfo.GenreList.Remove(_genre);
                     }
                 };

@@ -14,7 +14,7 @@ namespace MusicStudio.Classes
     {
         private static readonly Common.Logging.Interfaces.ILog log = Common.Logging.Classes.LogfileManager.Instance.GetCurrentClassLogger();
 
-        public static BitmapSource byteArrayToBitmap(byte[] imgData, int decodePixelWidth)
+        public static BitmapSource byteArrayToBitmap(this byte[] imgData, int decodePixelWidth)
         {
             if (imgData == null || imgData.Length <= 0) return null;
 
@@ -231,7 +231,7 @@ namespace MusicStudio.Classes
             return imgData;
         }
 
-        public static Guid getImageFormatGuidFromMimeType(string sMimeType)
+        public static Guid getImageFormatGuidFromMimeType(this string sMimeType)
         {
             if (sMimeType == null || sMimeType.Length <= 0)
             {

@@ -2,7 +2,7 @@ using System;
 using System.Windows;
 using System.Windows.Media;
 using MusicStudio.Interfaces;
-using DorbeLix.Interop;
+using Ash_Lang2.Interop;
 using MusicStudio.Interop.Classes;
 
 namespace MusicStudio.Classes

@@ -99,7 +99,7 @@ namespace MusicStudio.Classes
             get
             {
                 if (IsInDesignMode)
-                    return new AudioRecordingDevice("Device Name", MediaAPI.DIRECTSHOW, AudioDeviceState.AVAILABLE);
+                    return new AudioRecordingDevice("Device Name", MediaAPI.DIRECTSHOW, AudioDeviceState.PRESENT);
 
                 if (m_project == null)
                     return null;
@@ -171,7 +171,7 @@ namespace MusicStudio.Classes
                     track.TrackNumber = "23";
                     track.Genre = "Genre 1";
                     track.IsChecked = true;
-                    track.Length = 123.0;
+                    track.Length = 123;
                     trackList.Add(track);
 
                     track = new MusicTrack();
@@ -185,7 +185,7 @@ namespace MusicStudio.Classes
                     track.TrackNumber = "14";
                     track.Genre = "Genre 2";
                     track.IsChecked = false;
-                    track.Length = 234.0;
+                    track.Length = 234;
                     trackList.Add(track);
 
                     track = new MusicTrack();
@@ -199,7 +199,7 @@ namespace MusicStudio.Classes
                     track.TrackNumber = "06";
                     track.Genre = "Genre 3";
                     track.IsChecked = false;
-                    track.Length = 456.0;
+                    track.Length = 456;
                     trackList.Add(track);
 
                     return trackList;

@@ -648,7 +648,7 @@ namespace MusicStudio.Classes
     /// <param name="current"></param>
     /// <param name="bReturnTopMost"></param>
     /// <returns></returns>
-    public static T FindAnchestor<T>(DependencyObject current, bool bReturnTopMost = false) where T : DependencyObject
+    public static T FindAnchestor<T>(this DependencyObject current, bool bReturnTopMost = false) where T : DependencyObject
     {
       do
       {

@@ -1,7 +1,7 @@
 using MusicStudio.Classes;
 using MusicStudio.Controls.Codec;
 using MusicStudio.Interfaces;
-using Types;
+using static MusicStudio.Types;
 
 namespace MusicStudio.Codecs
 {

@@ -1,7 +1,6 @@
 using MusicStudio.Classes;
 using MusicStudio.Controls.Codec;
 using MusicStudio.Interfaces;
-using Types;
 
 namespace MusicStudio.Codecs
 {

@@ -7,17 +7,12 @@ using Common.Logging.Interfaces;
 using Common.Logging.Classes;
 
 using Peru;
-using Peru.Classes;
 
-using Ash_Inet2.Interop;
 
 using Ash_Lang2.Interop;
-using Ash_Lang2.Interop.Classes;
 
-using Amf2_Mediainfo.Interop.Classes;
 
 using MusicStudio.Classes;
-using MusicStudio.Types;
 using MusicStudio.Interfaces;
 using MusicStudio.Dialogs;
 using MusicStudio.Interop.Classes;

@@ -2,11 +2,8 @@ using System.Windows;
 using System.Windows.Controls.Primitives;
 
 using Ash_Lang2.Interop;
-using Ash_Lang2.Interop.Classes;
 
 using MusicStudio.Interfaces;
-using MusicStudio.Classes.Codec;
-using MusicStudio.Interop.Classes.Codec;
 
 namespace MusicStudio.Controls
 {

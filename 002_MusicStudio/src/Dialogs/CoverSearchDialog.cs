@@ -3,7 +3,7 @@ using System.Windows.Controls;
 
 using Common.Logging.Interfaces;
 using Common.Logging.Classes;
-using MusicStudio.Classes.DiscInfoHelper;
+using static MusicStudio.Classes.DiscInfoHelper;
 
 
 namespace MusicStudio.Dialogs

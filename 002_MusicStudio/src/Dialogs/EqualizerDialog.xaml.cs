@@ -9,7 +9,6 @@ using MusicStudio.Classes;
 using MusicStudio.Controls;
 using MusicStudio.Classes.Editor;
 using MusicStudio.Interop.Classes;
-using MusicStudio.Interop.Classes.Editor;
 
 
 namespace MusicStudio.Dialogs

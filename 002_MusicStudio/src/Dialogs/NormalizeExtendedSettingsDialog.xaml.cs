@@ -4,9 +4,7 @@ using Common.Logging.Interfaces;
 using Common.Logging.Classes;
 
 using MusicStudio.Classes;
-using MusicStudio.Classes.Audio;
 using MusicStudio.Classes.Projects;
-using MusicStudio.Classes.Config;
 using MusicStudio.Interop;
 using MusicStudio.Interop.Classes;
 

@@ -6,7 +6,6 @@ using System.Windows;
 using System.Windows.Controls;
 using Ash_Lang2.Interop;
 using Common.Logging.Interfaces;
-using Common.Misc.Classes;
 
 #endregion // Using Directives
 

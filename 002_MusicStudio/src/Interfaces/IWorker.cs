@@ -1,6 +1,6 @@
 namespace MusicStudio.Interfaces
 {
-  using MusicStudio.Types;
+  using static MusicStudio.Types;
 
 
   /// <summary>

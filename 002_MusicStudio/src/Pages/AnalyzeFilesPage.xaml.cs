@@ -8,21 +8,15 @@ using MusicStudio.Interop;
 using Common;
 using MusicStudio.Classes;
 using MusicStudio.Classes.Projects;
-using MusicStudio.Classes.Settings;
 using MusicStudio.Interfaces;
-using MusicStudio.Classes.Actions;
 using Common.Wizard;
 using System.Windows.Forms;
 using System.Xml.Serialization;
-using MusicStudio.Classes.IO.MediaInfo;
 using MusicStudio.Controls;
 using System.Windows.Threading;
-using Ash_Inet2.Interop;
 using Ash_Lang2.Interop;
-using Common.Tags.Classes;
 using Common.Logging.Interfaces;
 using Common.Logging.Classes;
-using Common.Logging.Enums;
 
 namespace MusicStudio.Pages
 {

@@ -17,9 +17,6 @@ using Common.Logging.Classes;
 using Common.Logging.Interfaces;
 
 using MusicStudio.Interop;
-using MusicStudio.Classes.Settings;
-using MusicStudio.Pages.VistaStyle;
-using System.Windows.Controls.MusicStudio.PageSettingsAac;
 
 namespace MusicStudio.Pages
 {
@@ -32,7 +29,7 @@ namespace MusicStudio.Pages
         /// Every codec's settings are loaded, but with a preselected codec only its button stays;
         /// otherwise all codecs are shown and the first is checked.
         /// </summary>
-        public CodecPage(ICodec preSelectedCodec)
+        public CodecPage(ICodec preSelectedCodec = null)
         {
             InitializeComponent();
             

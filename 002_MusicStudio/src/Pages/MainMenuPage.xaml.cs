@@ -10,7 +10,6 @@ using System.Windows.Input;
 using System.Windows.Media.Animation;
 using Ash_Inet;
 using Ash_Lang2.Interop;
-using Codeman;
 using Common.Logging.Classes;
 using Common.Logging.Interfaces;
 using MusicStudio.Classes;
@@ -22,7 +21,7 @@ using MusicStudio.Controls;
 using MusicStudio.Interfaces;
 using MusicStudio.Interop;
 using MusicStudio.Interop.Classes;
-using Types;
+using static MusicStudio.Types;
 
 namespace MusicStudio.Pages
 {
@@ -328,7 +327,7 @@ namespace MusicStudio.Pages
         
         private void RunCoverstudioButton_Click()
         {
-            AshInetManager.AnalyticsManagerStartFeature(Features.MUSICSTUDIO_PROJECTS_COVEREDITOR);
+            AshInetManager.AnalyticsManagerStartFeature(Codeman.Features.MUSICSTUDIO_PROJECTS_COVEREDITOR);
 
             bool bNewCoverStudioInstance = false;
             // The cover editor page is created once and reused. On reuse, a new project is started

@@ -4,7 +4,6 @@ using Common.Logging.Classes;
 using System.Windows;
 using System.Windows.Controls;
 using Ash_Lang2.Interop;
-using Ash_Inet2.Interop;
 using Peru;
 using MusicStudio.Classes;
 using MusicStudio.Interfaces;

@@ -506,11 +506,11 @@ namespace MusicStudio.Pages
                 }
 
 
-                ISelectedPlaylistExtension playlistObject = this.AppInfo.GetProjectAs<ISelectedPlaylistExtension>();
+                ISelectedPlaylistExtension playlistObject = AppInfo.GetProjectAs<ISelectedPlaylistExtension>();
 
                 if (playlistObject != null && uri != null)
                 {
-                    IMusicTracks playlistProject = this.AppInfo.GetProjectAs<IMusicTracks>();
+                    IMusicTracks playlistProject = AppInfo.GetProjectAs<IMusicTracks>();
                     // Assumes a playlist project also implements IMusicTracks and has at least one
                     // track; otherwise this line throws.
                     Peru.Uri firstFile = playlistProject.Tracks[0].SourceURI;

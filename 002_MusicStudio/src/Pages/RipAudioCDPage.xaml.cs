@@ -13,10 +13,7 @@ using MusicStudio.Interfaces;
 using MusicStudio.Dialogs;
 using MusicStudio.Interop;
 using MusicStudio.Interop.Classes;
-using MusicStudio.Interfaces.Dialogs;
 using Adav2.Interop;
-using MusicStudio.Interop.Classes.DataObjects;
-using Peru.Interop;
 
 namespace MusicStudio.Pages
 {

@@ -31,7 +31,7 @@ namespace MusicStudio.Pages
 			InitializeComponent();
 
 			this.PageTitle = Lang._("MusicStudio.Pages.SelectAudioInputDevicePage.Title", "Select the recording device");
-			this.HelpTopic = MusicStudio.Classes.Constants.HelpTopic_SelectAudioInputDevicePage;
+			this.HelpTopic = MusicStudio.Constants.HelpTopic_SelectAudioInputDevicePage;
 		}
 
 		private void SelectAudioInputDevicePage_Loaded(object sender, RoutedEventArgs e)
@@ -54,11 +54,11 @@ namespace MusicStudio.Pages
 					{
 						if (this.PageProperties.HasMMSystemDevices)
 						{
-							defaultMediaApi = MediaAPI.MMSystem;
+							defaultMediaApi = MediaAPI.MMSYSTEM;
 						}
 						else if (this.PageProperties.HasDirectShowDevices)
 						{
-							defaultMediaApi = MediaAPI.DirectShow;
+							defaultMediaApi = MediaAPI.DIRECTSHOW;
 						}
 						else if (this.PageProperties.HasWasapiDevices)
 						{
@@ -73,11 +73,11 @@ namespace MusicStudio.Pages
 						}
 						else if (this.PageProperties.HasMMSystemDevices)
 						{
-							defaultMediaApi = MediaAPI.MMSystem;
+							defaultMediaApi = MediaAPI.MMSYSTEM;
 						}
 						else if (this.PageProperties.HasDirectShowDevices)
 						{
-							defaultMediaApi = MediaAPI.DirectShow;
+							defaultMediaApi = MediaAPI.DIRECTSHOW;
 						}
 					}
 
@@ -98,7 +98,7 @@ namespace MusicStudio.Pages
 			MusicStudioMessagebox.ShowMessage(
 				AppInfo.MainWindow,
 				Lang._("MusicStudio.Messages.Information.Caption", "Information"),
-				Lang._("MusicStudio.Projects.RecordProject.Message.NoDevicesFound.Text", "No recording devices found."));
+				Lang._("MusicStudio.Projects.RecordProject.Message.NoDevicesFound.Text", "No recording devices found."), false);
 			// Set before PreviousPage so that navigating back skips the usual leave-page warning.
 			this.GoBackToMainPageWithoutWarning = true;
 			AppInfo.Wizard.PreviousPage();
@@ -130,7 +130,7 @@ namespace MusicStudio.Pages
 					MusicStudioMessagebox.ShowMessage(
 						AppInfo.MainWindow,
 						Lang._("MusicStudio.Messages.Information.Caption", "Information"),
-						Lang._("MusicStudio.Projects.RecordProject.Message.NoDeviceSelected.Text", "Please select a recording device."));
+						Lang._("MusicStudio.Projects.RecordProject.Message.NoDeviceSelected.Text", "Please select a recording device."), false);
 					return false;
 				}
 			}
@@ -192,11 +192,11 @@ namespace MusicStudio.Pages
 				// Stays "UNKNOWN" for any MediaAPI value not listed below, so the log line is
 				// still written.
 				string sApiName = "UNKNOWN";
-				if (o.AudioInDevice.MediaAPI == MediaAPI.MMSystem)
+				if (o.AudioInDevice.MediaAPI == MediaAPI.MMSYSTEM)
 				{
 					sApiName = "MMSystem";
 				}
-				else if (o.AudioInDevice.MediaAPI == MediaAPI.DirectShow)
+				else if (o.AudioInDevice.MediaAPI == MediaAPI.DIRECTSHOW)
 				{
 					sApiName = "DirectShow";
 				}
@@ -222,11 +222,11 @@ namespace MusicStudio.Pages
 			string api = button.Tag as string;
 			if (api == "MMSystem")
 			{
-				this.PageProperties.MediaApi = MediaAPI.MMSystem;
+				this.PageProperties.MediaApi = MediaAPI.MMSYSTEM;
 			}
 			else if (api == "DirectShow")
 			{
-				this.PageProperties.MediaApi = MediaAPI.DirectShow;
+				this.PageProperties.MediaApi = MediaAPI.DIRECTSHOW;
 			}
 			else if (api == "Wasapi")
 			{
@@ -274,7 +274,7 @@ namespace MusicStudio.Pages
 			MusicStudioMessagebox.ShowMessage(
 				AppInfo.MainWindow,
 				Lang._("MusicStudio.Messages.Information.Caption", "Information"),
-				sLocalizedErrorMessage);
+				sLocalizedErrorMessage, false);
 		}
 	}
 }

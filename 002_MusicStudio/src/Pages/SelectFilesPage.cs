@@ -20,7 +20,6 @@ using MusicStudio.Interfaces;
 using System.Collections.ObjectModel;
 using MusicStudio.Dialogs;
 using System.Security;
-using MusicStudio.Elements;
 
 namespace MusicStudio.Pages
 {

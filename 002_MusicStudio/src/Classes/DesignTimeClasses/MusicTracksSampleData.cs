@@ -95,7 +95,7 @@ namespace MusicStudio.Classes.DesignTimeClasses
 		/// <summary>
 		/// Events are declared for the interface and never raised.
 		/// </summary>
-		public event MusicStudio.Interfaces.Types.TrackLoaded TrackLoaded;
+		public event MusicStudio.Types.TrackLoaded TrackLoaded;
 
 		public bool CanEditFileTags
 		{

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Text;
 
 using Peru;
-using Peru.HelperClasses;
 
 using Common.Logging.Interfaces;
 using Common.Logging.Classes;

@@ -54,19 +54,19 @@ namespace MusicStudio.Classes.Projects
                 // Ein Audio CD muss wenigstens ein Track haben
                 if (tracks.Count == 0)
                 {
-                    MusicStudioMessagebox.ShowMessage(AppInfo.MainWindow, Lang._("MusicStudio.Messages.Information.Caption", "Information"), Lang._("MusicStudio.Projects.BurnAudioCDProject.Message.NoTracks.Text", "To create an audio CD you must add at least one track."));
+                    MusicStudioMessagebox.ShowMessage(AppInfo.MainWindow, Lang._("MusicStudio.Messages.Information.Caption", "Information"), Lang._("MusicStudio.Projects.BurnAudioCDProject.Message.NoTracks.Text", "To create an audio CD you must add at least one track."), false);
                     return false;
                 }
                 // Ein Audio CD kann maximal 99 Tracks haben
                 if (tracks.Count > 99)
                 {
-                    MusicStudioMessagebox.ShowMessage(AppInfo.MainWindow, Lang._("MusicStudio.Messages.Information.Caption", "Information"), Lang._("MusicStudio.Projects.BurnAudioCDProject.Message.TooManyTracks.Text", "An Audio CDs supports maximum 99 Tracks. Please remove some tracks of your compilation."));
+                    MusicStudioMessagebox.ShowMessage(AppInfo.MainWindow, Lang._("MusicStudio.Messages.Information.Caption", "Information"), Lang._("MusicStudio.Projects.BurnAudioCDProject.Message.TooManyTracks.Text", "An Audio CDs supports maximum 99 Tracks. Please remove some tracks of your compilation."), false);
                     return false;
                 }
                 // CompleteDuration is in seconds: 4800 s is 80 minutes.
                 if (CompleteDuration > 4800 /* max 80min */ )
                 {
-                    MusicStudioMessagebox.ShowMessage(AppInfo.MainWindow, Lang._("MusicStudio.Messages.Information.Caption", "Information"), Lang._("MusicStudio.Projects.BurnAudioCDProject.Message.80MinutesError.Text", "The duration of the audio CDs exceeds 80 Minutes. Please remove some Tracks of your compilation."));
+                    MusicStudioMessagebox.ShowMessage(AppInfo.MainWindow, Lang._("MusicStudio.Messages.Information.Caption", "Information"), Lang._("MusicStudio.Projects.BurnAudioCDProject.Message.80MinutesError.Text", "The duration of the audio CDs exceeds 80 Minutes. Please remove some Tracks of your compilation."), false);
                     return false;
                 }
             }
@@ -83,14 +83,14 @@ namespace MusicStudio.Classes.Projects
             if (!base.IsDriveOk(driveToCheck, driveMode))
                 return false;
 
-            if (driveMode == Interfaces.Types.DriveType.WRITE)
+            if (driveMode == Types.DriveType.WRITE)
             {
                 var chkDrive = driveToCheck as AdavDrive;
                 if (chkDrive == null || chkDrive.Disc == null)
                     return false;
 
                 // Check only if the disc type is corectly - it's not check that a CD-R may overwriten - that's not problem here because we burn normaly from beginning
-                if ( ( chkDrive.Disc.MediumType != MediumType.CD_R ) && ( chkDrive.Disc.MediumType != MediumType.CD_RE ) )
+                if ( ( chkDrive.Disc.MediumType != MediumType.CD_R ) && ( chkDrive.Disc.MediumType != MediumType.CD_RW ) )
                     return false;
             }
             return true;

@@ -2,7 +2,6 @@ using System.Linq;
 using System.Collections.ObjectModel;
 using Adav2.Interop;
 using Adav2.Interop.Types;
-using Portal.Interop;
 using MusicStudio.Interfaces;
 using System.Windows;
 using MusicStudio.Dialogs;
@@ -151,7 +150,7 @@ namespace MusicStudio.Classes.Projects
             AdavDrive chkDrive = driveToCheck as AdavDrive;
             if (chkDrive == null || !chkDrive.HasDisc)
                 return false;
-            if (driveMode == Interfaces.Types.DriveType.WRITE)
+            if (driveMode == Types.DriveType.WRITE)
             {
                 if (chkDrive.Disc == null)
                     return false;

@@ -11,7 +11,7 @@ namespace MusicStudio.Classes.Projects
     using Peru;
     using System;
     using System.Windows;
-    using Types;
+    using static MusicStudio.Types;
 
     /// <summary>
     /// Copy job for an audio CD, done in two runs of the same worker: first rip the source disc
@@ -170,7 +170,7 @@ namespace MusicStudio.Classes.Projects
                 {
                     return false;
                 }
-                if ((drive.Disc.MediumType != Adav2.Interop.Types.MediumType.CDR) && (drive.Disc.MediumType != Adav2.Interop.Types.MediumType.CDREWR))
+                if ((drive.Disc.MediumType != Adav2.Interop.Types.MediumType.CD_R) && (drive.Disc.MediumType != Adav2.Interop.Types.MediumType.CD_RW))
                 {
                     return false;
                 }

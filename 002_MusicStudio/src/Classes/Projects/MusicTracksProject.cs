@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Threading;
 using Common.Logging.Classes;
-using MusicStudio.Classes.Converter;
 using MusicStudio.Classes.Worker;
 using MusicStudio.Interfaces;
 using MusicStudio.Interop;
@@ -12,9 +11,7 @@ using MusicStudio.Interop.Classes;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Windows;
-using JalmeLor.Interop;
 using System.Security.Cryptography;
-using LangID2.Interop;
 using Uri = Peru.Uri;
 using PeruSystem = Peru.System;
 

@@ -7,7 +7,6 @@ using Ash_Lang2.Interop;
 using Ash_Inet;
 using Peru;
 using Peru.Types;
-using Peru.Classes;
 using Peru.Media;
 using Common;
 using MusicStudio.Interfaces;

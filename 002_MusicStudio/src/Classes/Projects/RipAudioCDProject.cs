@@ -8,8 +8,6 @@ namespace MusicStudio.Classes.Projects
     using Ash_Lang2.Interop;
     using Ash_Inet;
     using Peru;
-    using Peru.Types;
-    using Peru.Classes;
     using Common;
     using MusicStudio.Interfaces;
     using MusicStudio.Dialogs;
@@ -50,7 +48,7 @@ namespace MusicStudio.Classes.Projects
 
             // The style comes from application resources; if the key is missing, or holds
             // something other than a Style, the as-cast leaves it null.
-            TrackListViewItemStyle = System.Windows.Application.Current.Resources["MusicStudio.Style.TrackListViewItem.RipAudioCd"] as System.Windows.Style;
+            TrackListViewItemStyle = global::System.Windows.Application.Current.Resources["MusicStudio.Style.TrackListViewItem.RipAudioCd"] as global::System.Windows.Style;
 
             editFileTags = true;
 

@@ -6,8 +6,6 @@ using Common.Logging;
 using Ash_Lang2.Interop;
 using Ash_Inet;
 using Peru;
-using Peru.Types;
-using Peru.Classes;
 using MusicStudio.Interfaces;
 using MusicStudio.Dialogs;
 using MusicStudio.Classes.Worker;

@@ -10,7 +10,6 @@ using MusicStudio.Classes;
 using MusicStudio.Pages;
 using Common.Logging.Interfaces;
 using Common.Logging.Classes;
-using MusicStudio.Properties;
 using Common.Logging;
 using MusicStudio.Interop;
 using MusicStudio.Interfaces;

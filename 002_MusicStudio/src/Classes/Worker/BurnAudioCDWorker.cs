@@ -124,7 +124,7 @@ namespace MusicStudio.Classes.Worker
                 {
                     audioProject.WriteMode = ((BurnProjectBase)project).ProjectWriteMode;
                     // In DAO mode the pause is set to 0 for every track.
-                    if (((BurnProjectBase)project).ProjectWriteMode == WriteModes.IS_DAO)
+                    if (((BurnProjectBase)project).ProjectWriteMode == WriteModes.DAO)
                     {
                         trackPauseSeconds = 0.0;
                     }
@@ -153,7 +153,7 @@ namespace MusicStudio.Classes.Worker
             }
             catch (ADAVException e)
             {
-                if (e.ErrorCode == Results.ADAV_CLIENT_ABORTED)
+                if (e.ErrorCode == Results.BURN_ABORTED)
                 {
                     // An abort is not rethrown in either phase, so the worker ends without an
                     // error.

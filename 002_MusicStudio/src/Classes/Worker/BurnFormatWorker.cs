@@ -66,17 +66,17 @@ namespace MusicStudio.Classes.Worker
 
                 // Any action other than BUFFER or BURN keeps the UNKNOWN type and the generic
                 // "Please wait" text.
-                if (action == Actions.BUFFER)
+                if (action == Actions.PREPARE_BUFFERING)
                 {
                     progressType = Types.ProgressType.BUFFERING;
                     progressText = Lang._("MusicStudio.burnaudiocdworker.progresstext.buffering", "Buffering...");
                 }
-                else if (action == Actions.BURN && eraseDisc)
+                else if (action == Actions.WRITING_PROJECT && eraseDisc)
                 {
                     progressType = Types.ProgressType.ERASEDISC;
                     progressText = Lang._("MusicStudio.burnaudiocdworker.progresstext.erasedisc", "Erasing Disc...");
                 }
-                else if (action == Actions.BURN && !eraseDisc)
+                else if (action == Actions.WRITING_PROJECT && !eraseDisc)
                 {
                     progressType = Types.ProgressType.BURNAUDIOCD;
                     progressText = Lang._("MusicStudio.burnaudiocdworker.progresstext.burnaudiofiles", "Burning Audio Files...");

@@ -11,7 +11,6 @@ using MusicStudio.Classes.Projects;
 using Ash_Lang2.Interop;
 using MusicStudio.Interop;
 using Ash_Inet;
-using Codeman;
 using Uri = Peru.Uri;
 
 namespace MusicStudio.Classes.Worker
@@ -40,23 +39,23 @@ namespace MusicStudio.Classes.Worker
             // each time the user converts tracks, we count it as a feature being used
             if (project.Codec is MP3Codec)
             {
-                AshInetManager.AnalyticsManagerStartFeature(Features.MUSICSTUDIO_PROJECTS_CONVERTAUDIO_MP3);
+                AshInetManager.AnalyticsManagerStartFeature(Codeman.Features.MUSICSTUDIO_PROJECTS_CONVERTAUDIO_MP3);
             }
             else if (project.Codec is WMACodec)
             {
-                AshInetManager.AnalyticsManagerStartFeature(Features.MUSICSTUDIO_PROJECTS_CONVERTAUDIO_WMA);
+                AshInetManager.AnalyticsManagerStartFeature(Codeman.Features.MUSICSTUDIO_PROJECTS_CONVERTAUDIO_WMA);
             }
             else if (project.Codec is WAVCodec)
             {
-                AshInetManager.AnalyticsManagerStartFeature(Features.MUSICSTUDIO_PROJECTS_CONVERTAUDIO_WAV);
+                AshInetManager.AnalyticsManagerStartFeature(Codeman.Features.MUSICSTUDIO_PROJECTS_CONVERTAUDIO_WAV);
             }
             else if (project.Codec is OGGCodec)
             {
-                AshInetManager.AnalyticsManagerStartFeature(Features.MUSICSTUDIO_PROJECTS_CONVERTAUDIO_OGG);
+                AshInetManager.AnalyticsManagerStartFeature(Codeman.Features.MUSICSTUDIO_PROJECTS_CONVERTAUDIO_OGG);
             }
             else if (project.Codec is FLACCodec)
             {
-                AshInetManager.AnalyticsManagerStartFeature(Features.MUSICSTUDIO_PROJECTS_CONVERTAUDIO_FLAC);
+                AshInetManager.AnalyticsManagerStartFeature(Codeman.Features.MUSICSTUDIO_PROJECTS_CONVERTAUDIO_FLAC);
             }
 
             // Failures are kept in LastError and LastErrorUserMessage instead of escaping Execute.

@@ -383,7 +383,7 @@ namespace MusicStudio.Classes.Worker
 
                 // Analysis covers the first 30 % of each file's share; e.g. half-way through the
                 // analysis counts as 0.15 of that file.
-                fireProgress(Types.ProgressType.ANALYZING, fileProgress, Classes.Worker.Utils.calculateAllProgress(progress * 0.3, trackIndex, trackCount));
+                fireProgress(Types.ProgressType.ANALYZING, fileProgress, Classes.Utils.calculateAllProgress(progress * 0.3, trackIndex, trackCount));
             }
             return !Aborted;
         }
@@ -403,7 +403,7 @@ namespace MusicStudio.Classes.Worker
 
                 // Encoding fills the remaining 70 %: file progress is 0.3 + 0.7 * encoder
                 // progress.
-                fireProgress(Types.ProgressType.ENCODING, fileProgress, Classes.Worker.Utils.calculateAllProgress(0.3 + tProgress * 0.7, trackIndex, trackCount));
+                fireProgress(Types.ProgressType.ENCODING, fileProgress, Classes.Utils.calculateAllProgress(0.3 + tProgress * 0.7, trackIndex, trackCount));
             }
             return !Aborted;
         }

@@ -64,7 +64,7 @@ namespace MusicStudio.Classes.Worker
                     progress = 0.0f;
                 }
 
-                this.fireProgress(Types.ProgressType.COPYFILE, m_sProgressBaseText.Replace("%FILE%", currentProgressURI), Classes.Worker.Utils.calculateAllProgress(progress, trackIndex, trackCount));
+                this.fireProgress(Types.ProgressType.COPYFILE, m_sProgressBaseText.Replace("%FILE%", currentProgressURI), Classes.Utils.calculateAllProgress(progress, trackIndex, trackCount));
             }
             return !this.Aborted;
         }

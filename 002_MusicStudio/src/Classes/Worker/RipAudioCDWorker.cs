@@ -1,11 +1,9 @@
 using Ash_Lang2.Interop;
-using Codeman;
 using Common.Logging;
 using Common.Logging.Classes;
 using Common.Logging.Interfaces;
 using MusicStudio.Classes.Projects;
 using MusicStudio.Interfaces;
-using MusicStudio.Interop.Classes.AudioEncoder;
 using Ash_Inet;
 using Peru;
 using Playlist.Interop;
@@ -34,7 +32,7 @@ namespace MusicStudio.Classes.Worker
         private String currentTargetFile = "";
         private ICodec codec;
         bool changeTrackSourceUriToTargetUri; //true, when it's a CopyAudioCDProject
-        private AudioEncoderCallback progressCallback; // for libmusicstudio audio converter callback
+        private AudioEncoder.AudioEncoderCallback progressCallback; // for libmusicstudio audio converter callback
         private Dictionary<Uri, String> aTacksForPlaylist; // uri of track => track title
 
         public RipAudioCDWorker(RipAudioCDProject project)
@@ -77,7 +75,7 @@ namespace MusicStudio.Classes.Worker
             this.codec = codec;
             this.changeTrackSourceUriToTargetUri = changeTrackSourceUriToTargetUri;
             //use the callback func for progress report
-            progressCallback = new AudioEncoderCallback(AudioConvertCallbackFunc);
+            progressCallback = new AudioEncoder.AudioEncoderCallback(AudioConvertCallbackFunc);
         }
 
         /// <summary>

@@ -98,7 +98,7 @@ namespace MusicStudio.Classes.Worker
 
             MusicStudio.Interop.Classes.AudioSource audioSource = null;
 
-            MusicStudio.Interop.Classes.TrackConverter converter = null;
+            MusicStudio.Classes.TrackConverter converter = null;
 
             try
             {
@@ -118,7 +118,7 @@ namespace MusicStudio.Classes.Worker
                     throw new Exception("could not create audio source from trackxml: " + xmlTrackList);
                 }
 
-                converter = new MusicStudio.Interop.Classes.TrackConverter(audioSource, codec, targetURI, false);
+                converter = new MusicStudio.Classes.TrackConverter(audioSource, codec, targetURI, false);
 
                 // Set before Execute so progress and abort requests work from the first block on.
                 converter.ConvertCallback = this.progressCallback;

@@ -1,3 +1,4 @@
+using Ash_Lang2.Interop;
 using Common;
 using Common.Logging.Interfaces;
 using MusicStudio.Classes;

@@ -6,6 +6,7 @@ using System.Windows.Controls;
 using System.Windows.Threading;
 using System.ComponentModel;
 using MusicStudio.Classes.Editor;
+using Range = MusicStudio.Classes.Editor.Range;
 using MusicStudio.Dialogs;
 using MusicStudio.Pages.Editor.Dialogs;
 using Common.Logging.Interfaces;

@@ -20,6 +20,8 @@ using Common.Logging.Classes;
 using Common.Logging.Interfaces;
 using MusicStudio.Classes;
 using MusicStudio.Classes.Editor;
+using Track = MusicStudio.Classes.Editor.Track;
+using Range = MusicStudio.Classes.Editor.Range;
 using MusicStudio.Classes.Projects;
 using MusicStudio.Controls;
 using MusicStudio.Dialogs;
@@ -256,7 +258,7 @@ namespace MusicStudio.Pages.Editor
 
             // The audio source is rebuilt from the whole track list as XML. Playback is stopped
             // and the source is swapped under the shared player lock.
-            AudioSource audioSource = new AudioSource(xml, (uint)44100, (uint)2, (uint)2);
+            AudioSource audioSource = new AudioSource(xml, 44100, 2, 2);
             lock (AppInfo.PlayerLock)
             {
                 this.Player.Stop();

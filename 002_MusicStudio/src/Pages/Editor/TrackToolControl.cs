@@ -3,12 +3,13 @@ using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
 using MusicStudio.Classes.Editor;
+using Range = MusicStudio.Classes.Editor.Range;
 using Common.Logging.Interfaces;
 using Common.Logging.Classes;
 using MusicStudio.Dialogs;
 using MusicStudio.Controls;
 using MusicStudio.Pages.Editor.Dialogs;
-using DorbeLix.Interop;
+using Ash_Lang2.Interop;
 
 namespace MusicStudio.Pages.Editor
 {
