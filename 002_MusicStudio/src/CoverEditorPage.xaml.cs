@@ -285,10 +285,10 @@ namespace MusicStudio
         /// Near-instant transitions for all directions, since the separate window cannot take part
         /// in the wizard's page animation.
         /// </summary>
-        [PageTransitionOverride(PageTransitionOverride.TransitionTypeEnum.Backward)]
-        [PageTransitionOverride(PageTransitionOverride.TransitionTypeEnum.Forward)]
-        [PageTransitionOverride(PageTransitionOverride.TransitionTypeEnum.Refresh)]
-        [PageTransitionOverride(PageTransitionOverride.TransitionTypeEnum.Retreat)]
+        [PageTransitionOverride(PageTransitionOverride.TransitionTypeEnum.PREV_OUT)]
+        [PageTransitionOverride(PageTransitionOverride.TransitionTypeEnum.PREV_IN)]
+        [PageTransitionOverride(PageTransitionOverride.TransitionTypeEnum.NEXT_IN)]
+        [PageTransitionOverride(PageTransitionOverride.TransitionTypeEnum.NEXT_OUT)]
         public Storyboard TransitionOverride
         {
             get
@@ -340,7 +340,7 @@ namespace MusicStudio
         /// <summary>
         /// Next is disabled on the editor's last page.
         /// </summary>
-        [PageButtonEnableOverride(PageButtonEnableOverride.PageButtonTypeEnum.Next)]
+        [PageButtonEnableOverride(PageButtonEnableOverride.PageButtonTypeEnum.NextButton)]
         public bool NextButtonEnabledOverride
         {
             get

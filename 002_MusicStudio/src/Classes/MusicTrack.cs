@@ -149,8 +149,8 @@ namespace MusicStudio.Classes {
         /// </summary>
         public TrackCoverArtWork FrontCover {
             get {
-                if (this.coverArts.ContainsKey(CoverArtWork.Types.Cover_Front)) {
-                    return this.coverArts[CoverArtWork.Types.Cover_Front];
+                if (this.coverArts.ContainsKey(CoverArtWork.Types.FrontCover)) {
+                    return this.coverArts[CoverArtWork.Types.FrontCover];
                 } else if (this.coverArts.Count > 0) {
                     var front = this.coverArts.FirstOrDefault();
                     if (front.Value != null && front.Value.IsOk) {
@@ -162,7 +162,7 @@ namespace MusicStudio.Classes {
             set {
                 // The indexer adds or replaces, so setting null stores a null entry under
                 // Cover_Front instead of removing the key.
-                coverArts[CoverArtWork.Types.Cover_Front] = value;
+                coverArts[CoverArtWork.Types.FrontCover] = value;
                 // CoverArt and DisplayCoverArt derive from FrontCover, so both must be
                 // re-announced when it changes.
                 this.OnPropertyChanged("CoverArt");

@@ -54,7 +54,7 @@ namespace MusicStudio.Classes
                 this.Comment        = track.Comment;
             }
 
-            if (canHave(FileTag.Caps.COVERART))
+            if (canHave(FileTag.Caps.CoverArt))
             {
                 // Decode cover arts
                 Peru.Uri tagUri = track.SourceURI;

@@ -139,7 +139,7 @@ namespace MusicStudio.Pages
             BeginStoryboard( (Storyboard)Resources["showButtonBar"]);
         }
         
-        [PageButtonEnableOverride(PageButtonEnableOverride.PageButtonTypeEnum.BACK)]
+        [PageButtonEnableOverride(PageButtonEnableOverride.PageButtonTypeEnum.HomeButton)]
         public bool HomeButtonEnabled
         {
             // Always false, so the back/home button stays disabled on the main menu.

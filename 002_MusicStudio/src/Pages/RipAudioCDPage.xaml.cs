@@ -634,8 +634,8 @@ namespace MusicStudio.Pages
                     if (coverImageUri != null)
                     {
                         // load cover
-                        TrackCoverArtWork cover = new TrackCoverArtWork(CoverArtWork.Types.FRONT_COVER);
-                        bool setCoverOK = cover.setImage(coverImageUri, CoverArtWork.Types.FRONT_COVER, null);
+                        TrackCoverArtWork cover = new TrackCoverArtWork(CoverArtWork.Types.FrontCover);
+                        bool setCoverOK = cover.setImage(coverImageUri, CoverArtWork.Types.FrontCover, null);
                         coverImageUri.Dispose();
                         if (setCoverOK && cover.IsOk)
                         {

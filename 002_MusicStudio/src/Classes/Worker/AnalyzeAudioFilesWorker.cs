@@ -649,13 +649,13 @@ namespace MusicStudio.Classes.Worker
             string val = String.Empty;
             using (TrackFileTag fileTag = new TrackFileTag(track, track.SourceURI))
             {
-                if (fileTag.canHave(FileTag.Caps.TAG_TITLE))
+                if (fileTag.canHave(FileTag.Caps.Title))
                 {
                     val = track.Title;
                     if (val == null || val.Length < 1)
                         return false;
                 }
-                if (fileTag.canHave(FileTag.Caps.TAG_ARTIST))
+                if (fileTag.canHave(FileTag.Caps.Artist))
                 {
                     val = track.Artist;
                     if (val == null || val.Length < 1)
@@ -665,24 +665,24 @@ namespace MusicStudio.Classes.Worker
                             return false;
                     }
                 }
-                if (fileTag.canHave(FileTag.Caps.TAG_ALBUM))
+                if (fileTag.canHave(FileTag.Caps.Album))
                 {
                     val = track.Album;
                     if (val == null || val.Length < 1)
                         return false;
                 }
-                if (fileTag.canHave(FileTag.Caps.TAG_COVER))
+                if (fileTag.canHave(FileTag.Caps.CoverArt))
                 {
                     if (track.CoverArt == null)
                         return false;
                 }
-                if (fileTag.canHave(FileTag.Caps.TAG_GENRE))
+                if (fileTag.canHave(FileTag.Caps.Genre))
                 {
                     val = track.Genre;
                     if (val == null || val.Length < 1)
                         return false;
                 }
-                if (fileTag.canHave(FileTag.Caps.TAG_TRACK))
+                if (fileTag.canHave(FileTag.Caps.TrackNo))
                 {
                     val = track.TrackNumber;
                     if (val == null || val.Length < 1)

@@ -4,6 +4,7 @@ using Common.Logging.Classes;
 using Common.Logging.Interfaces;
 using MusicStudio.Classes.Projects;
 using MusicStudio.Interfaces;
+using MusicStudio.Interop.Classes;
 using Ash_Inet;
 using Peru;
 using Playlist.Interop;
