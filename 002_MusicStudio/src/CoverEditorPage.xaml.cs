@@ -53,11 +53,17 @@ namespace MusicStudio
             m_Window = new CoverEditorWindow();
             m_Window.Owner = owner;
             owner.LocationChanged += new EventHandler(owner_LocationChanged);
+            owner.Closed += new EventHandler(owner_Closed);
             m_mainMenuPage = new WeakReference(mainMenuPage);
 
             ControlHostElement.SizeChanged += new SizeChangedEventHandler(ControlHostElement_SizeChanged);
             m_Window.ContentHost.GotoMainMenu += new CoverEditorHwndHost.CoverEditorEventHandler(ContentHost_GotoMainMenu);
             m_Window.ContentHost.ShowHelpTopic += new CoverEditorHwndHost.SetStringHandler(ContentHost_ShowHelpTopic);
+            m_Window.ContentHost.SetWindowTitle += new CoverEditorHwndHost.SetStringHandler(ContentHost_SetWindowTitle);
+            m_Window.ContentHost.SetPageTitle += new CoverEditorHwndHost.SetStringHandler(ContentHost_SetPageTitle);
+            m_Window.ContentHost.SetPageSubTitle += new CoverEditorHwndHost.SetStringHandler(ContentHost_SetPageSubTitle);
+            m_Window.ContentHost.PageChanged += new CoverEditorHwndHost.CoverEditorEventHandler(ContentHost_PageChanged);
+            m_Window.ContentHost.RunLinkTarget += new CoverEditorHwndHost.SetStringHandler(ContentHost_RunLinkTarget);
 
             Loaded += new RoutedEventHandler(CoverEditorPage_Loaded);
 
@@ -80,6 +86,38 @@ namespace MusicStudio
         void ContentHost_ShowHelpTopic(object sender, string sText)
         {
             HelpTopic = sText;
+        }
+
+        /// <summary>
+        /// The editor's window title goes to the main window's caption (restored in hideWindow),
+        /// its page title to the wizard title and its sub title to the wizard's page title line.
+        /// </summary>
+        void ContentHost_SetWindowTitle(object sender, string sText)
+        {
+            AppInfo.MainWindow.Title = sText;
+        }
+
+        void ContentHost_SetPageTitle(object sender, string sText)
+        {
+            AppInfo.MainWindowTitleControl.WizardTitle = sText;
+        }
+
+        void ContentHost_SetPageSubTitle(object sender, string sText)
+        {
+            PageTitle = sText;
+        }
+
+        /// <summary>
+        /// The editor moved to another of its own pages: Next follows its last-page state.
+        /// </summary>
+        void ContentHost_PageChanged(object sender)
+        {
+            AppInfo.Wizard.NavigationControl.NextButtonEnabled = NextButtonEnabledOverride;
+        }
+
+        void ContentHost_RunLinkTarget(object sender, string sText)
+        {
+            System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(sText) { UseShellExecute = true });
         }
         
         /// <summary>
@@ -140,6 +178,16 @@ namespace MusicStudio
         void owner_LocationChanged(object sender, EventArgs e)
         {
             updateWindowPosition();
+        }
+
+        /// <summary>
+        /// The timers are stopped first, since Idle fails once the window is disposed.
+        /// </summary>
+        void owner_Closed(object sender, EventArgs e)
+        {
+            idleTimer.Stop();
+            m_ResizeTimer.Stop();
+            m_Window.Dispose();
         }
 
         internal void ResizeContent()
@@ -361,6 +409,7 @@ namespace MusicStudio
             m_ResizeTimer.Stop();
             m_Window.Hide();
             m_bWindowShown = false;
+            AppInfo.MainWindow.Title = Codeman.ApplicationName;
         }
     }
 }

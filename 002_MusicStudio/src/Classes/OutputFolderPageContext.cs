@@ -74,9 +74,7 @@ namespace MusicStudio.Classes {
                 return m_bDoCreateSubFolder;
             }
             set {
-                // Compares against the local field, not the project value, so if the two differ a
-                // set can be skipped.
-                if (m_bDoCreateSubFolder == value) { return; }
+                if (DoCreateSubFolder == value) { return; }
                 IOutputFormat fnf = m_project as IOutputFormat;
                 if (fnf != null) {
                     fnf.CreateSubfolder = value;

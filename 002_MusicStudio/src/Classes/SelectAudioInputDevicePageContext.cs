@@ -30,9 +30,11 @@ namespace MusicStudio.Classes
             // Stays null when the project does not implement IAudioInDevice, and every device
             // member then reports empty, false or null.
             m_audioProject = project as MusicStudio.Interfaces.IAudioInDevice;
-            OnPropertyChanged("SelectedOutputFolder");
-            OnPropertyChanged("ProjectHasMusicTracks");
-            OnPropertyChanged("Folders");
+            OnPropertyChanged("HasMMSystemDevices");
+            OnPropertyChanged("HasDirectShowDevices");
+            OnPropertyChanged("HasWasapiDevices");
+            OnPropertyChanged("Devices");
+            OnPropertyChanged("SelectedDevice");
         }
 
         public Peru.MediaAPI MediaApi

@@ -14,7 +14,7 @@ namespace MusicStudio.Codecs
         /// Load accepts only these rates; the last entry is the fallback for an unknown stored
         /// rate, so keep the list ascending.
         /// </summary>
-        private int[] sampleRates = { 11000, 16000, 22100, 32000, 44100, 48000 };
+        private int[] sampleRates = { 11025, 16000, 22050, 32000, 44100, 48000 };
         private int sampleRate = 44100;
 
         /// <summary>

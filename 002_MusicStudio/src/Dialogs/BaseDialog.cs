@@ -225,7 +225,7 @@ namespace MusicStudio.Dialogs
 
             if (null != m_helpButton)
             {
-                m_helpButton.Click -= new RoutedEventHandler(m_okButton_MouseButtonUp);
+                m_helpButton.Click -= new RoutedEventHandler(HelpButton_Click);
             }
             // The help button is looked up without the PART_ prefix and stays in its template
             // state unless a help topic is set.

@@ -22,6 +22,7 @@ namespace MusicStudio.Dialogs
 
             this.Owner = owner;
             this.PageProperties.CurrentSearchString = initialSearchString;
+            this.PageProperties.OnWorkerError += PageProperties_OnWorkerError;
 
             log.Info("Created CoverSearchDialog");
         }
@@ -66,6 +67,14 @@ namespace MusicStudio.Dialogs
                 this.searchButton.Focus();
             }
             this.PageProperties.DoLoadSearchResultsAsync();
+        }
+
+        /// <summary>
+        /// Raised on the worker thread, so the message is shown through the dispatcher.
+        /// </summary>
+        private void PageProperties_OnWorkerError(object sender, string errorMessage)
+        {
+            Dispatcher.BeginInvoke(new System.Action(() => MusicStudioMessagebox.ShowMessage(this, Ash_Lang2.Interop.Lang._("MusicStudio.Messages.Information.Caption", "Information"), errorMessage, false)));
         }
 
         private void CoverSearchDialog_Loaded(object sender, RoutedEventArgs e)

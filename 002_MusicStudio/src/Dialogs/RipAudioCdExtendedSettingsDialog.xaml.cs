@@ -112,7 +112,7 @@ namespace MusicStudio.Dialogs
     private bool RipAudioCdExtendedSettingsDialog_CanClose(bool bIsAborted)
     {
       // check controls
-      if (DoCreatePlaylist)
+      if (DoCreatePlaylist && !bIsAborted)
       {
         // Checks run only when a playlist is to be created; disabled controls are otherwise
         // ignored.
@@ -142,7 +142,7 @@ namespace MusicStudio.Dialogs
 
       }
 
-      // An aborted dialog still runs the playlist checks above, but leaves the project unchanged.
+      // An aborted dialog skips the playlist checks above and leaves the project unchanged.
       if (bIsAborted)
         return true;
 

@@ -273,7 +273,9 @@ namespace MusicStudio.Pages
             else
                 fadeout.Completed += (s2, e2) =>
                 {
-                    this.CodecSettings.Navigate(new Uri(codecSettingsPage, UriKind.RelativeOrAbsolute));
+                    // The settings pages are compiled under "src/"; the leading slash keeps the frame
+                    // from resolving the path against this page's own folder.
+                    this.CodecSettings.Navigate(new Uri("/src/" + codecSettingsPage, UriKind.Relative));
                     this.BeginStoryboard(this.Resources["SettingsFadeIn"] as Storyboard);
                 };
 

@@ -650,11 +650,6 @@ namespace MusicStudio.Pages
       if (drive != null && drive.IsSourceDriveForProjectFile)
       {
         e.CanExecute = false;
-
-        MusicStudio.Dialogs.MusicStudioMessagebox.ShowMessage(AppInfo.MainWindow,
-          Lang._("MusicStudio.Messages.Information.Caption", "Information"),
-          Lang._("MusicStudio.Pages.DriveSelectionPage.Message.CanNotOpenSourceFileDrive.Text", "Could not eject the disc, because it contains at least one file you want to burn. Please select another disc drive or rip the disc to a hard disk before trying again."),
-          false);
       }
     }
     #endregion

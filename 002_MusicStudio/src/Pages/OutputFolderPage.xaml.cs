@@ -37,7 +37,7 @@ namespace MusicStudio.Pages
       // A missing stored value falls back to "%ARTIST%\\%ALBUM%". Subfolder creation defaults to
       // off.
       PageProperties.SubFolderFormat = AppInfo.ValueStore.LoadString(registry.Replace("%SETTING%", Constants.Registry_Output_Setting_CustomFolder), "%ARTIST%\\%ALBUM%");
-      PageProperties.DoCreateSubFolder = AppInfo.ValueStore.LoadBool(registry.Replace("%SETTING%", Constants.Registry_Output_Setting_CustomFolderUsed), false);
+      PageProperties.DoCreateSubFolder = AppInfo.ValueStore.LoadBool(registry.Replace("%SETTING%", Constants.Registry_Output_Setting_CreateSubfolder), false);
 
       // load project settings
       AppInfo.Project.Load(registry);
@@ -65,10 +65,8 @@ namespace MusicStudio.Pages
       IOutputFormat format = AppInfo.GetProjectAs<IOutputFormat>();
       if (format != null)
       {
-        // CustomSubfolder is written only when the option is on; when it is off, an earlier value
-        // is left unchanged and is still checked below.
-        if (PageProperties.DoCreateSubFolder)
-          format.CustomSubfolder = Utils.CombineSubFolderAndFileFormatToSubPath(PageProperties.SubFolderFormat, "");
+        // With the option off the subfolder is cleared, so no earlier value stays in the output paths.
+        format.CustomSubfolder = PageProperties.DoCreateSubFolder ? Utils.CombineSubFolderAndFileFormatToSubPath(PageProperties.SubFolderFormat, "") : "";
         
         if (format.SelectedFolder == null)
         {
@@ -214,7 +212,7 @@ namespace MusicStudio.Pages
 
       AppInfo.Project.Store(registry);
       AppInfo.ValueStore.StoreString(registry.Replace("%SETTING%", Constants.Registry_Output_Setting_CustomFolder), PageProperties.SubFolderFormat);
-      AppInfo.ValueStore.StoreBool(registry.Replace("%SETTING%", Constants.Registry_Output_Setting_CustomFolderUsed), PageProperties.DoCreateSubFolder);
+      AppInfo.ValueStore.StoreBool(registry.Replace("%SETTING%", Constants.Registry_Output_Setting_CreateSubfolder), PageProperties.DoCreateSubFolder);
     }
 
     private void SelectFolderButton_Click(object sender, EventArgs e)

@@ -258,6 +258,7 @@ namespace MusicStudio.Pages
 				if (!o.AudioInDevice.CanRecord)
 				{
 					this.AudioInDevice_OnRecordingError(this, o.AudioInDevice.LastRecordingErrorType, o.AudioInDevice.LastLocalizedRecordingErrorMessage);
+					this.TestAudioDeviceButton.IsEnabled = true;
 					return;
 				}
 

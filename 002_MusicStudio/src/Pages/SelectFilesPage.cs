@@ -1168,9 +1168,8 @@ namespace MusicStudio.Pages
                             log.Debug("Replace playlist file: " + path);
                             List<String> playlistFilePaths = Utils.getPlaylistPathsForFile(path);
                             // Inserting in reverse at the same index keeps the playlist order. i
-                            // then points at the first inserted track, which has an audio
-                            // extension and is passed over, unless allowedExtensions is null and
-                            // one of the inserted paths is itself a playlist.
+                            // is stepped back afterwards, so the loop looks at index i again: the
+                            // first inserted track, or the next path when none was accepted.
                             for (int j = playlistFilePaths.Count - 1; j >= 0; --j)
                             {
                                 // check the containing file extension if it is allowed to add to project
@@ -1192,6 +1191,7 @@ namespace MusicStudio.Pages
                                     }
                                 }
                             }
+                            --i;
                         }
                     }
                 }

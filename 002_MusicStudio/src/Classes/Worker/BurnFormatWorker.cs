@@ -282,6 +282,7 @@ namespace MusicStudio.Classes.Worker
             if (Aborted)
             {
                 dataProject = null;
+                CleanUpTempTrackFiles();
                 return;
             }
             // look, if files where added
@@ -289,6 +290,7 @@ namespace MusicStudio.Classes.Worker
             {
                 LastErrorUserMessage = Lang._("MusicStudio.BurnFormatWorker.NoFilesToBurn", "There are no files to burn. Please check the Log for Details.");
                 dataProject = null;
+                CleanUpTempTrackFiles();
                 return;
             }
 
@@ -365,6 +367,7 @@ namespace MusicStudio.Classes.Worker
             {
                 dataProject = null;
                 AdavHelper.BurnProgressCallback = null;
+                CleanUpTempTrackFiles();
             }
         }
 

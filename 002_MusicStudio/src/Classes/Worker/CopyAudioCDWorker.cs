@@ -92,6 +92,19 @@ namespace MusicStudio.Classes.Worker
             return true;
         }
 
+        /// <summary>
+        /// Passes the child's question on; a "no" aborts the copy.
+        /// </summary>
+        private bool internalAskForContinue(string sMessage, int nSecondsToAutoContinue)
+        {
+            bool bContinue = DoAskForContinue(sMessage, nSecondsToAutoContinue);
+            if (!bContinue)
+            {
+                Aborted = true;
+            }
+            return bContinue;
+        }
+
         protected override void DoExecute()
         {
             // WARNING:
@@ -104,7 +117,12 @@ namespace MusicStudio.Classes.Worker
                 {
                     currentWorker = new RipAudioCDWorker(project);
                     currentWorker.Progress += internalProgressCallback;
+                    currentWorker.OnAskForContinue += internalAskForContinue;
                     currentWorker.Execute();
+                    // The rip worker keeps its errors instead of throwing them, so its message and
+                    // log are passed on; a "no" to its question has aborted the copy.
+                    LastErrorUserMessage = currentWorker.LastErrorUserMessage;
+                    LogFileContent = currentWorker.LogFileContent;
                     // An abort during the rip restores the CD track URIs and removes partially
                     // buffered files.
                     if (base.Aborted)
@@ -123,6 +141,12 @@ namespace MusicStudio.Classes.Worker
                     currentWorker = new BurnAudioCDWorker(project);
                     currentWorker.Progress += internalProgressCallback;
                     currentWorker.Execute();
+                    // The burn worker keeps an error that has a user message instead of throwing
+                    // it, so it is thrown here for the catch below.
+                    if (currentWorker.LastError != null)
+                    {
+                        throw currentWorker.LastError;
+                    }
                 }
             }
             catch (Exception ex)
