@@ -100,7 +100,7 @@ namespace MusicStudio.Classes
           {
             string schemeToRemove = uri.Scheme;
             if (schemeToRemove != null && schemeToRemove.Length > 0)
-              transformed.Replace(schemeToRemove, "");
+              transformed = transformed.Replace(schemeToRemove + ":", "");
           }
       	  {
       	    // Strips every leading slash, so "///a/b" becomes "a/b".
@@ -644,11 +644,11 @@ namespace MusicStudio.Classes
     /// that was visited just before the first anchestor was not found... 
     /// If bReturnTopMost is false the first anchestor found is returned.
     /// </summary>
-    /// <typeparam name="T"></typeparam>
+    /// <typeparam name="T">Not constrained to a WPF type, so that Utils also loads where WPF is absent.</typeparam>
     /// <param name="current"></param>
     /// <param name="bReturnTopMost"></param>
     /// <returns></returns>
-    public static T FindAnchestor<T>(this DependencyObject current, bool bReturnTopMost = false) where T : DependencyObject
+    public static T FindAnchestor<T>(this DependencyObject current, bool bReturnTopMost = false) where T : class
     {
       do
       {
@@ -661,12 +661,12 @@ namespace MusicStudio.Classes
           {
             // In top-most mode the search recurses from the parent and keeps the highest match on
             // the path; if there is none above, current is returned.
-            DependencyObject theAnchestor = FindAnchestor<T>(VisualTreeHelper.GetParent(current), bReturnTopMost);
+            DependencyObject theAnchestor = FindAnchestor<T>(VisualTreeHelper.GetParent(current), bReturnTopMost) as DependencyObject;
             if (theAnchestor != null && theAnchestor is T)
-              return (T)theAnchestor;
+              return theAnchestor as T;
           }
           // Otherwise return the first anchestor for the type T found.
-          return (T)current;
+          return current as T;
         }
         if (current == null)
           return default(T);

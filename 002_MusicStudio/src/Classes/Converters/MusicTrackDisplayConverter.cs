@@ -25,14 +25,12 @@ namespace MusicStudio.Classes.Converters
 
             string format = parameter as string;
 
-            // Length is never below zero, so only a null or non-string parameter fails here. An
-            // empty format is accepted.
-            if (format == null || format.Length < 0) throw new ArgumentException("No format string");
+            if (format == null || format.Length < 1) throw new ArgumentException("No format string");
 
             string tracknumber = track.TrackNumber;
 
             // A missing track number shows as "0".
-            if (tracknumber == null || tracknumber.Length < 0) tracknumber = "0";
+            if (tracknumber == null || tracknumber.Length < 1) tracknumber = "0";
             
             // The track number is substituted first, and the remaining placeholders are filled by
             // FilenameGenerator.

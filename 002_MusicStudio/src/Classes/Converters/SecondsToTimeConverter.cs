@@ -39,9 +39,7 @@ namespace MusicStudio.Classes.Converters
             TimeSpan tmp = TimeSpan.FromSeconds(res);
             string formatString = parameter as string;
 
-            // Length is never negative, so an empty string is kept and passed to
-            // TimeSpan.ToString.
-            if (formatString == null || formatString.Length < 0) formatString = "hh\\:mm\\:ss";
+            if (formatString == null || formatString.Length < 1) formatString = "hh\\:mm\\:ss";
             // The hours part is shown when the time has any hours or days. For example, 59 minutes
             // gives "59:00" instead of "00:59:00" when the format is "[h\:]mm\:ss".
             if (formatString.Contains("[h\\:]")) formatString = formatString.Replace("[h\\:]", (tmp.Hours > 0 || tmp.Days > 0) ? "h\\:" : "");

@@ -150,6 +150,7 @@ namespace MusicStudio.Classes.Editor
             MouseLeave += new MouseEventHandler(TrackEditorCanvas_MouseLeave);
             MouseLeftButtonDown += new MouseButtonEventHandler(TrackEditorCanvas_MouseLeftButtonDown);
             MouseLeftButtonUp += new MouseButtonEventHandler(TrackEditorCanvas_MouseLeftButtonUp);
+            AddHandler(System.Windows.Controls.Primitives.ButtonBase.ClickEvent, new RoutedEventHandler(TrackToolControl_Click));
             SnapsToDevicePixels = true;
 
             m_linePen = new Pen(m_solidColorBrush, 1.0);
@@ -1175,7 +1176,7 @@ namespace MusicStudio.Classes.Editor
                     double fm2 = fTimestamp - fh * 3600;
                     double fm3 = Math.Truncate(fm2 / 60);
                     double fs3 = fm2 - fm3 * 60;
-                    return padByZero((int)fm3) + ":" + padByZero((int)fs3);
+                    return padByZero((int)fh) + ":" + padByZero((int)fm3) + ":" + padByZero((int)fs3);
                 }
             };
             m_gridGeneratorTypes.Add(gridType);
@@ -1205,7 +1206,7 @@ namespace MusicStudio.Classes.Editor
                     double fm2 = fTimestamp - fh * 3600;
                     double fm3 = Math.Truncate(fm2 / 60);
                     double fs3 = fm2 - fm3 * 60;
-                    return padByZero((int)fm3) + ":" + padByZero((int)fs3);
+                    return padByZero((int)fh) + ":" + padByZero((int)fm3) + ":" + padByZero((int)fs3);
                 }
             };
             m_gridGeneratorTypes.Add(gridType);
@@ -1230,7 +1231,7 @@ namespace MusicStudio.Classes.Editor
                     double fm2 = fTimestamp - fh * 3600;
                     double fm3 = Math.Truncate(fm2 / 60);
                     double fs3 = fm2 - fm3 * 60;
-                    return padByZero((int)fm3) + ":" + padByZero((int)fs3);
+                    return padByZero((int)fh) + ":" + padByZero((int)fm3) + ":" + padByZero((int)fs3);
                 }
             };
             m_gridGeneratorTypes.Add(gridType);
@@ -1522,6 +1523,15 @@ namespace MusicStudio.Classes.Editor
         {
             updateScrollbar();
             InvalidateVisual();
+        }
+
+        /// <summary>
+        /// A button of the track tool control has changed the tracks: the page refreshes its menu
+        /// state and preview as after a mouse-up.
+        /// </summary>
+        private void TrackToolControl_Click(object sender, RoutedEventArgs e)
+        {
+            firePropertyChanged(SelectionRangePropertyName);
         }
 
         /// <summary>
@@ -1903,7 +1913,7 @@ namespace MusicStudio.Classes.Editor
 
                 if (rowIndex < 0)
                 {
-                    return;
+                    continue;
                 }
                 dc.PushTransform(new TranslateTransform(0, TrackConstants.HeaderPanelHeight + (fTrackActualHeight / 2) +
                   ((fTrackActualHeight + TrackConstants.TrackRowHeightDistance) * rowIndex)
@@ -1914,13 +1924,13 @@ namespace MusicStudio.Classes.Editor
                 {
                     dc.Pop();
                     dc.Pop();
-                    return;
+                    continue;
                 }
                 if (track.TrackEnd < m_currentViewRange.From || track.TrackStart > m_currentViewRange.To)
                 {
                     dc.Pop();
                     dc.Pop();
-                    return;
+                    continue;
                 }
                 if (track.Amplitudes.LeftChannelAmplitude.Length > 0)
                 {
@@ -2338,7 +2348,7 @@ namespace MusicStudio.Classes.Editor
 
                         FormattedText text = new FormattedText(
                           sTimestamp, CultureInfo.GetCultureInfo("en-us"), System.Windows.FlowDirection.LeftToRight,
-                          new Typeface(new FontFamily("Segeo UI"),
+                          new Typeface(new FontFamily("Segoe UI"),
                             FontStyles.Normal, FontWeights.Thin, FontStretch.FromOpenTypeStretch(5), new FontFamily("Verdana")), 16,
                           m_thickLinePenBrush);
 

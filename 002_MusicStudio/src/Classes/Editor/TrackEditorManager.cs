@@ -140,6 +140,8 @@ namespace MusicStudio.Classes.Editor
                 if (trackBack != null)
                     InsertTrack(trackBack, iRow);
             }
+            else
+                InsertTrack(selectedTrack, iRow);
         }
 
         public void ReplaceWithSilence(Track selectedTrack, double fTimestamp, double fStartNewTrack)
@@ -178,9 +180,9 @@ namespace MusicStudio.Classes.Editor
                 int rowCount = row.Count;
                 for (int i = 0; i < rowCount; i++)
                 {
-                    Track oldTrack = row[i];
-                    // Removing from the front shifts later tracks down, so index i may hit
-                    // appended parts; cut markers outside every part leave them unchanged.
+                    // Parts are appended at the end, so the front track is always the next
+                    // original one.
+                    Track oldTrack = row[0];
                     row.Remove(oldTrack);
 
                     Track partTrack = (Track)oldTrack.Clone();
@@ -312,21 +314,20 @@ namespace MusicStudio.Classes.Editor
 
                 ObservableCollection<Track> row = m_rowList[rowNum];
 
-                // move all following tracks back
-                foreach (Track rowTrack in row)
-                {
-                    if (rowTrack.TrackStart > fInsertTimestamp)
-                    {
-                        // shift all tracks in this row to the right:
-                        rowTrack.TrackStart += maxInsertedLength + (2 * TrackConstants.TrackDistance);
-                    }
-                }
-
                 // Pasting only works when the timestamp lies within the selected track, edges
-                // included; otherwise false is returned after following tracks have already been
-                // shifted.
+                // included; otherwise false is returned and nothing is changed.
                 if (selectedTrack.TrackStart <= fInsertTimestamp && fInsertTimestamp <= selectedTrack.TrackEnd)
                 {
+                    // move all following tracks back
+                    foreach (Track rowTrack in row)
+                    {
+                        if (rowTrack.TrackStart > fInsertTimestamp)
+                        {
+                            // shift all tracks in this row to the right:
+                            rowTrack.TrackStart += maxInsertedLength + (2 * TrackConstants.TrackDistance);
+                        }
+                    }
+
                     // The back part is moved right by the same space the following tracks were
                     // moved.
                     Track backTrack = selectedTrack.CutAt(fInsertTimestamp, maxInsertedLength + (2 * TrackConstants.TrackDistance));

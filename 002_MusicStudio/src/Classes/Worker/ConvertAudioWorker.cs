@@ -126,6 +126,7 @@ namespace MusicStudio.Classes.Worker
                     log.Exception(ex);
                     LastError = ex;
                     LastErrorUserMessage = ex.Message;
+                    continue;
                 }
                 catch (Exception ex)
                 {

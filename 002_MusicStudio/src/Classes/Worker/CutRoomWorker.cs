@@ -154,7 +154,8 @@ namespace MusicStudio.Classes.Worker
                             {
                                 // A tag write failure here only sets the error message; the cut
                                 // output is still kept.
-                                new TrackFileTag(mt, targetURI) { Title = "", TrackNumber = "" }.Store(false);
+                                mt.Title = mt.TrackNumber = "";
+                                new TrackFileTag(mt, targetURI).Store(false);
                             }
                             catch (Exception ex)
                             {

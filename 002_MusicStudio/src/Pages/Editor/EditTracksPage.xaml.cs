@@ -730,6 +730,13 @@ namespace MusicStudio.Pages.Editor
             dlg.VolumeFactor = 100;
             if (dlg.HandleShowModal())
             {
+                if (this.TracksEditor.OnlySingleRow)
+                {
+                    // set selectedTrack to "Track on cursor position"
+                    Track track = TracksEditor.FindTrackOnSelectionPosition();
+                    TracksEditor.SelectedTrack = track;
+                }
+
                 this.TracksEditor.TrackManager.FadeSelection(this.TracksEditor.SelectedTrack, this.TracksEditor.SelectedRange, dlg.VolumeFactor / 100, dlg.VolumeFactor / 100);
 
                 this.TracksEditor.CreateUndoPoint();
