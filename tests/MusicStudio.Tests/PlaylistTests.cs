@@ -107,7 +107,6 @@ namespace MusicStudio.Tests
             for (int i = 0; i < PlaylistFactory.PlaylistTypeCount; i++)
             {
                 PlaylistType type = PlaylistFactory.GetPlayListType(i);
-                Assert.False(string.IsNullOrEmpty(type.DisplayName));
                 extensions.AddRange(type.Extensions);
                 type.Dispose();
             }

@@ -161,7 +161,7 @@ namespace MusicStudio.Classes {
             }
             set {
                 // The indexer adds or replaces, so setting null stores a null entry under
-                // Cover_Front instead of removing the key.
+                // FrontCover instead of removing the key.
                 coverArts[CoverArtWork.Types.FrontCover] = value;
                 // CoverArt and DisplayCoverArt derive from FrontCover, so both must be
                 // re-announced when it changes.

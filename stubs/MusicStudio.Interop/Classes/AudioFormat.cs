@@ -1,5 +1,5 @@
 // Replacement for the audio engine's target format: the encoder of the SoundFlow.Codecs.FFMpeg
-// package chosen by the target file's extension (wav, mp3, ogg, flac, opus at 48 kHz).
+// package chosen by the target file's extension (wav, mp3, flac; opus, and ogg as Ogg Opus, at 48 kHz).
 using System;
 using System.IO;
 using SoundFlow.Interfaces;

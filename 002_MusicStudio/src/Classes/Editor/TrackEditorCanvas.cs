@@ -1526,8 +1526,8 @@ namespace MusicStudio.Classes.Editor
         }
 
         /// <summary>
-        /// A button of the track tool control has changed the tracks: the page refreshes its menu
-        /// state and preview as after a mouse-up.
+        /// A button clicked inside the canvas (the track tool control) may have changed the tracks:
+        /// the page refreshes its menu state and preview as after a mouse-up.
         /// </summary>
         private void TrackToolControl_Click(object sender, RoutedEventArgs e)
         {

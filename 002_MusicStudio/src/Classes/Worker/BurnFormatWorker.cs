@@ -64,7 +64,7 @@ namespace MusicStudio.Classes.Worker
                 Types.ProgressType progressType = Types.ProgressType.UNKNOWN;
                 string progressText = Lang._("MusicStudio.burnaudiocdworker.progresstext.please_wait", "Please wait...");
 
-                // Any action other than BUFFER or BURN keeps the UNKNOWN type and the generic
+                // Any action other than PREPARE_BUFFERING or WRITING_PROJECT keeps the UNKNOWN type and the generic
                 // "Please wait" text.
                 if (action == Actions.PREPARE_BUFFERING)
                 {
