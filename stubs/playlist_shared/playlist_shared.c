@@ -389,14 +389,16 @@ static char *find_tag(char *s, const char *tag)
     return NULL;
 }
 
-/* The unescaped text of the first element <tag> in s, or NULL. */
-static char *tag_text(char *s, const char *tag)
+/* The unescaped text of the first element <tag> in s, without surrounding whitespace when trim is set, or NULL. */
+static char *tag_text(char *s, const char *tag, int trim)
 {
     char *e;
     if (!(s = find_tag(s, tag)) || !(s = strchr(s, '>'))) return NULL;
     if (s[-1] == '/') return dup("");
-    e = strstr(++s, "</");
-    return e ? xml_unescape(s, e - s) : NULL;
+    if (!(e = strstr(++s, "</"))) return NULL;
+    while (trim && s < e && isspace((unsigned char)*s)) s++;
+    while (trim && e > s && isspace((unsigned char)e[-1])) e--;
+    return xml_unescape(s, e - s);
 }
 
 /* The unescaped value of attribute name in the attributes a, or NULL. */
@@ -588,8 +590,8 @@ static void load_xspf(char *t, List *l, const char *dir)
         char *end = strstr(t, "</track>"), *loc, *title;
         if (!end) break;
         *end = 0;
-        loc = tag_text(t, "location");
-        title = tag_text(t, "title");
+        loc = tag_text(t, "location", 1);
+        title = tag_text(t, "title", 0);
         add_entry(l, loc, title, dir, 1);
         free(loc);
         free(title);
@@ -723,7 +725,7 @@ API void *CALL playlist_shared_Playlist_getItemAt(void *pl, int index)
 API int CALL playlist_shared_Playlist_addItem(void *pl, void *item)
 {
     Item *it = item;
-    if (!pl || !it) return 0;
+    if (!pl || !it || !it->uri) return 0;
     list_add(pl, item_new(it->uri, it->title));
     return 1;
 }

@@ -55,7 +55,7 @@ namespace MusicStudio.Tests
         public void SavedPlaylistLoadsBackWithTheSameItems(string extension, bool keepsTitles)
         {
             Peru.Uri playlistUri = new Peru.Uri(FileUri("list" + extension));
-            string[] uris = { FileUri("a.mp3"), FileUri("sub", "b ü #1 50%.flac"), "http://example.org/c.ogg", FileUri("sub", "d.mp3") };
+            string[] uris = { FileUri("a.mp3"), FileUri("sub", "b ü #1 50%.flac"), "http://example.org/c%20d.ogg", FileUri("sub", "d.mp3") };
             PlaylistFile playlist = PlaylistFactory.GetEmptyPlaylist();
             for (int i = 0; i < uris.Length; i++)
             {
@@ -80,7 +80,7 @@ namespace MusicStudio.Tests
         [InlineData(".m3u8", "\uFEFF#EXTM3U\r\n#EXTINF:-1,First\r\nsub/a.mp3\r\nhttp://example.org/b.ogg\r\n", true)]
         [InlineData(".pls", "[playlist]\nFile2=http://example.org/b.ogg\nFile1=sub/a.mp3\nTitle1=First\nNumberOfEntries=2\nVersion=2\n", true)]
         [InlineData(".wpl", "<?wpl version=\"1.0\"?>\n<smil><head><title>x</title></head><body><seq>\n<media src=\"sub\\a.mp3\"/>\n<media src=\"http://example.org/b.ogg\" />\n</seq></body></smil>", false)]
-        [InlineData(".xspf", "<?xml version=\"1.0\" encoding=\"UTF-8\"?>\n<playlist version=\"1\" xmlns=\"http://xspf.org/ns/0/\"><trackList>\n<track><title>First</title><location>sub/%61.mp3</location></track>\n<track><location>http://example.org/b.ogg</location></track>\n</trackList></playlist>", true)]
+        [InlineData(".xspf", "<?xml version=\"1.0\" encoding=\"UTF-8\"?>\n<playlist version=\"1\" xmlns=\"http://xspf.org/ns/0/\"><trackList>\n<track><title>First</title><location>\n  sub/%61.mp3\n</location></track>\n<track><location>http://example.org/b.ogg</location></track>\n</trackList></playlist>", true)]
         public void HandWrittenPlaylistLoads(string extension, string text, bool hasTitle)
         {
             File.WriteAllText(Path.Combine(m_folder, "list" + extension), text);
@@ -120,6 +120,7 @@ namespace MusicStudio.Tests
             string file = Path.Combine(m_folder, "empty.m3u");
             PlaylistFile playlist = PlaylistFactory.GetEmptyPlaylist();
 
+            Assert.False(playlist.AddItem(null, "No URI"));
             Assert.False(PlaylistFactory.SavePlaylist(playlist, new Peru.Uri(FileUri("empty.m3u"))));
             Assert.False(File.Exists(file));
             playlist.Dispose();

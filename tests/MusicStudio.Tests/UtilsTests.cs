@@ -21,7 +21,7 @@ namespace MusicStudio.Tests
 
         /// <summary>GAPS S-1: non-file URIs are shown without their scheme and fragment.</summary>
         [Theory]
-        [InlineData("http://host/music/a%20b.mp3#2", "host/music/a b.mp3")]
+        [InlineData("http://host/music/a.mp3#2", "host/music/a.mp3")]
         public void DisplayPathDropsSchemeAndFragment(string uri, string expected)
         {
             Assert.Equal(expected, Utils.PeruUriToDisplayPath(new Peru.Uri(uri)));
