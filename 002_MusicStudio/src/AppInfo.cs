@@ -11,6 +11,7 @@ using Common.Logging.Classes;
 using MusicStudio.Controls;
 using MusicStudio.Interop;
 using MusicStudio.Interfaces;
+using Portal;
 using Common;
 
 namespace MusicStudio

@@ -11,6 +11,11 @@ namespace Adav2.Interop
     /// </summary>
     public abstract class ProjectBase : IDisposable
     {
+        protected ProjectBase()
+        {
+            WriteMode = (WriteModes)(-1);
+        }
+
         #region Properties
         internal Disc DestDisc { get; private set; }
 
@@ -24,7 +29,7 @@ namespace Adav2.Interop
         /// <summary>
         /// Write mode; -1 = default.
         /// </summary>
-        public WriteModes WriteMode { get; set; } = (WriteModes)(-1);
+        public WriteModes WriteMode { get; set; }
         #endregion
 
         #region Methods
@@ -121,7 +126,11 @@ namespace Adav2.Interop
                 bDone = (!bWrite || Report(Actions.PREPARE_BUFFERING, 0.0))
                     && m_project.WriteToFolder(disc.State.Folder, p => Report(Actions.WRITING_PROJECT, p));
             }
-            catch (Exception ex) when (!(ex is ADAVException))
+            catch (ADAVException)
+            {
+                throw;
+            }
+            catch (Exception ex)
             {
                 throw new ADAVException(failCode, ex);
             }

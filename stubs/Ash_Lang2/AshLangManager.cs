@@ -32,7 +32,10 @@ namespace Ash_Lang2
             set
             {
                 m_currentLanguage = value;
-                LanguageChanged?.Invoke(null, EventArgs.Empty);
+                if (LanguageChanged != null)
+                {
+                    LanguageChanged(null, EventArgs.Empty);
+                }
             }
         }
 

@@ -17,6 +17,7 @@ namespace Common
 
         private WindowChrome m_chrome;
         private bool m_resizable = true;
+        private bool m_moveable = true;
         private int m_resizeBorderSize = 4;
         private bool m_maximized;
         private Rect m_restoreBounds;
@@ -50,7 +51,11 @@ namespace Common
         /// <summary>
         /// Whether dragging a free area moves the window.
         /// </summary>
-        public bool Moveable { get; set; } = true;
+        public bool Moveable
+        {
+            get { return m_moveable; }
+            set { m_moveable = value; }
+        }
 
         /// <summary>
         /// Width of the resizing edge in pixels.

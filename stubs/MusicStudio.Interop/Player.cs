@@ -37,6 +37,7 @@ namespace MusicStudio.Interop
         {
             m_duration = source.Duration;
             m_timer = new Timer(OnTick, null, 100, 100);
+            Volume = 1.0;
         }
 
         public Player(Uri uri)
@@ -52,7 +53,7 @@ namespace MusicStudio.Interop
         /// <summary>
         /// Volume 0..1.
         /// </summary>
-        public double Volume { get; set; } = 1.0;
+        public double Volume { get; set; }
         #endregion
 
         #region Methods

@@ -21,16 +21,16 @@ namespace Peru
                 return null;
             string progId;
             using (RegistryKey extKey = Registry.ClassesRoot.OpenSubKey(extension.StartsWith(".") ? extension : "." + extension))
-                progId = extKey?.GetValue("") as string;
+                progId = extKey == null ? null : extKey.GetValue("") as string;
             if (string.IsNullOrEmpty(progId))
                 return null;
 
             string displayName, command;
             using (RegistryKey progKey = Registry.ClassesRoot.OpenSubKey(progId))
-            using (RegistryKey commandKey = progKey?.OpenSubKey(@"shell\open\command"))
+            using (RegistryKey commandKey = progKey == null ? null : progKey.OpenSubKey(@"shell\open\command"))
             {
-                displayName = progKey?.GetValue("") as string ?? progId;
-                command = commandKey?.GetValue("") as string;
+                displayName = progKey == null ? progId : progKey.GetValue("") as string ?? progId;
+                command = commandKey == null ? null : commandKey.GetValue("") as string;
             }
             return new FileType(displayName, command == null ? null : ApplicationFromCommand(command));
         }

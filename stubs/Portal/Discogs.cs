@@ -61,7 +61,12 @@ namespace Portal.Discogs
     /// </summary>
     public class SearchResult : PortalObject
     {
-        internal List<SearchResultItem> Items { get; } = new List<SearchResultItem>();
+        private readonly List<SearchResultItem> m_items = new List<SearchResultItem>();
+
+        internal List<SearchResultItem> Items
+        {
+            get { return m_items; }
+        }
 
         public int Count
         {

@@ -92,7 +92,12 @@ namespace Portal.FreeDB
     /// </summary>
     public class QueryResponse : PortalObject
     {
-        internal List<QueryResult> Results { get; } = new List<QueryResult>();
+        private readonly List<QueryResult> m_results = new List<QueryResult>();
+
+        internal List<QueryResult> Results
+        {
+            get { return m_results; }
+        }
 
         public int Count
         {

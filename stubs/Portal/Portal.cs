@@ -85,6 +85,8 @@ namespace Portal
         private CatalogEntry(string file)
         {
             File = file;
+            Titles = new List<string>();
+            Artists = new List<string>();
             foreach (string line in System.IO.File.ReadAllLines(file))
             {
                 int eq = line.IndexOf('=');
@@ -112,8 +114,8 @@ namespace Portal
         public string File { get; private set; }
         public string Artist { get; private set; }
         public string Album { get; private set; }
-        public List<string> Titles { get; } = new List<string>();
-        public List<string> Artists { get; } = new List<string>();
+        public List<string> Titles { get; private set; }
+        public List<string> Artists { get; private set; }
 
         /// <summary>
         /// The cover image beside the entry, or null.

@@ -212,7 +212,7 @@ namespace MusicStudio.Tests
             Assert.Null(TrackXmlWriter.readTracklistFromXml("<MusicStudio>"));
         }
 
-        #region Slips (GAPS S-10, S-11, S-12)
+        #region Edges of silence, split and paste
 
         [Fact]
         public void InsertSilenceBeforeTheTrackKeepsIt()

@@ -72,7 +72,7 @@ namespace MusicStudio.Tests
         {
             TrackEditorManager manager = Load(1, 6);
             Peru.Uri source = manager.GetRow(0)[0].Uri;
-            List<double> marks = new List<double> { 4, 2 };
+            List<double> marks = new List<double> { 3, 1 };
             marks.Sort();
             manager.TrackSplitter(marks);
             CutRoomProject project = new CutRoomProject { Filename = "part", Codec = new WAVCodec(), SourceUri = source };
@@ -82,9 +82,13 @@ namespace MusicStudio.Tests
             WorkerBase worker = (WorkerBase)project.CreateWorker();
             worker.Execute();
 
-            foreach (string part in new[] { "part.wav", "part(1).wav", "part(2).wav" })
+            Assert.Empty(worker.FailedFiles);
+            Assert.Equal(new[] { Utils.PeruUriFromString(Path.Combine(m_folder, "part(2).wav")).ToString() }, worker.DoneFiles);
+            string[] parts = { "part.wav", "part(1).wav", "part(2).wav", "source.wav" };
+            Assert.Equal(parts.OrderBy(f => f), Directory.GetFiles(m_folder).Select(Path.GetFileName).OrderBy(f => f));
+            for (int i = 0; i < 3; i++)
             {
-                Assert.Equal(2, TestAudio.Duration(Path.Combine(m_folder, part)), 1);
+                Assert.Equal(i + 1, TestAudio.Duration(Path.Combine(m_folder, parts[i])), 1);
             }
         }
     }

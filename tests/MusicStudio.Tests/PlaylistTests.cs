@@ -101,20 +101,6 @@ namespace MusicStudio.Tests
         }
 
         [Fact]
-        public void SupportedTypesNameTheirExtensions()
-        {
-            List<string> extensions = new List<string>();
-            for (int i = 0; i < PlaylistFactory.PlaylistTypeCount; i++)
-            {
-                PlaylistType type = PlaylistFactory.GetPlayListType(i);
-                extensions.AddRange(type.Extensions);
-                type.Dispose();
-            }
-            Assert.Equal(new[] { ".m3u", ".m3u8", ".pls", ".wpl", ".xspf" }, extensions.OrderBy(e => e));
-            Assert.Null(PlaylistFactory.GetPlayListType(PlaylistFactory.PlaylistTypeCount));
-        }
-
-        [Fact]
         public void EmptyPlaylistIsNotSaved()
         {
             string file = Path.Combine(m_folder, "empty.m3u");

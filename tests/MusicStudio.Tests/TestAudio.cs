@@ -1,6 +1,7 @@
 // Shared helpers of the program tests: tiny WAV files and reading a rendered file's length.
 using System;
 using System.IO;
+using System.Text;
 using MusicStudio.Classes;
 using MusicStudio.Interop.Classes;
 
@@ -15,9 +16,9 @@ namespace MusicStudio.Tests
             int frames = (int)(44100 * seconds);
             using (BinaryWriter w = new BinaryWriter(File.Create(path)))
             {
-                w.Write("RIFF"u8.ToArray()); w.Write(36 + frames * 4); w.Write("WAVEfmt "u8.ToArray());
+                w.Write(Encoding.ASCII.GetBytes("RIFF")); w.Write(36 + frames * 4); w.Write(Encoding.ASCII.GetBytes("WAVEfmt "));
                 w.Write(16); w.Write((short)1); w.Write((short)2); w.Write(44100); w.Write(44100 * 4); w.Write((short)4); w.Write((short)16);
-                w.Write("data"u8.ToArray()); w.Write(frames * 4);
+                w.Write(Encoding.ASCII.GetBytes("data")); w.Write(frames * 4);
                 for (int i = 0; i < frames * 2; i++) w.Write((short)(Math.Sin(i * 0.03) * 8000));
             }
             return path;

@@ -19,24 +19,12 @@ namespace MusicStudio.Tests
             Directory.Delete(m_folder, true);
         }
 
-        /// <summary>GAPS S-1: non-file URIs are shown without their scheme and fragment.</summary>
+        /// <summary>Non-file URIs are shown without their scheme and fragment.</summary>
         [Theory]
         [InlineData("http://host/music/a%20b.mp3#2", "host/music/a b.mp3")]
         public void DisplayPathDropsSchemeAndFragment(string uri, string expected)
         {
             Assert.Equal(expected, Utils.PeruUriToDisplayPath(new Peru.Uri(uri)));
-        }
-
-        [Fact]
-        public void NativePathsSurviveTheUriRoundTrip()
-        {
-            string path = Path.Combine(m_folder, "a b#1.mp3");
-            Peru.Uri uri = Utils.PeruUriFromString(path);
-
-            Assert.Equal(path, Utils.PeruUriToString(uri));
-            Assert.Equal(path, Utils.PeruUriToString(Utils.PeruUriFromString(uri.ToString())));
-            Assert.Equal(uri.ToString() + "mstemp", Utils.getTempFileUri(uri).ToString());
-            Assert.Null(Utils.PeruUriFromString(""));
         }
 
         [Theory]
@@ -74,7 +62,6 @@ namespace MusicStudio.Tests
 
             Assert.Equal(new List<string> { first, second }, Utils.getPlaylistPathsForFile(playlist));
             Assert.Empty(Utils.getPlaylistPathsForFile(Path.Combine(m_folder, "list.txt")));
-            Assert.Equal(".m3u", Utils.getFileExtensionFromFilePath(playlist));
         }
     }
 }

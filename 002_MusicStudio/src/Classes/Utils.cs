@@ -644,7 +644,7 @@ namespace MusicStudio.Classes
     /// that was visited just before the first anchestor was not found... 
     /// If bReturnTopMost is false the first anchestor found is returned.
     /// </summary>
-    /// <typeparam name="T">Not constrained to a WPF type, so that Utils also loads where WPF is absent.</typeparam>
+    /// <typeparam name="T">Any class type; an anchestor is returned when it is a T.</typeparam>
     /// <param name="current"></param>
     /// <param name="bReturnTopMost"></param>
     /// <returns></returns>

@@ -1,4 +1,3 @@
-// The program's own control, written from its callers (it was missing from the first commit).
 using System.Windows;
 using System.Windows.Controls;
 using MusicStudio.Classes;

@@ -1,4 +1,3 @@
-// The program's own interface, written from its callers (it was missing from the first commit).
 namespace MusicStudio.Interfaces
 {
     /// <summary>

@@ -1,4 +1,3 @@
-// Placeholder images for the application resources (no image files ship with the program).
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
 

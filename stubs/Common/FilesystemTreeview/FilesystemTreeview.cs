@@ -98,7 +98,11 @@ namespace Common.FilesystemTreeview
             {
                 folders = Directory.GetDirectories(FolderPath, "*", new EnumerationOptions());
             }
-            catch (Exception e) when (e is IOException || e is UnauthorizedAccessException)
+            catch (IOException)
+            {
+                return;
+            }
+            catch (UnauthorizedAccessException)
             {
                 return;
             }

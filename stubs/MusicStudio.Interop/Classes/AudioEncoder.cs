@@ -53,8 +53,12 @@ namespace MusicStudio.Interop.Classes
                     }
                 }
             }
-            catch (Exception ex) when (!(ex is MusicStudioInteropException || ex is UnauthorizedAccessException))
+            catch (Exception ex)
             {
+                if (ex is MusicStudioInteropException || ex is UnauthorizedAccessException)
+                {
+                    throw;
+                }
                 throw new MusicStudioInteropException("The audio could not be encoded: " + ex.Message, ex);
             }
             finally

@@ -72,8 +72,12 @@ namespace MusicStudio.Interop.Classes
             {
                 return TagLib.File.Create(path, "taglib/" + AudioFormat.TargetExtension(path), ReadStyle.Average);
             }
-            catch (Exception ex) when (!(ex is FileNotFoundException || ex is UnauthorizedAccessException))
+            catch (Exception ex)
             {
+                if (ex is FileNotFoundException || ex is UnauthorizedAccessException)
+                {
+                    throw;
+                }
                 throw new FileTagException("The tags of '" + Path.GetFileName(path) + "' could not be read: " + ex.Message, ex);
             }
         }
@@ -234,8 +238,12 @@ namespace MusicStudio.Interop.Classes
             {
                 m_file.Save();
             }
-            catch (Exception ex) when (!(ex is FileNotFoundException || ex is UnauthorizedAccessException))
+            catch (Exception ex)
             {
+                if (ex is FileNotFoundException || ex is UnauthorizedAccessException)
+                {
+                    throw;
+                }
                 throw new FileTagException("The tags of '" + uri.Filename + "' could not be written: " + ex.Message, ex);
             }
         }

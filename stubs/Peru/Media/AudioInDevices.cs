@@ -12,13 +12,18 @@ namespace Peru.Media
     /// </summary>
     public static class System
     {
-        /// <summary>The input devices.</summary>
-        public static List<AudioInDevice> AudioInDevices { get; } = new List<AudioInDevice>
+        private static readonly List<AudioInDevice> m_audioInDevices = new List<AudioInDevice>
         {
             new AudioInDevice(MediaAPI.MMSYSTEM),
             new AudioInDevice(MediaAPI.DIRECTSHOW),
             new AudioInDevice(MediaAPI.WASAPI)
         };
+
+        /// <summary>The input devices.</summary>
+        public static List<AudioInDevice> AudioInDevices
+        {
+            get { return m_audioInDevices; }
+        }
     }
 
     /// <summary>
@@ -67,6 +72,7 @@ namespace Peru.Media
         {
             MediaAPI = api;
             Name = "Silent input (" + api + ")";
+            Volume = 1.0;
             m_handle = GCHandle.Alloc(this, GCHandleType.Weak);
         }
 
@@ -90,7 +96,7 @@ namespace Peru.Media
         public AudioDeviceState State { get { return AudioDeviceState.PRESENT; } }
 
         /// <summary>Input volume, 0 to 1.</summary>
-        public double Volume { get; set; } = 1.0;
+        public double Volume { get; set; }
 
         /// <summary>A handle identifying this device.</summary>
         public IntPtr Instance { get { return GCHandle.ToIntPtr(m_handle); } }

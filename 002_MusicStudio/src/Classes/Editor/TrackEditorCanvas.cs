@@ -1256,7 +1256,7 @@ namespace MusicStudio.Classes.Editor
                     double fm2 = fTimestamp - fh * 3600;
                     double fm3 = Math.Truncate(fm2 / 60);
                     double fs3 = fm2 - fm3 * 60;
-                    // From this band on, the hour is shown, for example 3725 gives "01:02:05".
+                    // The hour is shown, for example 3725 gives "01:02:05".
                     return padByZero((int)fh) + ":" + padByZero((int)fm3) + ":" + padByZero((int)fs3);
                 }
             };

@@ -175,8 +175,7 @@ namespace MusicStudio.Classes.Editor
         {
             foreach (ObservableCollection<Track> row in m_rowList)
             {
-                // Count is taken before the loop because parts are appended to the same row while
-                // it is iterated by index.
+                // Count is taken before the loop because parts are appended to the same row.
                 int rowCount = row.Count;
                 for (int i = 0; i < rowCount; i++)
                 {

@@ -12,6 +12,7 @@ using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Windows;
 using System.Security.Cryptography;
+using LangID2.Interop;
 using Uri = Peru.Uri;
 using PeruSystem = Peru.System;
 

@@ -8,6 +8,7 @@ namespace MusicStudio.Classes.Projects
     using Ash_Lang2.Interop;
     using Ash_Inet;
     using Peru;
+    using Peru.Types;
     using Common;
     using MusicStudio.Interfaces;
     using MusicStudio.Dialogs;

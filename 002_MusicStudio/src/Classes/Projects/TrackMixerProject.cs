@@ -6,6 +6,7 @@ using Common.Logging;
 using Ash_Lang2.Interop;
 using Ash_Inet;
 using Peru;
+using Peru.Types;
 using MusicStudio.Interfaces;
 using MusicStudio.Dialogs;
 using MusicStudio.Classes.Worker;
