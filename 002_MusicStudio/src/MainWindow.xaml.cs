@@ -647,6 +647,7 @@ namespace MusicStudio
                     TitleCtrl.ButtonsVisible = false;
                     languageDialog.Header = TitleCtrl;
                     languageDialog.Title = Ash_Lang2.Interop.Lang._("MusicStudio.MainWindow.LanguageDialog.Title", "Select language...");
+                    TitleCtrl.WizardTitle = languageDialog.Title;
                     languageDialog.CenterOnParent(this);
                     if (languageDialog.HandleShowModal() == true)
                     {
@@ -709,6 +710,7 @@ namespace MusicStudio
                     about.Width = 600;
                     about.Height = 500;
                     about.Title = Ash_Lang2.Interop.Lang._("MusicStudio.MainWindow.AboutDialog.Title", "About...");
+                    Title.WizardTitle = about.Title;
                     about.CenterOnParent(this);
                     about.ProductText = Codeman.ApplicationName + " (" + Codeman.VersionLong + ")";
                     about.ProductCopyright = Codeman.ApplicationCopyright;

@@ -1,6 +1,7 @@
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Data;
 using Common;
 using MusicStudio.Interfaces;
 
@@ -88,6 +89,8 @@ namespace MusicStudio.Classes
     {
       // Cleared on every entry, so a skip set by an earlier visit does not carry over.
       GoBackToMainPageWithoutWarning = false;
+      // The main window shows this page's title under the job name.
+      AppInfo.MainWindowTitleControl.PageTitleText.SetBinding(TextBlock.TextProperty, new Binding("PageTitle") { Source = this });
       if(AppInfo.Project != null)
         AppInfo.Project.OnEnterPage(nextPage, this);
     }

@@ -145,9 +145,12 @@ namespace Common.Wizard
                 return;
             }
 
+            // The page is asked first: its answer may decide which page comes next.
             IWizardPage from = m_currentPage;
+            if (!from.CanLeavePage(forward))
+                return;
             IWizardPage to = forward ? from.Next : from.Prev;
-            if (to == null || !from.CanLeavePage(forward))
+            if (to == null)
                 return;
 
             m_inTransition = true;
@@ -164,8 +167,8 @@ namespace Common.Wizard
             m_inTransition = true;
             m_currentPage = page;
 
-            // Buttons start enabled; the page may change them in OnEnter, its attributes decide last.
-            m_navigationControl.NextButtonEnabled = true;
+            // Buttons start enabled, Next only where there is a next page; the page may change them in OnEnter, its attributes decide last.
+            m_navigationControl.NextButtonEnabled = page.Next != null;
             m_navigationControl.PreviousButtonEnabled = true;
             m_navigationControl.AbortButtonEnabled = true;
             m_navigationControl.HelpButtonEnabled = !string.IsNullOrEmpty(page.HelpTopic);
