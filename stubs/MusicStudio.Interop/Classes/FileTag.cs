@@ -193,14 +193,23 @@ namespace MusicStudio.Interop.Classes
         }
 
         /// <summary>
-        /// Takes over the pictures of another file (URI string).
+        /// Takes over the pictures of another file (URI string); a file without a readable tag
+        /// (a CD track, a type TagLib cannot read) has none.
         /// </summary>
         public void LoadAllCoverArtWorksFromFile(string fileUri)
         {
-            using (TagLib.File other = OpenTagFile(AudioSource.ToNativePath(new Uri(fileUri))))
+            IPicture[] pictures = new IPicture[0];
+            try
             {
-                Tags.Pictures = other.Tag.Pictures;
+                using (TagLib.File other = OpenTagFile(AudioSource.ToNativePath(new Uri(fileUri))))
+                {
+                    pictures = other.Tag.Pictures;
+                }
             }
+            catch (FileTagException)
+            {
+            }
+            Tags.Pictures = pictures;
         }
 
         /// <summary>
