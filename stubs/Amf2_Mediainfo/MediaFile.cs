@@ -28,11 +28,6 @@ namespace Amf2_Mediainfo.Interop
                     n = stream.Read(head, 0, head.Length);
                 }
                 CommonFileExtension = Sniff(head, n);
-                // Ogg Opus is at home under .opus and .ogg alike.
-                if (CommonFileExtension == ".opus" && uri.FileExtension.ToLowerInvariant() == ".ogg")
-                {
-                    CommonFileExtension = ".ogg";
-                }
             }
             try
             {
@@ -57,6 +52,15 @@ namespace Amf2_Mediainfo.Interop
             if (VideoStreamCount > 0)
             {
                 CommonFileExtension = CommonFileExtension.Replace(".m4a", ".mp4").Replace(".wma", ".wmv").Replace(".mka", ".mkv");
+            }
+            // A type at home under several extensions keeps the file's own one of them.
+            string own = uri.FileExtension.ToLowerInvariant();
+            foreach (string[] names in s_sameType)
+            {
+                if (names[0] == CommonFileExtension && Array.IndexOf(names, own) > 0)
+                {
+                    CommonFileExtension = own;
+                }
             }
         }
 
@@ -91,6 +95,17 @@ namespace Amf2_Mediainfo.Interop
 
         #region Type detection
         /// <summary>
+        /// The extension a type is detected as, then the other extensions it is at home under.
+        /// </summary>
+        private static readonly string[][] s_sameType =
+        {
+            new[] { ".opus", ".ogg" },
+            new[] { ".mp4", ".m4v", ".mov" },
+            new[] { ".mkv", ".webm" },
+            new[] { ".mka", ".webm" }
+        };
+
+        /// <summary>
         /// Length of a leading ID3v2 tag, 0 if none.
         /// </summary>
         private static int Id3Size(byte[] b, int n)
@@ -124,7 +139,7 @@ namespace Amf2_Mediainfo.Interop
             {
                 return ".aiff";
             }
-            if (n >= 8 && ascii.Substring(4, 4) == "ftyp")
+            if (n >= 8 && Array.IndexOf(new[] { "ftyp", "moov", "mdat", "wide", "free", "skip" }, ascii.Substring(4, 4)) >= 0)
             {
                 return ".m4a";
             }
@@ -138,7 +153,28 @@ namespace Amf2_Mediainfo.Interop
             }
             if (n >= 2 && b[0] == 0xFF && (b[1] & 0xE0) == 0xE0)
             {
-                return (b[1] & 0x06) == 0 ? ".aac" : ".mp3";
+                return (b[1] & 0x06) == 0 ? ".aac" : (b[1] & 0x06) == 0x04 ? ".mp2" : ".mp3";
+            }
+            string[] magics = { "ADIF", ".aac", "MAC ", ".ape", "wvpk", ".wv", "TTA1", ".tta", "ajkg", ".shn", "MPCK", ".mpc", "MP+", ".mpc", "tBaK", ".tak", ".RMF", ".ra", "DSD ", ".dsf", ".snd", ".au" };
+            for (int i = 0; i < magics.Length; i += 2)
+            {
+                if (ascii.StartsWith(magics[i], StringComparison.Ordinal))
+                {
+                    return magics[i + 1];
+                }
+            }
+            if (n >= 4 && b[0] == '.' && b[1] == 'r' && b[2] == 'a' && b[3] == 0xFD)
+            {
+                return ".ra";
+            }
+            if (n >= 2 && b[0] == 0x0B && b[1] == 0x77)
+            {
+                return ".ac3";
+            }
+            // Raw GSM 06.10: 33-byte frames, each starting with the signature nibble 0xD.
+            if (n >= 34 && (b[0] & 0xF0) == 0xD0 && (b[33] & 0xF0) == 0xD0)
+            {
+                return ".gsm";
             }
             return "";
         }

@@ -1,6 +1,8 @@
 // Replacement for the program's native audio engine wrapper (MusicStudio.Interop): start-up and
-// shutdown calls and the features the engine offers. The engine needs no set-up, so they succeed.
+// shutdown calls, the crash log and the features the engine offers. The engine needs no set-up,
+// so they succeed.
 using System;
+using System.IO;
 using System.Windows;
 using LangID2.Interop;
 
@@ -55,8 +57,16 @@ namespace MusicStudio.Interop
             return 0;
         }
 
+        /// <summary>
+        /// Appends the time, the application name, the extra text and the exception to logFile when
+        /// the process ends on an unhandled exception.
+        /// </summary>
         public static void InitCrashhandler(string logFile, string appName, string extra)
         {
+            AppDomain.CurrentDomain.UnhandledException += delegate(object sender, UnhandledExceptionEventArgs e)
+            {
+                File.AppendAllText(logFile, DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff") + " " + appName + " crashed. " + extra + Environment.NewLine + e.ExceptionObject + Environment.NewLine);
+            };
         }
 
         public static void Init_GUI(string app, string productNo, string version, bool preRelease, string registryKey, string langId)

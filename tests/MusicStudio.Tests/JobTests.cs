@@ -9,6 +9,7 @@ using MusicStudio.Classes.Projects;
 using MusicStudio.Classes.Worker;
 using MusicStudio.Codecs;
 using Xunit;
+using Range = MusicStudio.Classes.Editor.Range;
 
 namespace MusicStudio.Tests
 {
@@ -65,6 +66,22 @@ namespace MusicStudio.Tests
             string output = Path.Combine(m_folder, (video2Music ? "video" : "edit") + ".wav");
             Assert.Equal(new[] { Utils.PeruUriFromString(output).ToString() }, worker.DoneFiles);
             Assert.Equal(3.5, TestAudio.Duration(output), 1);
+        }
+
+        [Fact]
+        public void VolumeChangeInsideAFadeIsApplied()
+        {
+            TrackEditorManager manager = Load(3, 2);
+            Track track = manager.GetRow(0)[0];
+            manager.FadeSelection(track, new Range { From = 0, To = 2 }, 1, 0);
+            manager.FadeSelection(track, new Range { From = 1, To = 2 }, 0.5, 0.5);
+            EditTracksProject project = new EditTracksProject { Filename = "edit", Codec = new WAVCodec(), TrackXml = TrackXmlWriter.createXmlFromTrackManager(manager) };
+            project.SetSelectedFolder(m_folder + Path.DirectorySeparatorChar);
+            ((WorkerBase)project.CreateWorker()).Execute();
+
+            // At 1.0 s the fade is at half and the volume change halves that again.
+            double ratio = TestAudio.Peaks(Path.Combine(m_folder, "edit.wav"))[10] / TestAudio.Peaks(Path.Combine(m_folder, "source.wav"))[10];
+            Assert.InRange(ratio, 0.2, 0.26);
         }
 
         [Fact]

@@ -1,5 +1,6 @@
-// Shared helpers of the program tests: tiny WAV files and reading a rendered file's length.
+// Shared helpers of the program tests: tiny WAV files and reading a rendered file's length and levels.
 using System;
+using System.Collections.Generic;
 using System.IO;
 using MusicStudio.Classes;
 using MusicStudio.Interop.Classes;
@@ -21,6 +22,21 @@ namespace MusicStudio.Tests
                 for (int i = 0; i < frames * 2; i++) w.Write((short)(Math.Sin(i * 0.03) * 8000));
             }
             return path;
+        }
+
+        /// <summary>The first channel's peak in each tenth of a second the engine decodes from a file.</summary>
+        public static List<float> Peaks(string path)
+        {
+            List<float> peaks = new List<float>();
+            using (AudioSource source = new AudioSource(Utils.PeruUriFromString(path), 44100, 2, 2, true))
+            {
+                source.FetchStreamSamples(delegate(AudioSource s, double progress, float[] samples)
+                {
+                    for (int i = 0; i < samples.Length; i += 2) peaks.Add(samples[i]);
+                    return true;
+                }, 0.1);
+            }
+            return peaks;
         }
 
         /// <summary>The length in seconds the engine decodes from a file.</summary>

@@ -160,11 +160,41 @@ namespace MusicStudio.Interop.Classes
         }
 
         /// <summary>
-        /// Every field can be held by the types TagLib writes (WAV gets an ID3v2 chunk).
+        /// True when one of the tag types TagLib keeps for the file's format can hold the field
+        /// (WAV: ID3v2, RIFF INFO, MovieID and DivX; MP3: ID3v1 and ID3v2; FLAC: Xiph and its picture
+        /// blocks; Ogg: Xiph).
         /// </summary>
         public bool canHave(Caps caps)
         {
-            return AreSupported(uri);
+            if (!AreSupported(uri))
+            {
+                return false;
+            }
+            TagTypes holders = TagTypes.Id3v2 | TagTypes.Xiph | TagTypes.Ape | TagTypes.Apple | TagTypes.Asf | TagTypes.Matroska;
+            switch (caps)
+            {
+                case Caps.Title:
+                case Caps.Artist:
+                    holders |= TagTypes.Id3v1 | TagTypes.RiffInfo | TagTypes.MovieId | TagTypes.DivX;
+                    break;
+                case Caps.TrackNo:
+                case Caps.Genre:
+                    holders |= TagTypes.Id3v1 | TagTypes.RiffInfo | TagTypes.MovieId;
+                    break;
+                case Caps.Year:
+                    holders |= TagTypes.Id3v1 | TagTypes.RiffInfo | TagTypes.DivX;
+                    break;
+                case Caps.Album:
+                    holders |= TagTypes.Id3v1 | TagTypes.RiffInfo;
+                    break;
+                case Caps.AlbumArtist:
+                    holders |= TagTypes.RiffInfo;
+                    break;
+                case Caps.CoverArt:
+                    holders |= TagTypes.FlacMetadata;
+                    break;
+            }
+            return (Tags.TagTypes & holders) != TagTypes.None;
         }
         #endregion
 

@@ -1,5 +1,6 @@
 // Replacement for the audio engine's sample pipeline: decoding through the FFmpeg codecs of the
-// SoundFlow.Codecs.FFMpeg package, channel and sample-rate conversion, and the live capture clock.
+// SoundFlow.Codecs.FFMpeg package (its decoders keep the file's rate and channels), channel and
+// band-limited sample-rate conversion, and the live capture clock.
 using System;
 using System.IO;
 using System.Threading;
@@ -96,13 +97,17 @@ namespace MusicStudio.Interop.Classes
 
     /// <summary>
     /// Converts another stream to a channel count (duplicating or averaging channels) and a rate
-    /// (linear interpolation).
+    /// (windowed-sinc interpolation low-passed at 94 % of the lower rate's Nyquist frequency, so
+    /// lowering the rate folds no higher tones back into the band).
     /// </summary>
     internal class ConvertStream : SampleStream
     {
         #region Members
+        private const int Resolution = 512;
         private readonly SampleStream m_inner;
         private readonly double m_step;
+        private readonly int m_half;
+        private readonly float[] m_kernel;
         private float[] m_raw = new float[0];
         private float[] m_in = new float[0];
         private int m_inFrames;
@@ -116,6 +121,21 @@ namespace MusicStudio.Interop.Classes
             Rate = rate;
             Channels = channels;
             m_step = (double)inner.Rate / rate;
+            if (m_step != 1)
+            {
+                // Blackman-windowed sinc over 24 zero crossings each side, tabulated in steps of
+                // 1/Resolution input frame.
+                double cutoff = 0.94 * Math.Min(1.0, 1.0 / m_step);
+                m_half = (int)Math.Ceiling(24 / cutoff);
+                m_kernel = new float[m_half * Resolution + 2];
+                for (int j = 1; j < m_kernel.Length; j++)
+                {
+                    double x = (double)j / Resolution;
+                    double window = x >= m_half ? 0 : 0.42 + 0.5 * Math.Cos(Math.PI * x / m_half) + 0.08 * Math.Cos(2 * Math.PI * x / m_half);
+                    m_kernel[j] = (float)(Math.Sin(Math.PI * cutoff * x) / (Math.PI * x) * window);
+                }
+                m_kernel[0] = (float)cutoff;
+            }
         }
 
         /// <summary>
@@ -133,20 +153,34 @@ namespace MusicStudio.Interop.Classes
             while (n < frames)
             {
                 int i = (int)m_pos;
-                if (i + 1 >= m_inFrames && !m_eof)
+                if (i + m_half >= m_inFrames && !m_eof)
                 {
-                    Fill(i);
+                    Fill(i - m_half);
                     continue;
                 }
                 if (i >= m_inFrames)
                 {
                     break;
                 }
-                int j = i + 1 < m_inFrames ? i + 1 : i;
-                float frac = (float)(m_pos - i);
                 for (int c = 0; c < ch; c++)
                 {
-                    buf[n * ch + c] = m_in[i * ch + c] * (1 - frac) + m_in[j * ch + c] * frac;
+                    buf[n * ch + c] = m_kernel == null ? m_in[i * ch + c] : 0;
+                }
+                if (m_kernel != null)
+                {
+                    // Frame k lies m_pos - k frames before the position (k <= i) or k - m_pos after it.
+                    double frac = (m_pos - i) * Resolution;
+                    int b = (int)frac;
+                    float e = (float)(frac - b);
+                    for (int k = Math.Max(0, i - m_half + 1); k <= i + m_half && k < m_inFrames; k++)
+                    {
+                        int t = k <= i ? (i - k) * Resolution + b : (k - i) * Resolution - b - 1;
+                        float w = m_kernel[t] + (m_kernel[t + 1] - m_kernel[t]) * (k <= i ? e : 1 - e);
+                        for (int c = 0; c < ch; c++)
+                        {
+                            buf[n * ch + c] += m_in[k * ch + c] * w;
+                        }
+                    }
                 }
                 n++;
                 m_pos += m_step;
@@ -161,7 +195,7 @@ namespace MusicStudio.Interop.Classes
         {
             int ch = Channels;
             int inCh = m_inner.Channels;
-            keep = Math.Min(keep, m_inFrames);
+            keep = Math.Max(0, Math.Min(keep, m_inFrames));
             int left = m_inFrames - keep;
             const int block = 4096;
             if (m_raw.Length < block * inCh)

@@ -152,18 +152,20 @@ namespace MusicStudio.Interop.Classes
         }
 
         /// <summary>
-        /// Volume factor at a source time: the first fade covering it decides (linear ramp), else 1.
+        /// Volume factor at a source time: the product of the fades covering it (each a linear
+        /// ramp from its start up to its end, so a fade cut in two applies once), 1 where none does.
         /// </summary>
         private static double Gain(Clip clip, double sourceTime)
         {
+            double gain = 1.0;
             foreach (double[] fade in clip.Fades)
             {
-                if (fade[0] <= sourceTime && sourceTime <= fade[0] + fade[1])
+                if (fade[0] <= sourceTime && sourceTime < fade[0] + fade[1])
                 {
-                    return fade[1] > 0 ? fade[2] + (sourceTime - fade[0]) / fade[1] * (fade[3] - fade[2]) : fade[2];
+                    gain *= fade[2] + (sourceTime - fade[0]) / fade[1] * (fade[3] - fade[2]);
                 }
             }
-            return 1.0;
+            return gain;
         }
 
         private void Skip(SampleStream stream, long frames)
