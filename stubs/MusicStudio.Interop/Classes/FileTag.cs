@@ -166,7 +166,7 @@ namespace MusicStudio.Interop.Classes
         /// <summary>
         /// True when one of the tag types TagLib keeps for the file's format can hold the field
         /// (WAV: ID3v2, RIFF INFO, MovieID and DivX; MP3: ID3v1 and ID3v2; FLAC: Xiph and its picture
-        /// blocks; Ogg: Xiph).
+        /// blocks; Ogg: Xiph). A file of a supported type whose tags cannot be read answers true.
         /// </summary>
         public bool canHave(Caps caps)
         {
@@ -198,7 +198,16 @@ namespace MusicStudio.Interop.Classes
                     holders |= TagTypes.FlacMetadata;
                     break;
             }
-            return (Tags.TagTypes & holders) != TagTypes.None;
+            TagTypes types;
+            try
+            {
+                types = Tags.TagTypes;
+            }
+            catch (FileTagException)
+            {
+                return true;
+            }
+            return (types & holders) != TagTypes.None;
         }
         #endregion
 
