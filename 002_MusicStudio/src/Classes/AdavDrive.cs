@@ -702,7 +702,7 @@ namespace MusicStudio.Classes
 				return;
 			}
 
-			ReloadWorkerResult result = e.Result as ReloadWorkerResult;
+			ReloadWorkerResult result = e.Error == null ? e.Result as ReloadWorkerResult : null;
 			UpdateControls(result);
 			this.IsLoading = false;
 		}
@@ -711,6 +711,7 @@ namespace MusicStudio.Classes
 		{
 			ReloadWorkerParameter workerParams = e.Argument as ReloadWorkerParameter;
 			e.Result = null;
+			try {
 			if (workerParams != null && workerParams.Drive != null) {
 				Adav2.Interop.Drive workingDrive = workerParams.Drive;
 				ReloadWorkerResult newDriveData = new ReloadWorkerResult(workingDrive.Path);
@@ -756,9 +757,11 @@ namespace MusicStudio.Classes
 					log.Warning("AdavDrive.worker_DoWork: workerParams.Drive = null");
 				}
 			}
+			} finally {
 			// DisposeInstance polls this field to learn that the background read has finished.
 			// Clearing it is the last step of DoWork, after all drive access.
 			reloadWorker = null;
+			}
 		}
 		#endregion
 
