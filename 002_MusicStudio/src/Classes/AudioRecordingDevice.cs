@@ -336,7 +336,7 @@ namespace MusicStudio.Classes
                 // The probe runs only once and its result is cached. Setting 0 first means a
                 // re-entrant read during the probe reports false and does not start a second
                 // probe.
-                if (m_nCanRecord < 0)
+                if (m_nCanRecord < 0 && m_recordingThread == null)
                 {
                     m_nCanRecord = 0;
                     m_bIsCanRecordTest = true;
@@ -361,6 +361,19 @@ namespace MusicStudio.Classes
         #region Start / Stop Recording
         public void StartTestRecordingAsync(RecordingErrorHandler errorCallback)
         {
+            if (m_recordingThread != null)
+            {
+                log.Warning("AudioRecordingDevice: Recording already running, test not started");
+                LastRecordingErrorType = "Start.Recording";
+
+                string sBusyMessage = Lang._("MusicStudio.AudioRecordingDevice.Error.InternalError.Text", "An error occurred while recording from device '%DEVICENAME%'. Please try another device or API type. If this happens again, ask the user support for further assistance.");
+                LastLocalizedRecordingErrorMessage = sBusyMessage.Replace("%DEVICENAME%", Name);
+
+                if (errorCallback != null)
+                    errorCallback(this, LastRecordingErrorType, LastLocalizedRecordingErrorMessage);
+                return;
+            }
+
             var oProject = AppInfo.GetProjectAs<RecordProject>();
 
             if ((oProject != null) && (oProject.Codec != null))
