@@ -66,7 +66,7 @@ namespace MusicStudio.Classes
 
                 // Drives is read before the change notifications are raised. The list comes from
                 // the project chosen just above, so it is null only when neither project is set.
-                foreach (var drive in Drives)
+                foreach (var drive in Drives ?? new ObservableCollection<AdavDrive>())
                 {
                     // Each drive then reports its speeds for reading or for writing, depending on
                     // the mode.
