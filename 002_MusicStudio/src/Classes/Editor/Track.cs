@@ -242,9 +242,9 @@ namespace MusicStudio.Classes.Editor
                         log.Warning("could not split track modifier (modifier timestamp: " + splitTimestamp + " / track split time: " + fAtTimeStamp + " ): " + modifier.ToString());
                     }
                     // After CutAt the original modifier keeps its left half. A null right half is
-                    // still added to the right track.
+                    // not added to the right track.
                     TrackModifier.Add(modifier);
-                    rightTrack.TrackModifier.Add(rightMod);
+                    if (rightMod != null) rightTrack.TrackModifier.Add(rightMod);
                 }
             }
             return rightTrack;
