@@ -86,6 +86,28 @@ namespace MusicStudio.Classes.Editor
                             }
                             track.TrackModifier.Add(modifierFade);
                         }
+
+                        // => Equalizer
+                        XmlElement xmlModifierEqualizer = getElementByTagName(xmlModifier, "TrackModifierEqualizer");
+                        if (xmlModifierEqualizer != null)
+                        {
+                            TrackModifierEqualizer modifierEqualizer = new TrackModifierEqualizer();
+                            modifierEqualizer.Timestamp = getDoubleValue(xmlModifier, "Timestamp", 0d);
+                            modifierEqualizer.Duration = getDoubleValue(xmlModifier, "Duration", 0d);
+
+                            double[] fDBValues = new double[10];
+                            XmlElement xmlEqualizerValues = getElementByTagName(xmlModifier, "Values");
+                            if (xmlEqualizerValues != null)
+                            {
+                                foreach (XmlElement xmlEqualizerValue in xmlModifier.GetElementsByTagName("Value"))
+                                {
+                                    int nIndex = getIntAttribute(xmlEqualizerValue, "Index", 0);
+                                    fDBValues[nIndex] = getDoubleValue(xmlEqualizerValue.InnerText, 0d);
+                                }
+                            }
+                            modifierEqualizer.DBValues = fDBValues;
+                            track.TrackModifier.Add(modifierEqualizer);
+                        }
                     }
                 }
                 trackList.Add(track);
