@@ -77,9 +77,9 @@ namespace MusicStudio.Classes
             {
                 List<string> aUserGenres = new List<string>(aGenres.Except(FileTag.GenreList));
 
-                // An empty user list returns before writing, so the file is left as it was: the
-                // last user genre cannot be removed from disk this way.
-                if (aUserGenres == null || aUserGenres.Count < 1) return;
+                // An empty user list is still written, so the file is cleared when the last
+                // user genre has been removed.
+                if (aUserGenres == null) return;
 
                 string sPath = AppInfo.GetCurrentLocalAppDataPath();
                 if (sPath == null) return;
