@@ -96,8 +96,8 @@ namespace MusicStudio.Classes
             try
             {
                 // Example: width 100 at 32 bpp gives a stride of 400 bytes. With formats below 8
-                // bpp, the integer division gives 0.
-                int stride = source.PixelWidth * (source.Format.BitsPerPixel / 8);
+                // bpp, each row is rounded up to whole bytes.
+                int stride = (source.PixelWidth * source.Format.BitsPerPixel + 7) / 8;
                 byte[] bits = new byte[stride * source.PixelHeight];
                 source.CopyPixels(bits, stride, 0);
 
