@@ -41,11 +41,19 @@ namespace MusicStudio.Classes
 		}
 
 		/// <summary>
-		/// The same substring rule applies to file extensions, so registration order decides which
-		/// format a short extension resolves to.
+		/// A file extension that ends with the given one is preferred; otherwise the same substring
+		/// rule applies, so registration order decides which format a short extension resolves to.
 		/// </summary>
 		public static IExtension FindPlaylistExtensionByExtension(String ext)
 		{
+			foreach (IExtension extension in extensions)
+			{
+				if (extension.FileExtension.ToLower().EndsWith(ext.ToLower()))
+				{
+					return extension;
+				}
+			}
+
 			foreach (IExtension extension in extensions)
 			{
 				if (extension.FileExtension.ToLower().Contains(ext.ToLower()))
