@@ -312,7 +312,7 @@ namespace MusicStudio.Classes.Projects
         }
 
         /// <summary>
-        /// Rips are always written as 48000 Hz, 2-channel, 2-byte WAV. Each get calls the factory
+        /// Rips are always written as 44100 Hz, 2-channel, 2-byte WAV. Each get calls the factory
         /// again, and the setter ignores the value.
         /// </summary>
         public ICodec Codec
@@ -320,7 +320,7 @@ namespace MusicStudio.Classes.Projects
             get
             {
                 ICodec extra = CodecFactory.FindCodecByName("WAV");
-                extra.SampleRate = 48000;
+                extra.SampleRate = 44100;
                 extra.Channels = 2;
                 extra.BytesPerSample = 2;
                 return extra;
