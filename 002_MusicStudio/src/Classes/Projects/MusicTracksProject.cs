@@ -80,17 +80,18 @@ namespace MusicStudio.Classes.Projects
         }
 
 		/// <summary>
-		/// Blocks closing while files are being added. shutDown is set in either case, so a worker
-		/// that finishes later raises no finished event.
+		/// Blocks closing while files are being added. shutDown is set only when the close goes
+		/// ahead, so a worker that finishes later raises no finished event.
 		/// </summary>
 		private void MainWindow_MainWindowClosing(object sender, System.ComponentModel.CancelEventArgs e) 
         {
 			if(IsAddingFiles)
 				e.Cancel = true;
 			else
+			{
 				e.Cancel = false;
-
-            shutDown = true;
+				shutDown = true;
+			}
 		}
 
         /// <summary>
@@ -125,14 +126,15 @@ namespace MusicStudio.Classes.Projects
         {
             long est = 0;
 
-            // Uses the codec's first extension; a codec with no extensions throws here and falls
-            // into the catch.
-            String exten = codec.FileExtension[0];
+            String exten = null;
 
             Uri tmpURI = null;
             AudioFormat sdaudioformat = null;
             try
             {
+                // Uses the codec's first extension; a codec with no extensions throws here and falls
+                // into the catch.
+                exten = codec.FileExtension[0];
                 tmpURI = PeruSystem.CreateTempFile("ms", exten);
                 // The codec gives bit rates in kbit/s and the format takes bit/s, so 128 becomes
                 // 128000.
