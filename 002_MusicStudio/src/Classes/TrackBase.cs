@@ -64,6 +64,7 @@ namespace MusicStudio.Classes
 
             this.Title        = baseTrack.Title;
             this.Artist       = baseTrack.Artist;
+            this.Album        = baseTrack.Album;
             this.Length       = baseTrack.Length;
             this.SourceURI    = baseTrack.SourceURI;
             // The formatted string is copied directly, so the zero padding is kept exactly as it
