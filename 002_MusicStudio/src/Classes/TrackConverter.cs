@@ -178,7 +178,7 @@ namespace MusicStudio.Classes
                 if (bSourceCreated && source != null) source.Dispose();
                 source = null;
 
-                Peru.System.MoveFile(tempPath, targetURI, true);
+                if (!Aborted) Peru.System.MoveFile(tempPath, targetURI, true);
             }
             finally
             {
