@@ -260,9 +260,6 @@ namespace MusicStudio.Classes.Worker
                     trackConverter_Progress(Types.ProgressType.BUFFERING, progressText, 1.0);
                 }
 
-                // A track counts as done when it is added, whatever AddFileFromAudioSource
-                // returns.
-                DoneFiles.Add(track.SourceURI.ToString());
                 Uri sourceFile = track.SourceURI;
                 // A converted temp file is burned in place of the original source when the track
                 // has one.
@@ -272,6 +269,16 @@ namespace MusicStudio.Classes.Worker
                 }
                 // add the ripped file to the project
                 bool wasAdded = dataProject.AddFileFromAudioSource(sourceFile, track.FullTargetFilename);
+                // A track counts as done only when AddFileFromAudioSource reports it as added.
+                if (wasAdded)
+                {
+                    DoneFiles.Add(track.SourceURI.ToString());
+                }
+                else
+                {
+                    log.Info("BurnFormatWorker - Could not add file to data project");
+                    FailedFiles.Add(track.SourceURI.ToString());
+                }
             }
 
             // we don't need it any longer
