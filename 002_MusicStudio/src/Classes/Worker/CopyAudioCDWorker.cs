@@ -220,6 +220,8 @@ namespace MusicStudio.Classes.Worker
                     track.SourceURI = Utils.makeTrackURI(driveURI, trackNumber);
                 }
             }
+
+            project.AreTracksBuffered = false;
         }
 
         /// <summary>
