@@ -100,8 +100,8 @@ namespace MusicStudio.Tests
             worker.Execute();
 
             Assert.Empty(worker.FailedFiles);
-            Assert.Equal(new[] { Utils.PeruUriFromString(Path.Combine(m_folder, "part(2).wav")).ToString() }, worker.DoneFiles);
             string[] parts = { "part.wav", "part(1).wav", "part(2).wav", "source.wav" };
+            Assert.Equal(parts.Take(3).Select(f => Utils.PeruUriFromString(Path.Combine(m_folder, f)).ToString()), worker.DoneFiles);
             Assert.Equal(parts.OrderBy(f => f), Directory.GetFiles(m_folder).Select(Path.GetFileName).OrderBy(f => f));
             for (int i = 0; i < 3; i++)
             {

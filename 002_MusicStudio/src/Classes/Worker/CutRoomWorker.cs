@@ -132,6 +132,10 @@ namespace MusicStudio.Classes.Worker
                         foreach (string trackXmlSource in m_project.TrackXmlList)
                         {
                             trackIndex++;
+                            if (audioSource != null)
+                            {
+                                audioSource.Dispose();
+                            }
 
                             // create audio source from track xml
                             audioSource = new AudioSource(trackXmlSource, codec.SampleRate, codec.Channels, codec.BytesPerSample);
@@ -149,6 +153,7 @@ namespace MusicStudio.Classes.Worker
 
                             // convert the final file 
                             converter.Execute();
+                            DoneFiles.Add(targetURI.ToString());
 
                             try
                             {
@@ -176,24 +181,22 @@ namespace MusicStudio.Classes.Worker
                         GC.WaitForPendingFinalizers();
                     }
 
-                    // Only the last target URI is added, because targetURI is overwritten for each
-                    // track entry.
-                    DoneFiles.Add(targetURI.ToString());
                 }
                 catch (Exception ex)
                 {
                     // targetURI is still null when the failure happens before the first target is
-                    // generated, and these lines then throw NullReferenceException.
-                    log.Info("EditTracksWorker - Error while writing file: " + targetURI.ToString());
+                    // generated; the source is recorded then.
+                    string failedFile = targetURI != null ? targetURI.ToString() : Convert.ToString(m_project.SourceUri);
+                    log.Info("EditTracksWorker - Error while writing file: " + failedFile);
                     log.Exception(ex);
 
-                    FailedFiles.Add(targetURI.ToString());
+                    FailedFiles.Add(failedFile);
 
                     if (ex is UnauthorizedAccessException)
                     {
                         // The target filename inside the exception message tells whether access
                         // was denied at the destination or at a source.
-                        if (ex.Message.Contains(targetURI.Filename))
+                        if (targetURI != null && ex.Message.Contains(targetURI.Filename))
                         {
                             LastErrorUserMessage = Lang._("MusicStudio.Error.EditTracksWorker.UnauthorizedAccessException.Destination", "Could not create the new file, because the access to the target location was denied.");
                         }
@@ -221,6 +224,7 @@ namespace MusicStudio.Classes.Worker
             catch (Exception ex)
             {
                 log.Exception(ex);
+                this.LastError = ex;
             }
         }
 
