@@ -63,13 +63,16 @@ namespace MusicStudio.Classes.Worker
             }
             catch (System.UnauthorizedAccessException e)
             {
-                // targetFile is still null if the name generation threw, so these log lines then
-                // fail with a NullReferenceException.
-                log.Info("EditTracksWorker - Error while writing file: " + targetFile.ToString());
+                // targetFile is still null if the name generation threw; the access to the target
+                // location was then denied.
+                log.Info("EditTracksWorker - Error while writing file: " + Convert.ToString(targetFile));
                 log.Exception(e);
 
-                this.FailedFiles.Add(targetFile.ToString());
-                if (e.Message.Contains(targetFile.Filename))
+                if (targetFile != null)
+                {
+                    this.FailedFiles.Add(targetFile.ToString());
+                }
+                if (targetFile == null || e.Message.Contains(targetFile.Filename))
                 {
                     this.LastErrorUserMessage = Lang.@_("MusicStudio.Error.EditTracksWorker.UnauthorizedAccessException.Destination", "Could not create the new file, because the access to the target location was denied.");
                 }
@@ -92,10 +95,13 @@ namespace MusicStudio.Classes.Worker
             }
             catch (Exception e)
             {
-                log.Info("EditTracksWorker - Error while writing file: " + targetFile.ToString());
+                log.Info("EditTracksWorker - Error while writing file: " + Convert.ToString(targetFile));
                 log.Exception(e);
 
-                this.FailedFiles.Add(targetFile.ToString());
+                if (targetFile != null)
+                {
+                    this.FailedFiles.Add(targetFile.ToString());
+                }
                 throw;
             }
             finally
