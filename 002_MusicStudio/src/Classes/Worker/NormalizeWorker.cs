@@ -352,6 +352,7 @@ namespace MusicStudio.Classes.Worker
                             Peru.System.DeleteFileToRecycleBin(musicTrack.SourceURI);
                         }
                         musicTrack.SourceURI = targetFile;
+                        targetFile = null;
                     }
 
                     if (targetFile != null)
