@@ -208,7 +208,8 @@ namespace MusicStudio.Classes.Worker
 
                             // The source is removed explicitly in case the move left a copy
                             // behind.
-                            if (Peru.System.FileExists(sourceURI))
+                            if (Peru.System.FileExists(sourceURI)
+                                && !String.Equals(sourceURI.ToString(), targetFile.ToString(), StringComparison.OrdinalIgnoreCase))
                             {
                                 Peru.System.DeleteFile(sourceURI);
                             }
