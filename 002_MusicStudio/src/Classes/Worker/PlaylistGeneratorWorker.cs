@@ -47,7 +47,8 @@ namespace MusicStudio.Classes.Worker
                         Peru.Uri Fileuri = musicTrack.SourceURI;
                         if (this.project.PlaylistExtension.IsRelativePath == true)
                         {
-                            // MakeRelative changes the track's own SourceURI object, not a copy.
+                            // MakeRelative changes the object it is called on, so work on a copy.
+                            Fileuri = new Peru.Uri(musicTrack.SourceURI.ToString());
                             Fileuri.MakeRelative(playlistUri.ParentFolderURI);
                         }
                         playlist.AddItem(Fileuri, musicTrack.Filename);
