@@ -114,7 +114,15 @@ namespace MusicStudio.Controls
 		public static readonly DependencyProperty CoverSearchDataProviderProperty = System.Windows.DependencyProperty.Register("CoverSearchDataProvider",
 																												 typeof(ICoverSearchDataProvider),
 																												 typeof(CoverImageControl),
-																												 new System.Windows.FrameworkPropertyMetadata((System.Windows.PropertyChangedCallback)null));
+																												 new System.Windows.FrameworkPropertyMetadata(new System.Windows.PropertyChangedCallback(OnCoverSearchDataProviderChanged)));
+
+		private static void OnCoverSearchDataProviderChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+		{
+			CoverImageControl coverImageControl = (CoverImageControl)d;
+
+			coverImageControl.InternetSearchMenuItem.Visibility = (e.NewValue == null) ? System.Windows.Visibility.Collapsed : System.Windows.Visibility.Visible;
+		}
+
 		/// <summary>
 		/// Provides the artist and album name used for the cover search.
 		/// </summary>
@@ -125,7 +133,7 @@ namespace MusicStudio.Controls
 			get { return (ICoverSearchDataProvider)GetValue(CoverSearchDataProviderProperty); }
 
 			// The CLR setter shows or hides the menu item. A value set by binding or SetValue goes
-			// straight to the property and bypasses this, leaving the visibility unchanged.
+			// straight to the property; the change callback then updates the visibility.
 			set
 			{
 				SetValue(CoverSearchDataProviderProperty, value);
@@ -342,8 +350,7 @@ namespace MusicStudio.Controls
 				this.CoverArt = cov;
 				this.CoverImage.Source = imageData.byteArrayToBitmap(this.MaxThumbnailWidth);
 
-				// If an exception is thrown before this line, the flag stays false. Later CoverArt
-				// changes then stop refreshing the image.
+				// If an exception is thrown before this line, the finally block restores the flag.
 				this.m_bDoUpdateImageSourceOnNewCoverArt = true;
 
 				imageData = null;
@@ -354,6 +361,8 @@ namespace MusicStudio.Controls
 			}
 			finally
 			{
+				this.m_bDoUpdateImageSourceOnNewCoverArt = true;
+
 				if (coverUri != null)
 				{
 					coverUri.Dispose();
