@@ -238,13 +238,15 @@ namespace MusicStudio.Controls
         /// </summary>
         private void UpdateTickLabels()
         {
-            if (this.Speeds == null || this.Speeds.Count < 1)
+            IEnumerable<MusicStudio.Classes.DriveSpeed> speedsValue = this.GetValue(SpeedsProperty) as IEnumerable<MusicStudio.Classes.DriveSpeed>;
+            List<MusicStudio.Classes.DriveSpeed> speeds = speedsValue == null ? null : new List<MusicStudio.Classes.DriveSpeed>(speedsValue);
+            if (speeds == null || speeds.Count < 1)
             {
                 this.slider.Maximum = 0;
             }
             else
             {
-                this.slider.Maximum = this.Speeds.Count - 1;
+                this.slider.Maximum = speeds.Count - 1;
             }
 
             this.bottomTicksCanvas.Children.Clear();
@@ -259,7 +261,7 @@ namespace MusicStudio.Controls
                 double medStep = (double)(max / 2);
                 for (int i = 0; i <= max; i++)
                 {
-                    MusicStudio.Classes.DriveSpeed speed = this.Speeds[i];
+                    MusicStudio.Classes.DriveSpeed speed = speeds[i];
                     if (speed == null)
                     {
                         // A null speed adds no child, so later labels shift down one slot in the
