@@ -193,8 +193,8 @@ namespace MusicStudio.Controls
         protected override void OnValueChanged(double oldValue, double newValue)
         {
             base.OnValueChanged(oldValue, newValue);
-            // A value change with the left button down inside the bounds is taken as the start of
-            // a drag and is not reported. The check is strict at zero, so a press on the left or
+            // A user value change with the left button down inside the bounds is taken as the start
+            // of a drag and is not reported. The check is strict at zero, so a press on the left or
             // top edge counts as outside.
             if (!m_bIsDragging)
             {
@@ -206,7 +206,7 @@ namespace MusicStudio.Controls
                     isDragStarted = absMousePos.X > 0 && absMousePos.Y > 0 && absMousePos.X <= ActualWidth && absMousePos.Y <= ActualHeight;
                 }
 
-                if (isLeftMouseButtonDown && isDragStarted)
+                if (isLeftMouseButtonDown && isDragStarted && !m_bSeekerPositionIsChanging)
                 {
                     m_bIsDragging = true;
                     m_fDragStartedValue = oldValue;
