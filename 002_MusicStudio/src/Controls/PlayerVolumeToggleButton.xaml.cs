@@ -254,7 +254,7 @@ namespace MusicStudio.Controls
 
         private void MuteToggleButton_MouseLeave(object sender, System.Windows.Input.MouseEventArgs e)
         {
-            if (!isMouseOverMuteButtonOrVolumePopup(e.GetPosition(null)))
+            if (!isMouseOverMuteButtonOrVolumePopup(this.PointToScreen(e.GetPosition(this))))
             {
                 triggerTimerToHideVolumePopup();
             }
@@ -267,7 +267,7 @@ namespace MusicStudio.Controls
 
         private void VolumePopup_MouseLeave(object sender, System.Windows.Input.MouseEventArgs e)
         {
-            if (!isMouseOverMuteButtonOrVolumePopup(e.GetPosition(null)))
+            if (!isMouseOverMuteButtonOrVolumePopup(this.PointToScreen(e.GetPosition(this))))
             {
                 triggerTimerToHideVolumePopup();
             }
