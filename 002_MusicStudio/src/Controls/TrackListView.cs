@@ -162,12 +162,14 @@ namespace MusicStudio.Controls
         protected override void OnSelectionChanged(SelectionChangedEventArgs e)
         {
             // Tracks leaving the selection have their flags cleared before base.OnSelectionChanged
-            // runs. Added items get only IsSingleSelectedItem set here, not IsSelected.
+            // runs. Added items get IsSelected set here as well.
             foreach (MusicTrack track in e.RemovedItems)
             {
                 track.IsSelected = false;
                 track.IsSingleSelectedItem = false;
             }
+            foreach (MusicTrack track in e.AddedItems)
+                track.IsSelected = true;
 
             base.OnSelectionChanged(e);
             // IsSingleSelectedItem is true only when exactly one track is selected. It is written
