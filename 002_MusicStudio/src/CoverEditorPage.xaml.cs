@@ -213,7 +213,7 @@ namespace MusicStudio
                 try
                 {
                     Point p = ControlHostElement.TranslatePoint(new Point(0, 0), this);
-                    Point position = ControlHostElement.PointToScreen(p);
+                    Point position = PointToScreen(p);
 
                     // Screen pixels are divided by the DPI factor to get window units, e.g. 300 px
                     // at 1.5 becomes 200.
