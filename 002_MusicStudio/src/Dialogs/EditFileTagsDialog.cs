@@ -72,7 +72,7 @@ namespace MusicStudio.Dialogs
                     // field not in editableValues; this call can only make fields visible again.
                     d.SetCustomValueVisibility(customVisibleValues);
             }
-            // Per-file tag capabilities replace the IsEnabled values set from editableValues, so a
+            // Per-file tag capabilities narrow the IsEnabled values set from editableValues, so a
             // field the format cannot hold stays disabled.
             d.SetTrackInfoToDlg(track);
             bool bResult = d.HandleShowModal();
@@ -130,7 +130,7 @@ namespace MusicStudio.Dialogs
         private bool m_bDoShowNextButton= false;
 
         /// <summary>
-        /// The getter reads the IsEnabled state of the fields, which SetTrackInfoToDlg overrides
+        /// The getter reads the IsEnabled state of the fields, which SetTrackInfoToDlg narrows
         /// from the file's tag capabilities, so it may differ from the value last assigned. The
         /// setter changes visibility too, but never hides the cover control.
         /// </summary>
@@ -272,18 +272,18 @@ namespace MusicStudio.Dialogs
         {
             if (track == null) return;
 
-            // Enabled state follows what the file's tag format can hold, which replaces whatever
+            // Enabled state is limited to what the file's tag format can hold, on top of whatever
             // EditableTags set earlier.
             using (TrackFileTag t = new TrackFileTag(track, track.SourceURI))
             {
-                TrackNumberBox.IsEnabled = t.canHave(FileTag.Caps.TrackNo);
-                TrackTitleBox.IsEnabled = t.canHave(FileTag.Caps.Title);
-                TrackAlbumBox.IsEnabled = t.canHave(FileTag.Caps.Album);
-                TrackArtistBox.IsEnabled = t.canHave(FileTag.Caps.Artist);
-                TrackAlbumArtistBox.IsEnabled = t.canHave(FileTag.Caps.AlbumArtist);
-                TrackGenreBox.IsEnabled = t.canHave(FileTag.Caps.Genre);
-                TrackYearBox.IsEnabled = t.canHave(FileTag.Caps.Year);
-                TrackCover.IsEnabled = t.canHave(FileTag.Caps.CoverArt);
+                TrackNumberBox.IsEnabled = TrackNumberBox.IsEnabled && t.canHave(FileTag.Caps.TrackNo);
+                TrackTitleBox.IsEnabled = TrackTitleBox.IsEnabled && t.canHave(FileTag.Caps.Title);
+                TrackAlbumBox.IsEnabled = TrackAlbumBox.IsEnabled && t.canHave(FileTag.Caps.Album);
+                TrackArtistBox.IsEnabled = TrackArtistBox.IsEnabled && t.canHave(FileTag.Caps.Artist);
+                TrackAlbumArtistBox.IsEnabled = TrackAlbumArtistBox.IsEnabled && t.canHave(FileTag.Caps.AlbumArtist);
+                TrackGenreBox.IsEnabled = TrackGenreBox.IsEnabled && t.canHave(FileTag.Caps.Genre);
+                TrackYearBox.IsEnabled = TrackYearBox.IsEnabled && t.canHave(FileTag.Caps.Year);
+                TrackCover.IsEnabled = TrackCover.IsEnabled && t.canHave(FileTag.Caps.CoverArt);
             }
 
             TrackNumber = track.TrackNumber;
@@ -377,10 +377,9 @@ namespace MusicStudio.Dialogs
 
         private void saveAndNextButton_Click(object sender, RoutedEventArgs e)
         {
-            // Goes through the base OK handler, which skips the year check in the override, so
-            // save-and-next can close with an invalid year.
-            base.m_okButton_MouseButtonUp(sender, e);
-            // DoOpenNext is set only when the base handler left Result true.
+            // Goes through the OK handler, including the year check in the override.
+            m_okButton_MouseButtonUp(sender, e);
+            // DoOpenNext is set only when the OK handler left Result true.
             if (this.Result) this.DoOpenNext = true;
         }
 
