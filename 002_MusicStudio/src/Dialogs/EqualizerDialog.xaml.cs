@@ -249,6 +249,7 @@ namespace MusicStudio.Dialogs
                     double sliderValue = Math.Round(currentControl.Value, 1);
                     
                     m_selectedEqualizer.DBValues[i] = sliderValue;
+                    m_aDBValues[i] = sliderValue;
 
                     using (SetEqualizerValueCommand command = new SetEqualizerValueCommand("", 0, i, sliderValue))
                     {
