@@ -514,16 +514,29 @@ namespace MusicStudio
                 return;
 
             _sender.Stop();
+            lock (m_backgroundUpdateLock)
+            {
+                // A callback already waiting will pick up the latest pending image.
+                if (m_bBackgroundUpdateWaiting)
+                    return;
+                m_bBackgroundUpdateWaiting = true;
+            }
             while (m_bBlockBackgroundUpdate)
             {
                 Thread.Sleep(10);
             }
-            m_bBlockBackgroundUpdate = true;
 
-            // Take the pending image and clear it, so a call arriving during the fade queues a
-            // fresh request.
-            var bgToShow = m_newFunctionBackground;
-            m_newFunctionBackground = null;
+            ImageSource bgToShow;
+            lock (m_backgroundUpdateLock)
+            {
+                m_bBlockBackgroundUpdate = true;
+                m_bBackgroundUpdateWaiting = false;
+
+                // Take the pending image and clear it, so a call arriving during the fade queues a
+                // fresh request.
+                bgToShow = m_newFunctionBackground;
+                m_newFunctionBackground = null;
+            }
 
             // Fallback order: the pending image, then the default, then the application's main
             // background resource.
@@ -734,6 +747,8 @@ namespace MusicStudio
         private ImageSource m_defaultFunctionBackground;
         private ImageSource m_newFunctionBackground;
         private bool m_bBlockBackgroundUpdate;
+        private readonly object m_backgroundUpdateLock = new object();
+        private bool m_bBackgroundUpdateWaiting;
         #endregion
 
         private void MainWindowTitleBar_MouseEnter(object sender, MouseEventArgs e)
