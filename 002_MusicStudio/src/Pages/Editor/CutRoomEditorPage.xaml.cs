@@ -839,7 +839,7 @@ namespace MusicStudio.Pages.Editor
                     this.TracksEditor.TrackManager.ClearRows();
                     foreach (MusicStudio.Classes.Editor.Track track in this.m_SourceTrackList)
                     {
-                        this.TracksEditor.TrackManager.AddTrack(track);
+                        this.TracksEditor.TrackManager.AddTrack((MusicStudio.Classes.Editor.Track)track.Clone());
                     }
                     if (this.m_CutMarkerList.Count > 0)
                     {
