@@ -56,16 +56,6 @@ namespace MusicStudio.Pages.Editor
             EditorControl.PropertyChanged += new PropertyChangedEventHandler(EditorControl_PropertyChanged);
         }
 
-        /// <summary>
-        /// Clearing the buffer here writes through to the TrackManager, so finalizing this control
-        /// also empties the shared copy buffer.
-        /// </summary>
-        ~EditTracksEditor()
-        {
-            CopyPasteBuffer = null;
-            EditorControl = null;
-        }
-
         public bool OnlySingleRow { get { return EditorControl.OnlySingleRow; } set { EditorControl.OnlySingleRow = value; } }
         public bool CanDoRedo { get { return EditorControl.TrackManager.CanDoRedo; } }
         public bool CanDoUndo { get { return EditorControl.TrackManager.CanDoUndo; } }
