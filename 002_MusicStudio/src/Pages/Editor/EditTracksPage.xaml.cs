@@ -150,7 +150,7 @@ namespace MusicStudio.Pages.Editor
 
                     if (!String.IsNullOrWhiteSpace(parentPath))
                     {
-                        break;
+                        continue;
                     }
 
                     Peru.Uri uri = Pathes.NativePathToUri(path);
@@ -158,7 +158,6 @@ namespace MusicStudio.Pages.Editor
                     {
                         parentPath = uri.ParentFolderURI.ToString();
                     }
-                    break;
                 }
 
                 double fInsertPosition = this.TracksEditor.GetCurrentTimestamp();
