@@ -143,17 +143,16 @@ namespace MusicStudio.Pages
             }
 
             string outputFolder = Peru.Pathes.UriToNativePath(selFilename.SelectedFolder);
-            // Takes the first three characters as the drive root, e.g. "D:\Music" gives "D:\",
-            // which is the form DriveInfo.Name uses. This assumes a path of at least three
-            // characters that starts with a drive letter.
-            string driveLetter = outputFolder.Substring(0, 3);
-            // If no ready drive has that root, free space stays 0, so any project with a positive
-            // estimated size is rejected below.
-            long freeSpace = 0;
+            // Takes the root of the path without its trailing separator, e.g. "D:\Music" gives
+            // "D:", and compares it with DriveInfo.Name trimmed the same way.
+            string driveLetter = (Path.GetPathRoot(outputFolder) ?? "").TrimEnd('\\');
+            // If no ready drive has that root (e.g. a network share), free space is unknown (-1)
+            // and the space check below is skipped.
+            long freeSpace = -1;
             DriveInfo[] drives = DriveInfo.GetDrives();
             foreach (DriveInfo d in drives)
             {
-                if (d.IsReady && d.Name == driveLetter)
+                if (d.IsReady && string.Equals(d.Name.TrimEnd('\\'), driveLetter, StringComparison.OrdinalIgnoreCase))
                 {
                     freeSpace = d.TotalFreeSpace;
                     break;
@@ -167,7 +166,7 @@ namespace MusicStudio.Pages
                 // track selection, not a value cached earlier.
                 mtp.updateEstimatedSize();
                 long estimatedSize = mtp.EstimatedSize;
-                if (freeSpace < estimatedSize)
+                if (freeSpace >= 0 && freeSpace < estimatedSize)
                 {
                     MusicStudioMessagebox.ShowMessage(AppInfo.MainWindow,
                         Lang._("MusicStudio.Messages.Information.Caption", "Information"),
