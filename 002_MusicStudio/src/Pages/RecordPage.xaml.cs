@@ -390,6 +390,7 @@ namespace MusicStudio.Pages
         private void AudioInDevice_OnRecordingError(object sender, string sErrorType, string sLocalizedErrorMessage)
         {
             this.RecordButton.IsChecked = false;
+            this.RecordButton.IsEnabled = true;
             AppInfo.Wizard.NavigationControl.NextButtonEnabled = true;
             AppInfo.Wizard.NavigationControl.PreviousButtonEnabled = true;
             if (!this.TrackListView.HasItems)
