@@ -111,8 +111,8 @@ namespace MusicStudio.Pages
         }
 
         /// <summary>
-        /// firstMusicTrack is never reset elsewhere on this page, so the scheme rule stays tied to
-        /// the first track ever loaded while the page instance lives.
+        /// firstMusicTrack is replaced when a track loads into an empty list, so the scheme rule
+        /// follows the first track of the current list.
         /// </summary>
         ~SelectFilesPage()
         {
@@ -337,7 +337,7 @@ namespace MusicStudio.Pages
                 {
                     // The first accepted track sets the reference scheme and fragment. Later
                     // tracks must be compatible with it, so one project does not mix sources.
-                    if (firstMusicTrack == null)
+                    if (firstMusicTrack == null || project.Tracks.Count == 0)
                     {
                         firstMusicTrack = newTrack;
                     }
@@ -869,6 +869,8 @@ namespace MusicStudio.Pages
         /// </summary>
         private void m_startAddFilesAndFoldersWorker_DoWork(object sender, DoWorkEventArgs e)
         {
+            try
+            {
             IEnumerable<String> paths = e.Argument as IEnumerable<String>;
             if (paths == null || paths.Count() < 1)
                 return;
@@ -972,10 +974,14 @@ namespace MusicStudio.Pages
                 }
             }
 
+            }
+            finally
+            {
             // The field is nulled here, on the worker thread, so callers spinning in
             // StartAddFilesAndFoldersWorker or MainWindow_Closing can continue.
             m_startAddFilesAndFoldersWorker.Dispose();
             m_startAddFilesAndFoldersWorker = null;
+            }
         }
 
         private void m_startAddFilesAndFoldersWorker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
