@@ -58,6 +58,12 @@ namespace MusicStudio
             {
                 this.m_propertyChangedCallback = new PropertyChangedEventHandler(this.EstimatedSizeControl_PropertyChanged);
                 this.m_notifyProject.PropertyChanged += this.m_propertyChangedCallback;
+
+                MusicStudio.Interfaces.IMusicTracks tracks = this.m_notifyProject as MusicStudio.Interfaces.IMusicTracks;
+                if (tracks != null)
+                {
+                    this.updateSize(tracks.EstimatedSize);
+                }
             }
         }
 
