@@ -95,13 +95,12 @@ namespace Playlist.Interop
             {
                 return null;
             }
-            // this.instance is the type handle; the local instance is the new playlist handle.
-            IntPtr instance = playlist_shared_PlaylistFileType_loadPlaylist(this.instance, uri);
-            if (instance == IntPtr.Zero)
+            IntPtr playlistInstance = playlist_shared_PlaylistFileType_loadPlaylist(this.instance, uri);
+            if (playlistInstance == IntPtr.Zero)
             {
                 return null;
             }
-            return new PlaylistFile(instance);
+            return new PlaylistFile(playlistInstance);
         }
 
         /// <summary>
