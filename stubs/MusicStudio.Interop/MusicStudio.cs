@@ -124,8 +124,8 @@ namespace MusicStudio.Interop
     }
 
     /// <summary>
-    /// Modules and codecs of this build: every one except the encoders no served codec library
-    /// provides (AAC, WMA).
+    /// Modules and codecs of this build: every one except the encoders that SoundFlow.Codecs.FFMpeg
+    /// lacks (AAC, WMA).
     /// </summary>
     public class Features
     {

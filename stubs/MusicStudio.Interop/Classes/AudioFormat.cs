@@ -30,7 +30,7 @@ namespace MusicStudio.Interop.Classes
         {
             m_path = AudioSource.ToNativePath(target);
             string ext = TargetExtension(m_path);
-            // The served FFmpeg build has no Vorbis encoder (its "ogg" is Ogg FLAC, which tag
+            // The FFmpeg build of SoundFlow.Codecs.FFMpeg has no Vorbis encoder (its "ogg" is Ogg FLAC, which tag
             // libraries cannot tag), so .ogg files get Ogg Opus.
             FormatId = ext == "ogg" ? "opus" : Array.IndexOf(new[] { "wav", "mp3", "flac", "opus" }, ext) >= 0 ? ext : null;
             Rate = FormatId == "opus" ? 48000 : rate;
@@ -118,7 +118,7 @@ namespace MusicStudio.Interop.Classes
         {
             if (m_encoder != null)
             {
-                ((IDisposable)m_encoder).Dispose();
+                m_encoder.Dispose();
                 m_encoder = null;
             }
             if (m_file != null)

@@ -69,7 +69,7 @@ namespace MusicStudio.Interop.Classes
 
         public override void Dispose()
         {
-            ((IDisposable)m_decoder).Dispose();
+            m_decoder.Dispose();
             m_file.Dispose();
         }
 
