@@ -164,7 +164,7 @@ namespace MusicStudio.Classes.Editor
             if (nRowCount > 1 || !AppInfo.Features.EditThreeTrackSupport)
             {
                 m_moveTimer.AutoReset = true;
-                m_moveTimer.Elapsed += m_clickTimer_Elapsed;
+                m_moveTimer.Elapsed += m_moveTimer_Elapsed;
             }
         }
 
@@ -184,7 +184,7 @@ namespace MusicStudio.Classes.Editor
         /// therefore go through the Dispatcher. If the button has been held for the interval with
         /// the selection still a point or under 2 px wide, the press becomes a track drag.
         /// </summary>
-        private void m_clickTimer_Elapsed(object sender, ElapsedEventArgs e)
+        private void m_moveTimer_Elapsed(object sender, ElapsedEventArgs e)
         {
 
             double diff = m_selectionRange.To - m_selectionRange.From;
@@ -1664,7 +1664,7 @@ namespace MusicStudio.Classes.Editor
             {
                 nIncrement = 1;
             }
-            bool onTrackYes = false;
+            bool isMouseOverTrack = false;
             this.m_hoverTrack = null;
 
             for (int i = 0; i < m_trackManager.GetRowCount(); i++)
@@ -1673,8 +1673,8 @@ namespace MusicStudio.Classes.Editor
 
                 foreach (Track track in row)
                 {
-                    onTrackYes = trackUnderMousePosition(track, i);
-                    if (onTrackYes)
+                    isMouseOverTrack = trackUnderMousePosition(track, i);
+                    if (isMouseOverTrack)
                     {
                         this.m_hoverTrack = track;
                     }
@@ -1747,7 +1747,7 @@ namespace MusicStudio.Classes.Editor
 
                     if (!m_onlySingleRow)
                     {
-                        if (onTrackYes)
+                        if (isMouseOverTrack)
                         {
                             Range heightRange = trackHeightRange(track, i);
                             double fLeft1 = getPixelPositionFromVirtual(track.TrackStart - m_currentViewRange.From);
@@ -1768,7 +1768,7 @@ namespace MusicStudio.Classes.Editor
                             int rowIndex = getTracksEditorRowIndex(Mouse.GetPosition(this).Y);
                             if (i == rowIndex)
                             {
-                                if (track != m_selectedTrack && m_trackManager.CheckTrackOverlapes(track, m_moveTrack))
+                                if (track != m_selectedTrack && m_trackManager.CheckTracksOverlap(track, m_moveTrack))
                                 {
                                     double fTrackActualHeight2 = fTrackActualHeight;
                                     double fLeft2 = getPixelPositionFromVirtual(track.TrackStart - m_currentViewRange.From);
@@ -2312,7 +2312,7 @@ namespace MusicStudio.Classes.Editor
 
             double yTopMost = TrackConstants.HeaderPanelHeight;
 
-            double yBottonMost = TrackConstants.HeaderPanelHeight + trackHeight;
+            double yBottomMost = TrackConstants.HeaderPanelHeight + trackHeight;
 
             for (int i = 0; i < m_trackManager.GetRowCount(); i++)
             {
@@ -2321,7 +2321,7 @@ namespace MusicStudio.Classes.Editor
                 dc.DrawRectangle(myBrush
                     , null, new Rect(
                      new Point(0, yTopMost),
-                    new Point(this.ActualWidth, yBottonMost)));
+                    new Point(this.ActualWidth, yBottomMost)));
 
                 dc.DrawLine(m_thickLinePen, new Point(0, yCenterpoint), new Point(ActualWidth, yCenterpoint));
 
@@ -2332,7 +2332,7 @@ namespace MusicStudio.Classes.Editor
                 for (double fTimestamp = fStart; fTimestamp < m_currentViewRange.To + gridType.GridLineSpacing; fTimestamp += gridType.GridLineSpacing)
                 {
                     double fGridPosition = getPixelPositionFromVirtual(fTimestamp - m_currentViewRange.From);
-                    dc.DrawLine(m_backgroundGridPen, new Point(fGridPosition, yTopMost), new Point(fGridPosition, yBottonMost));
+                    dc.DrawLine(m_backgroundGridPen, new Point(fGridPosition, yTopMost), new Point(fGridPosition, yBottomMost));
                 }
 
                 fStart = gridType.TextSpacing * Math.Truncate(m_currentViewRange.From / gridType.TextSpacing);
@@ -2340,7 +2340,7 @@ namespace MusicStudio.Classes.Editor
                 {
                     double fGridPosition = getPixelPositionFromVirtual(fTimestamp - m_currentViewRange.From);
 
-                    dc.DrawLine(m_backgroundGridPen, new Point(fGridPosition, yTopMost), new Point(fGridPosition, yBottonMost));
+                    dc.DrawLine(m_backgroundGridPen, new Point(fGridPosition, yTopMost), new Point(fGridPosition, yBottomMost));
                     // Time labels are drawn once, in the header above the first row.
                     if (i == 0)
                     {
@@ -2369,7 +2369,7 @@ namespace MusicStudio.Classes.Editor
                 // Moves down by one row height plus the gap between rows, matching the layout in
                 // getTracksEditorRowIndex.
                 yTopMost += trackHeight + TrackConstants.TrackRowHeightDistance;
-                yBottonMost += trackHeight + TrackConstants.TrackRowHeightDistance;
+                yBottomMost += trackHeight + TrackConstants.TrackRowHeightDistance;
                 yCenterpoint += trackHeight + TrackConstants.TrackRowHeightDistance;
 
             }//rows for loop end
@@ -2432,7 +2432,7 @@ namespace MusicStudio.Classes.Editor
             this.InvalidateVisual();
         }
 
-        internal void SetCursortToHome()
+        internal void SetCursorToHome()
         {
             this.m_selectionRange.From = 0;
             this.m_selectionRange.To = 0;
@@ -2460,14 +2460,14 @@ namespace MusicStudio.Classes.Editor
             double xPos = fPosition;
             double xMin = m_currentViewRange.From;
             double xMax = m_currentViewRange.To;
-            double newMin = oldRange.From;
-            double newMax = oldRange.To;
+            double oldMin = oldRange.From;
+            double oldMax = oldRange.To;
 
             // Keeps the anchor time at the same screen position across the zoom. Example: the old
             // view is 0..100 and the anchor is 50. Zooming in by 1.1 gives a view of 0..90.91. The
             // correction is 50 - 0 - 50 * 90.91 / 100 = 4.55, which moves the view to 4.55..95.45,
             // so 50 stays in the middle.
-            double correction = xPos - xMin - (xPos - newMin) * (xMax - xMin) / (newMax - newMin);
+            double correction = xPos - xMin - (xPos - oldMin) * (xMax - xMin) / (oldMax - oldMin);
             m_currentViewRange.To += correction;
             m_currentViewRange.From += correction;
 

@@ -529,30 +529,30 @@ namespace MusicStudio.Classes.Editor
         public List<Track> CopySelectionDeleteRest(Track selectedTrack, Range selectedRange)
         {
             List<Track> deletedTracks = new List<Track>();
-            Track leftTrack = null;
+            Track selectionTrack = null;
             if (selectedTrack != null)
             {
                 int row = GetRowOf(selectedTrack);
                 // Must come after GetRowOf, since the row index is lost once the track is removed.
                 DeleteTrack(selectedTrack);
 
-                leftTrack = (Track)selectedTrack.Clone();
+                selectionTrack = (Track)selectedTrack.Clone();
 
                 // cut off the end
-                double durationAfterRange = selectedRange.From - selectedTrack.TrackStart;
+                double durationBeforeRange = selectedRange.From - selectedTrack.TrackStart;
 
-                selectedTrack.SourceEndTime = selectedTrack.SourceStartTime + durationAfterRange;
+                selectedTrack.SourceEndTime = selectedTrack.SourceStartTime + durationBeforeRange;
 
-                leftTrack.SourceStartTime = selectedTrack.SourceEndTime;
-                leftTrack.SourceEndTime = leftTrack.SourceStartTime + (selectedRange.To - selectedRange.From);
+                selectionTrack.SourceStartTime = selectedTrack.SourceEndTime;
+                selectionTrack.SourceEndTime = selectionTrack.SourceStartTime + (selectedRange.To - selectedRange.From);
                 // The copy is placed at the range start; the shortened selectedTrack is not put
                 // back.
-                leftTrack.TrackStart = selectedRange.From;
+                selectionTrack.TrackStart = selectedRange.From;
 
-                InsertTrack(leftTrack, row);
+                InsertTrack(selectionTrack, row);
             }
             // With no selected track, the list holds a single null entry.
-            deletedTracks.Add(leftTrack);
+            deletedTracks.Add(selectionTrack);
             CollectionChanged();
             return deletedTracks;
         }
@@ -836,7 +836,7 @@ namespace MusicStudio.Classes.Editor
                 {
                     continue;
                 }
-                if (CheckTrackOverlapes(curTrack, track))
+                if (CheckTracksOverlap(curTrack, track))
                 {
                     return false;
                 }
@@ -865,7 +865,7 @@ namespace MusicStudio.Classes.Editor
                 {
                     continue;
                 }
-                if (CheckTrackOverlapes(curTrack, moveTrack))
+                if (CheckTracksOverlap(curTrack, moveTrack))
                 {
                     return false;
                 }
@@ -903,7 +903,7 @@ namespace MusicStudio.Classes.Editor
             for (int i = 0; i < trackList.Count; i++)
             {
                 Track curTrack = trackList[i];
-                if (CheckTrackOverlapes(curTrack, track))
+                if (CheckTracksOverlap(curTrack, track))
                 {
                     // track fitts not in row, return false
                     return false;
@@ -912,7 +912,7 @@ namespace MusicStudio.Classes.Editor
             return true;
         }
 
-        public bool CheckTrackOverlapes(Track track1, Track track2)
+        public bool CheckTracksOverlap(Track track1, Track track2)
         {
             double x1 = track1.TrackStart;
             double x2 = track1.TrackEnd;
@@ -1109,13 +1109,13 @@ namespace MusicStudio.Classes.Editor
 
         public void UndoCut()
         {
-            List<double> tmpRowList;
-            tmpRowList = m_UndoStackCutMarks.Undo();
-            if (tmpRowList != null)
+            List<double> tmpCutMarks;
+            tmpCutMarks = m_UndoStackCutMarks.Undo();
+            if (tmpCutMarks != null)
             {
                 // The marker list is replaced by a copy, so the stack entry is not changed by
                 // later edits.
-                m_pCutMarkers = copyCutMarksList(tmpRowList);
+                m_pCutMarkers = copyCutMarksList(tmpCutMarks);
             }
 
             CollectionChanged();
@@ -1123,11 +1123,11 @@ namespace MusicStudio.Classes.Editor
 
         public void RedoCut()
         {
-            List<double> tmpRowList;
-            tmpRowList = m_UndoStackCutMarks.Redo();
-            if (tmpRowList != null)
+            List<double> tmpCutMarks;
+            tmpCutMarks = m_UndoStackCutMarks.Redo();
+            if (tmpCutMarks != null)
             {
-                m_pCutMarkers = copyCutMarksList(tmpRowList);
+                m_pCutMarkers = copyCutMarksList(tmpCutMarks);
             }
 
             CollectionChanged();
@@ -1156,7 +1156,7 @@ namespace MusicStudio.Classes.Editor
     public class TrackModifierEqualizer : ITrackModifier
     {
         double[] m_aDBvalues = new double[10];
-        int m_sPresetFilterIndex = -1;
+        int m_nPresetFilterIndex = -1;
 
         public TrackModifierEqualizer()
         {
@@ -1165,14 +1165,14 @@ namespace MusicStudio.Classes.Editor
         public TrackModifierEqualizer(double[] dbValues)
         {
             m_aDBvalues = dbValues;
-            m_sPresetFilterIndex = -1;
+            m_nPresetFilterIndex = -1;
             this.Timestamp = 0;
         }
 
         public TrackModifierEqualizer(double[] dbValues, int presetFilterIndex)
         {
             m_aDBvalues = dbValues;
-            m_sPresetFilterIndex = presetFilterIndex;
+            m_nPresetFilterIndex = presetFilterIndex;
             this.Timestamp = 0;
         }
 
@@ -1184,8 +1184,8 @@ namespace MusicStudio.Classes.Editor
 
         public int PresetFilter
         {
-            get { return m_sPresetFilterIndex; }
-            set { m_sPresetFilterIndex = value; }
+            get { return m_nPresetFilterIndex; }
+            set { m_nPresetFilterIndex = value; }
         }
 
         public ITrackModifier CutAt(double fAtTimeStamp)

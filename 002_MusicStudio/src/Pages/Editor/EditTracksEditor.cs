@@ -309,7 +309,7 @@ namespace MusicStudio.Pages.Editor
 
         internal void SetCursorToHome()
         {
-            EditorControl.SetCursortToHome();
+            EditorControl.SetCursorToHome();
         }
         
         internal void SetCursorToEnd()
