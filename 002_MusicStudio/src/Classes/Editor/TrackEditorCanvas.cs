@@ -1029,7 +1029,7 @@ namespace MusicStudio.Classes.Editor
             }
             list.Sort();
 
-            int firstRow = (int)list[0];
+            int firstRow = list[0];
 
             for (int i = 0; i < m_trackManager.GetRowCount(); i++)
             {
@@ -1389,9 +1389,7 @@ namespace MusicStudio.Classes.Editor
 
         public double GetMaxDuration()
         {
-            double fMax = getMaxVirtualWidth();
-
-            return fMax;
+            return getMaxVirtualWidth();
         }
 
         private void EditorControl_SizeChanged(object sender, SizeChangedEventArgs e)
@@ -1755,9 +1753,9 @@ namespace MusicStudio.Classes.Editor
                             myPen2.DashStyle = DashStyles.Dash;
                             dc.DrawRectangle(null, myPen2, new Rect(
                             fLeft1,
-                            -((double)(heightRange.To - heightRange.From) / 2),
+                            -((heightRange.To - heightRange.From) / 2),
                             getPixelPositionFromVirtual(track.TrackEnd - track.TrackStart),
-                            (double)(heightRange.To - heightRange.From)));
+                            (heightRange.To - heightRange.From)));
 
                         }
 
@@ -1770,15 +1768,14 @@ namespace MusicStudio.Classes.Editor
                             {
                                 if (track != m_selectedTrack && m_trackManager.CheckTracksOverlap(track, m_moveTrack))
                                 {
-                                    double fTrackActualHeight2 = fTrackActualHeight;
                                     double fLeft2 = getPixelPositionFromVirtual(track.TrackStart - m_currentViewRange.From);
                                     Pen myPen = new Pen(Brushes.Red, 2.0);
                                     myPen.DashStyle = DashStyles.Dash;
                                     dc.DrawRectangle(null, myPen, new Rect(
                                     fLeft2,
-                                    -(fTrackActualHeight2 / 2),
+                                    -(fTrackActualHeight / 2),
                                        getPixelPositionFromVirtual(track.TrackEnd - track.TrackStart),
-                                    (fTrackActualHeight2)));
+                                    (fTrackActualHeight)));
                                 }
                             }
                         }
@@ -1879,9 +1876,9 @@ namespace MusicStudio.Classes.Editor
             heightRectPen.DashStyle = DashStyles.Dash;
             dc.DrawRectangle(null, heightRectPen, new Rect(
             fLeft1,
-            -((double)(heightRange.To - heightRange.From) / 2),
+            -((heightRange.To - heightRange.From) / 2),
             getPixelPositionFromVirtual(m_moveTrack.TrackEnd - m_moveTrack.TrackStart),
-            (double)(heightRange.To - heightRange.From)));
+            (heightRange.To - heightRange.From)));
 
             dc.Pop();
         }
@@ -1996,8 +1993,8 @@ namespace MusicStudio.Classes.Editor
             {
                 // A modifier timestamp is relative to the source audio, so it is moved onto the
                 // timeline through SourceStartTime and TrackStart.
-                double fStart = modifier.Timestamp - (double)track.SourceStartTime + (double)track.TrackStart;
-                double fEnd = fStart + (double)modifier.Duration;
+                double fStart = modifier.Timestamp - track.SourceStartTime + track.TrackStart;
+                double fEnd = fStart + modifier.Duration;
 
                 if (fStart <= fPos && fPos <= fEnd)
                 {
@@ -2009,8 +2006,7 @@ namespace MusicStudio.Classes.Editor
                         double fEndValue = ((TrackModifierFade)modifier).EndValue;
                         // Linear ramp. Example: a fade from 0 to 1 over 4 units gives 0.25 at 1
                         // unit in.
-                        double fSlope = fRelativePosition / (double)modifier.Duration * (fEndValue - fStartValue) + fStartValue;
-                        return fSlope;
+                        return fRelativePosition / modifier.Duration * (fEndValue - fStartValue) + fStartValue;
                     }
                 }
             }
@@ -2139,7 +2135,7 @@ namespace MusicStudio.Classes.Editor
 
             foreach (double cut in tmpCutMarkers)
             {
-                double t = (double)cut;
+                double t = cut;
 
                 if (!CutMarkers.Contains(t))
                 {
@@ -2170,7 +2166,7 @@ namespace MusicStudio.Classes.Editor
 
             foreach (double cutMarker in m_trackManager.CutMarkers)
             {
-                double fx1 = (double)cutMarker;
+                double fx1 = cutMarker;
 
                 double fx12Start = getPixelPositionFromVirtual(fx1 - m_currentViewRange.From);
 

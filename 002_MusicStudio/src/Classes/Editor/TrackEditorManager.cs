@@ -188,7 +188,7 @@ namespace MusicStudio.Classes.Editor
 
                     foreach (double cutMarker in cutMarkers)
                     {
-                        double markerTimestamp = (double)cutMarker;
+                        double markerTimestamp = cutMarker;
 
                         // Markers outside the part or at its edges are skipped, as a cut there
                         // would give an empty piece.
@@ -403,8 +403,7 @@ namespace MusicStudio.Classes.Editor
                 {
                     return null;
                 }
-                List<Track> selectedTracks2 = selectedTracks;
-                foreach (Track track in selectedTracks2)
+                foreach (Track track in selectedTracks)
                 {
                     DeleteTrack(track);
                 }
@@ -436,9 +435,9 @@ namespace MusicStudio.Classes.Editor
                 }
                  );
 
-                foreach (Track track in selectedTracks2)
+                foreach (Track track in selectedTracks)
                 {
-                    Track firstTrack = (Track)track;
+                    Track firstTrack = track;
 
                     if (firstTrack == lastInSelection)
                     {
@@ -1093,9 +1092,7 @@ namespace MusicStudio.Classes.Editor
 
             foreach (double cutMark in cutMarks)
             {
-                double cutMarkLocal = (double)cutMark;
-                double track = cutMarkLocal;
-                newCutMarkList.Add(track);
+                newCutMarkList.Add(cutMark);
             }
 
             return newCutMarkList;
