@@ -652,7 +652,7 @@ namespace MusicStudio.Classes.Editor
 
             double fmouseOverPos = getTimestampUnderMouseCursor();
 
-            double fIconvirtual = getVirtualPositionFromPixel(16);
+            double fIconvirtual = getVirtualPositionFromPixel(TrackConstants.CutMoveIconWidth);
 
             foreach (double fCutMarker in m_trackManager.CutMarkers)
             {
@@ -733,7 +733,7 @@ namespace MusicStudio.Classes.Editor
             }
             double fmouseOverPos = getTimestampUnderMouseCursor();
 
-            double fIconvirtual = getVirtualPositionFromPixel(16);
+            double fIconvirtual = getVirtualPositionFromPixel(TrackConstants.CutMoveIconWidth);
 
             Range iconRange = new Range();
             iconRange.From = cutMarker - getVirtualPositionFromPixel(TrackConstants.CutMoveIconWidth / 2);
@@ -1687,7 +1687,7 @@ namespace MusicStudio.Classes.Editor
 
                     // Every early exit pops both transforms to keep the push/pop stack balanced
                     // for the following tracks.
-                    if (track.TrackType != 0)
+                    if (track.TrackType != Track.TrackTypeEnum.Normal)
                     {
                         dc.Pop();
                         dc.Pop();
@@ -1818,7 +1818,7 @@ namespace MusicStudio.Classes.Editor
                  (fTrackActualHeight + TrackConstants.TrackRowHeightDistance) * rowIndex));
             dc.PushTransform(new ScaleTransform(1, m_fZoomFactorY, 0, 0));
 
-            if (m_moveTrack.TrackType != 0)
+            if (m_moveTrack.TrackType != Track.TrackTypeEnum.Normal)
             {
                 dc.Pop();
                 dc.Pop();
@@ -1917,7 +1917,7 @@ namespace MusicStudio.Classes.Editor
                   ));
                 dc.PushTransform(new ScaleTransform(1, m_fZoomFactorY, 0, 0));
 
-                if (track.TrackType != 0)
+                if (track.TrackType != Track.TrackTypeEnum.Normal)
                 {
                     dc.Pop();
                     dc.Pop();
@@ -2070,7 +2070,7 @@ namespace MusicStudio.Classes.Editor
 
             foreach (Track track in m_trackManager.GetTrackList())
             {
-                if (track.TrackType != 0)
+                if (track.TrackType != Track.TrackTypeEnum.Normal)
                 {
                     continue;
                 }
