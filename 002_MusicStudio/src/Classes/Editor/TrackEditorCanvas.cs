@@ -164,7 +164,7 @@ namespace MusicStudio.Classes.Editor
             if (nRowCount > 1 || !AppInfo.Features.EditThreeTrackSupport)
             {
                 m_moveTimer.AutoReset = true;
-                m_moveTimer.Elapsed += m_clickTimer_Elapsed;
+                m_moveTimer.Elapsed += m_moveTimer_Elapsed;
             }
         }
 
@@ -184,7 +184,7 @@ namespace MusicStudio.Classes.Editor
         /// therefore go through the Dispatcher. If the button has been held for the interval with
         /// the selection still a point or under 2 px wide, the press becomes a track drag.
         /// </summary>
-        private void m_clickTimer_Elapsed(object sender, ElapsedEventArgs e)
+        private void m_moveTimer_Elapsed(object sender, ElapsedEventArgs e)
         {
 
             double diff = m_selectionRange.To - m_selectionRange.From;
@@ -652,7 +652,7 @@ namespace MusicStudio.Classes.Editor
 
             double fmouseOverPos = getTimestampUnderMouseCursor();
 
-            double fIconvirtual = getVirtualPositionFromPixel(16);
+            double fIconvirtual = getVirtualPositionFromPixel(TrackConstants.CutMoveIconWidth);
 
             foreach (double fCutMarker in m_trackManager.CutMarkers)
             {
@@ -733,7 +733,7 @@ namespace MusicStudio.Classes.Editor
             }
             double fmouseOverPos = getTimestampUnderMouseCursor();
 
-            double fIconvirtual = getVirtualPositionFromPixel(16);
+            double fIconvirtual = getVirtualPositionFromPixel(TrackConstants.CutMoveIconWidth);
 
             Range iconRange = new Range();
             iconRange.From = cutMarker - getVirtualPositionFromPixel(TrackConstants.CutMoveIconWidth / 2);
@@ -1029,7 +1029,7 @@ namespace MusicStudio.Classes.Editor
             }
             list.Sort();
 
-            int firstRow = (int)list[0];
+            int firstRow = list[0];
 
             for (int i = 0; i < m_trackManager.GetRowCount(); i++)
             {
@@ -1389,9 +1389,7 @@ namespace MusicStudio.Classes.Editor
 
         public double GetMaxDuration()
         {
-            double fMax = getMaxVirtualWidth();
-
-            return fMax;
+            return getMaxVirtualWidth();
         }
 
         private void EditorControl_SizeChanged(object sender, SizeChangedEventArgs e)
@@ -1664,7 +1662,7 @@ namespace MusicStudio.Classes.Editor
             {
                 nIncrement = 1;
             }
-            bool onTrackYes = false;
+            bool isMouseOverTrack = false;
             this.m_hoverTrack = null;
 
             for (int i = 0; i < m_trackManager.GetRowCount(); i++)
@@ -1673,8 +1671,8 @@ namespace MusicStudio.Classes.Editor
 
                 foreach (Track track in row)
                 {
-                    onTrackYes = trackUnderMousePosition(track, i);
-                    if (onTrackYes)
+                    isMouseOverTrack = trackUnderMousePosition(track, i);
+                    if (isMouseOverTrack)
                     {
                         this.m_hoverTrack = track;
                     }
@@ -1689,7 +1687,7 @@ namespace MusicStudio.Classes.Editor
 
                     // Every early exit pops both transforms to keep the push/pop stack balanced
                     // for the following tracks.
-                    if (track.TrackType != 0)
+                    if (track.TrackType != Track.TrackTypeEnum.Normal)
                     {
                         dc.Pop();
                         dc.Pop();
@@ -1747,7 +1745,7 @@ namespace MusicStudio.Classes.Editor
 
                     if (!m_onlySingleRow)
                     {
-                        if (onTrackYes)
+                        if (isMouseOverTrack)
                         {
                             Range heightRange = trackHeightRange(track, i);
                             double fLeft1 = getPixelPositionFromVirtual(track.TrackStart - m_currentViewRange.From);
@@ -1755,9 +1753,9 @@ namespace MusicStudio.Classes.Editor
                             myPen2.DashStyle = DashStyles.Dash;
                             dc.DrawRectangle(null, myPen2, new Rect(
                             fLeft1,
-                            -((double)(heightRange.To - heightRange.From) / 2),
+                            -((heightRange.To - heightRange.From) / 2),
                             getPixelPositionFromVirtual(track.TrackEnd - track.TrackStart),
-                            (double)(heightRange.To - heightRange.From)));
+                            (heightRange.To - heightRange.From)));
 
                         }
 
@@ -1768,17 +1766,16 @@ namespace MusicStudio.Classes.Editor
                             int rowIndex = getTracksEditorRowIndex(Mouse.GetPosition(this).Y);
                             if (i == rowIndex)
                             {
-                                if (track != m_selectedTrack && m_trackManager.CheckTrackOverlapes(track, m_moveTrack))
+                                if (track != m_selectedTrack && m_trackManager.CheckTracksOverlap(track, m_moveTrack))
                                 {
-                                    double fTrackActualHeight2 = fTrackActualHeight;
                                     double fLeft2 = getPixelPositionFromVirtual(track.TrackStart - m_currentViewRange.From);
                                     Pen myPen = new Pen(Brushes.Red, 2.0);
                                     myPen.DashStyle = DashStyles.Dash;
                                     dc.DrawRectangle(null, myPen, new Rect(
                                     fLeft2,
-                                    -(fTrackActualHeight2 / 2),
+                                    -(fTrackActualHeight / 2),
                                        getPixelPositionFromVirtual(track.TrackEnd - track.TrackStart),
-                                    (fTrackActualHeight2)));
+                                    (fTrackActualHeight)));
                                 }
                             }
                         }
@@ -1821,7 +1818,7 @@ namespace MusicStudio.Classes.Editor
                  (fTrackActualHeight + TrackConstants.TrackRowHeightDistance) * rowIndex));
             dc.PushTransform(new ScaleTransform(1, m_fZoomFactorY, 0, 0));
 
-            if (m_moveTrack.TrackType != 0)
+            if (m_moveTrack.TrackType != Track.TrackTypeEnum.Normal)
             {
                 dc.Pop();
                 dc.Pop();
@@ -1879,9 +1876,9 @@ namespace MusicStudio.Classes.Editor
             heightRectPen.DashStyle = DashStyles.Dash;
             dc.DrawRectangle(null, heightRectPen, new Rect(
             fLeft1,
-            -((double)(heightRange.To - heightRange.From) / 2),
+            -((heightRange.To - heightRange.From) / 2),
             getPixelPositionFromVirtual(m_moveTrack.TrackEnd - m_moveTrack.TrackStart),
-            (double)(heightRange.To - heightRange.From)));
+            (heightRange.To - heightRange.From)));
 
             dc.Pop();
         }
@@ -1920,7 +1917,7 @@ namespace MusicStudio.Classes.Editor
                   ));
                 dc.PushTransform(new ScaleTransform(1, m_fZoomFactorY, 0, 0));
 
-                if (track.TrackType != 0)
+                if (track.TrackType != Track.TrackTypeEnum.Normal)
                 {
                     dc.Pop();
                     dc.Pop();
@@ -1996,8 +1993,8 @@ namespace MusicStudio.Classes.Editor
             {
                 // A modifier timestamp is relative to the source audio, so it is moved onto the
                 // timeline through SourceStartTime and TrackStart.
-                double fStart = modifier.Timestamp - (double)track.SourceStartTime + (double)track.TrackStart;
-                double fEnd = fStart + (double)modifier.Duration;
+                double fStart = modifier.Timestamp - track.SourceStartTime + track.TrackStart;
+                double fEnd = fStart + modifier.Duration;
 
                 if (fStart <= fPos && fPos <= fEnd)
                 {
@@ -2009,8 +2006,7 @@ namespace MusicStudio.Classes.Editor
                         double fEndValue = ((TrackModifierFade)modifier).EndValue;
                         // Linear ramp. Example: a fade from 0 to 1 over 4 units gives 0.25 at 1
                         // unit in.
-                        double fSlope = fRelativePosition / (double)modifier.Duration * (fEndValue - fStartValue) + fStartValue;
-                        return fSlope;
+                        return fRelativePosition / modifier.Duration * (fEndValue - fStartValue) + fStartValue;
                     }
                 }
             }
@@ -2074,7 +2070,7 @@ namespace MusicStudio.Classes.Editor
 
             foreach (Track track in m_trackManager.GetTrackList())
             {
-                if (track.TrackType != 0)
+                if (track.TrackType != Track.TrackTypeEnum.Normal)
                 {
                     continue;
                 }
@@ -2139,7 +2135,7 @@ namespace MusicStudio.Classes.Editor
 
             foreach (double cut in tmpCutMarkers)
             {
-                double t = (double)cut;
+                double t = cut;
 
                 if (!CutMarkers.Contains(t))
                 {
@@ -2170,7 +2166,7 @@ namespace MusicStudio.Classes.Editor
 
             foreach (double cutMarker in m_trackManager.CutMarkers)
             {
-                double fx1 = (double)cutMarker;
+                double fx1 = cutMarker;
 
                 double fx12Start = getPixelPositionFromVirtual(fx1 - m_currentViewRange.From);
 
@@ -2312,7 +2308,7 @@ namespace MusicStudio.Classes.Editor
 
             double yTopMost = TrackConstants.HeaderPanelHeight;
 
-            double yBottonMost = TrackConstants.HeaderPanelHeight + trackHeight;
+            double yBottomMost = TrackConstants.HeaderPanelHeight + trackHeight;
 
             for (int i = 0; i < m_trackManager.GetRowCount(); i++)
             {
@@ -2321,7 +2317,7 @@ namespace MusicStudio.Classes.Editor
                 dc.DrawRectangle(myBrush
                     , null, new Rect(
                      new Point(0, yTopMost),
-                    new Point(this.ActualWidth, yBottonMost)));
+                    new Point(this.ActualWidth, yBottomMost)));
 
                 dc.DrawLine(m_thickLinePen, new Point(0, yCenterpoint), new Point(ActualWidth, yCenterpoint));
 
@@ -2332,7 +2328,7 @@ namespace MusicStudio.Classes.Editor
                 for (double fTimestamp = fStart; fTimestamp < m_currentViewRange.To + gridType.GridLineSpacing; fTimestamp += gridType.GridLineSpacing)
                 {
                     double fGridPosition = getPixelPositionFromVirtual(fTimestamp - m_currentViewRange.From);
-                    dc.DrawLine(m_backgroundGridPen, new Point(fGridPosition, yTopMost), new Point(fGridPosition, yBottonMost));
+                    dc.DrawLine(m_backgroundGridPen, new Point(fGridPosition, yTopMost), new Point(fGridPosition, yBottomMost));
                 }
 
                 fStart = gridType.TextSpacing * Math.Truncate(m_currentViewRange.From / gridType.TextSpacing);
@@ -2340,7 +2336,7 @@ namespace MusicStudio.Classes.Editor
                 {
                     double fGridPosition = getPixelPositionFromVirtual(fTimestamp - m_currentViewRange.From);
 
-                    dc.DrawLine(m_backgroundGridPen, new Point(fGridPosition, yTopMost), new Point(fGridPosition, yBottonMost));
+                    dc.DrawLine(m_backgroundGridPen, new Point(fGridPosition, yTopMost), new Point(fGridPosition, yBottomMost));
                     // Time labels are drawn once, in the header above the first row.
                     if (i == 0)
                     {
@@ -2369,7 +2365,7 @@ namespace MusicStudio.Classes.Editor
                 // Moves down by one row height plus the gap between rows, matching the layout in
                 // getTracksEditorRowIndex.
                 yTopMost += trackHeight + TrackConstants.TrackRowHeightDistance;
-                yBottonMost += trackHeight + TrackConstants.TrackRowHeightDistance;
+                yBottomMost += trackHeight + TrackConstants.TrackRowHeightDistance;
                 yCenterpoint += trackHeight + TrackConstants.TrackRowHeightDistance;
 
             }//rows for loop end
@@ -2432,7 +2428,7 @@ namespace MusicStudio.Classes.Editor
             this.InvalidateVisual();
         }
 
-        internal void SetCursortToHome()
+        internal void SetCursorToHome()
         {
             this.m_selectionRange.From = 0;
             this.m_selectionRange.To = 0;
@@ -2460,14 +2456,14 @@ namespace MusicStudio.Classes.Editor
             double xPos = fPosition;
             double xMin = m_currentViewRange.From;
             double xMax = m_currentViewRange.To;
-            double newMin = oldRange.From;
-            double newMax = oldRange.To;
+            double oldMin = oldRange.From;
+            double oldMax = oldRange.To;
 
             // Keeps the anchor time at the same screen position across the zoom. Example: the old
             // view is 0..100 and the anchor is 50. Zooming in by 1.1 gives a view of 0..90.91. The
             // correction is 50 - 0 - 50 * 90.91 / 100 = 4.55, which moves the view to 4.55..95.45,
             // so 50 stays in the middle.
-            double correction = xPos - xMin - (xPos - newMin) * (xMax - xMin) / (newMax - newMin);
+            double correction = xPos - xMin - (xPos - oldMin) * (xMax - xMin) / (oldMax - oldMin);
             m_currentViewRange.To += correction;
             m_currentViewRange.From += correction;
 
