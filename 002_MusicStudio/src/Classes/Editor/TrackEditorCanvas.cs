@@ -241,13 +241,13 @@ namespace MusicStudio.Classes.Editor
                     break;
             }
 
-            int checkMouseInRezizeMode;
+            int resizeMode;
 
-            checkMouseInRezizeMode = checkMouseInResizeMode();
+            resizeMode = checkMouseInResizeMode();
 
             // 0 starts a new point selection. -1 grabs the From edge, and the swap puts the fixed
             // end into From so the drag always moves To. +1 grabs To and keeps the range.
-            switch (checkMouseInRezizeMode)
+            switch (resizeMode)
             {
                 case 0:
                     m_selectionRange.From = getTimestampUnderMouseCursor();
