@@ -129,10 +129,10 @@ namespace MusicStudio.Controls
             DriveSpeedSlider _ctrl = (DriveSpeedSlider)d;
             // The old collection must be unhooked, or swapping Speeds would leave the control
             // rebuilding labels for a list it no longer shows.
-            System.Collections.ObjectModel.ObservableCollection<MusicStudio.Classes.DriveSpeed> oidSpeeds = e.OldValue as System.Collections.ObjectModel.ObservableCollection<MusicStudio.Classes.DriveSpeed>;
-            if (oidSpeeds != null)
+            System.Collections.ObjectModel.ObservableCollection<MusicStudio.Classes.DriveSpeed> oldSpeeds = e.OldValue as System.Collections.ObjectModel.ObservableCollection<MusicStudio.Classes.DriveSpeed>;
+            if (oldSpeeds != null)
             {
-                oidSpeeds.CollectionChanged -= _ctrl.SpeedsCollection_CollectionChanged;
+                oldSpeeds.CollectionChanged -= _ctrl.SpeedsCollection_CollectionChanged;
             }
 
             System.Collections.ObjectModel.ObservableCollection<MusicStudio.Classes.DriveSpeed> newSpeeds = e.NewValue as System.Collections.ObjectModel.ObservableCollection<MusicStudio.Classes.DriveSpeed>;
@@ -288,12 +288,12 @@ namespace MusicStudio.Controls
                     }
                     else if ((left + canvasTick.ActualWidth) <= this.ActualWidth)
                     {
-                        double l2 = left - canvasTick.ActualWidth / 2.0;
+                        double labelLeft = left - canvasTick.ActualWidth / 2.0;
                         // Shifts each label toward the centre by one pixel per index of distance
                         // from medStep. For i = 0 with medStep 2 that is 2 px to the right.
-                        if (i < medStep) l2 += (medStep - i);
-                        else if (i > medStep) l2 -= (i - medStep);
-                        canvasTick.SetValue(Canvas.LeftProperty, l2);
+                        if (i < medStep) labelLeft += (medStep - i);
+                        else if (i > medStep) labelLeft -= (i - medStep);
+                        canvasTick.SetValue(Canvas.LeftProperty, labelLeft);
                     }
                     else
                     {

@@ -680,29 +680,29 @@ namespace MusicStudio.Controls
         {
             // The hovered row gets a Before or After marker depending on whether it lies above or
             // below the dragged row. The dragged row itself and equal indices get None.
-            TrackListViewItem itemToHoover = this.GetItemAtPosition(posInsideListView);
+            TrackListViewItem itemToHover = this.GetItemAtPosition(posInsideListView);
 
-            if (itemToHoover == m_dragHoveredItem)
+            if (itemToHover == m_dragHoveredItem)
                 return;
 
-            if (itemToHoover != null)
+            if (itemToHover != null)
             {
-                if (!itemToHoover.IsUnderDragCursor)
-                    itemToHoover.IsUnderDragCursor = true;
+                if (!itemToHover.IsUnderDragCursor)
+                    itemToHover.IsUnderDragCursor = true;
 
-                if (itemToHoover != m_draggedItem)
+                if (itemToHover != m_draggedItem)
                 {
-                    int itemToHooverIndex = this.GetIndexOfItem(itemToHoover);
+                    int itemToHoverIndex = this.GetIndexOfItem(itemToHover);
                     TrackListViewItem.ItemDropPositions newPosition = TrackListViewItem.ItemDropPositions.None;
-                    if (m_draggedItemIndex >= 0 && itemToHooverIndex >= 0)
+                    if (m_draggedItemIndex >= 0 && itemToHoverIndex >= 0)
                     {
-                        if (itemToHooverIndex < m_draggedItemIndex)
+                        if (itemToHoverIndex < m_draggedItemIndex)
                             newPosition = TrackListViewItem.ItemDropPositions.Before;
-                        else if (itemToHooverIndex > m_draggedItemIndex)
+                        else if (itemToHoverIndex > m_draggedItemIndex)
                             newPosition = TrackListViewItem.ItemDropPositions.After;
                     }
-                    if (newPosition != itemToHoover.ItemDropPosition)
-                        itemToHoover.ItemDropPosition = newPosition;
+                    if (newPosition != itemToHover.ItemDropPosition)
+                        itemToHover.ItemDropPosition = newPosition;
                 }
             }
 
@@ -714,7 +714,7 @@ namespace MusicStudio.Controls
                 m_dragHoveredItem.ItemDropPosition = TrackListViewItem.ItemDropPositions.None;
             }
 
-            m_dragHoveredItem = itemToHoover;
+            m_dragHoveredItem = itemToHover;
         }
 
         /// <summary>
@@ -794,12 +794,12 @@ namespace MusicStudio.Controls
                 // The preview is a rectangle painted with a live VisualBrush of the dragged row at
                 // its current render size. It is not hit-testable, so it never becomes a drop
                 // target itself.
-                Rectangle previewedItem2 = new Rectangle();
-                previewedItem2.Fill = new VisualBrush(previewedItem);
-                previewedItem2.Width = previewedItem.RenderSize.Width;
-                previewedItem2.Height = previewedItem.RenderSize.Height;
-                previewedItem2.IsHitTestVisible = false;
-                m_Child = previewedItem2;
+                Rectangle previewRectangle = new Rectangle();
+                previewRectangle.Fill = new VisualBrush(previewedItem);
+                previewRectangle.Width = previewedItem.RenderSize.Width;
+                previewRectangle.Height = previewedItem.RenderSize.Height;
+                previewRectangle.IsHitTestVisible = false;
+                m_Child = previewRectangle;
 
                 m_TopLeftOffset = initialPosition;
 

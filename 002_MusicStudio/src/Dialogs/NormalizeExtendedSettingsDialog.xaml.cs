@@ -21,7 +21,7 @@ namespace MusicStudio.Dialogs
 
         private NormalizeProject m_project = null;
 
-        private double m_ftargetVolume = 0.0;
+        private double m_fTargetVolume = 0.0;
 
         private bool m_DeleteOriginalFiles = true;
 
@@ -51,21 +51,21 @@ namespace MusicStudio.Dialogs
 
         public double TargetVolume
         {
-            get { return this.m_ftargetVolume; }
+            get { return this.m_fTargetVolume; }
             set
             {
                 // Rounded to one decimal, e.g. -12.34 becomes -12.3, then clamped to the slider's
                 // Minimum and Maximum.
-                this.m_ftargetVolume = Math.Round(value, 1);
+                this.m_fTargetVolume = Math.Round(value, 1);
 
                 // Bound
-                if (m_ftargetVolume < TargetVolumeSlider.Minimum)
+                if (m_fTargetVolume < TargetVolumeSlider.Minimum)
                 {
-                    m_ftargetVolume = TargetVolumeSlider.Minimum;
+                    m_fTargetVolume = TargetVolumeSlider.Minimum;
                 }
-                else if (m_ftargetVolume > TargetVolumeSlider.Maximum)
+                else if (m_fTargetVolume > TargetVolumeSlider.Maximum)
                 {
-                    m_ftargetVolume = TargetVolumeSlider.Maximum;
+                    m_fTargetVolume = TargetVolumeSlider.Maximum;
                 }
 
                 // Raised even when clamping changed the value, so the bound slider shows the

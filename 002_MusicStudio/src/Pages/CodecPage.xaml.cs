@@ -38,7 +38,7 @@ namespace MusicStudio.Pages
 
             // Runs before the loop, so buttons for disabled features are collapsed yet still found
             // and bound by name below.
-            checkFeatuesSupported();
+            checkFeaturesSupported();
 
             // The project's codec is cleared here and set again in OnEnter from the checked
             // button.
@@ -161,7 +161,7 @@ namespace MusicStudio.Pages
 
         #endregion Overrides
 
-        private void checkFeatuesSupported()
+        private void checkFeaturesSupported()
         {
             if (AppInfo.Features.EnableMp3Support == false)
             {

@@ -169,25 +169,25 @@ namespace MusicStudio.Pages
         // A format that matches none of the preset tags is treated as custom: it is copied into
         // the custom box and the custom button is checked.
         String fileFormat = PageProperties.OutputFileFormat;
-        if ((String)RadionBtn1.Tag == fileFormat)
+        if ((String)RadioBtn1.Tag == fileFormat)
         {
-          RadionBtn1.IsChecked = true;
+          RadioBtn1.IsChecked = true;
         }
-        else if ((String)RadionBtn2.Tag == fileFormat)
+        else if ((String)RadioBtn2.Tag == fileFormat)
         {
-          RadionBtn2.IsChecked = true;
+          RadioBtn2.IsChecked = true;
         }
-        else if ((String)RadionBtn3.Tag == fileFormat)
+        else if ((String)RadioBtn3.Tag == fileFormat)
         {
-          RadionBtn3.IsChecked = true;
+          RadioBtn3.IsChecked = true;
         }
-        else if ((String)RadionBtn4.Tag == fileFormat)
+        else if ((String)RadioBtn4.Tag == fileFormat)
         {
-          RadionBtn4.IsChecked = true;
+          RadioBtn4.IsChecked = true;
         }
         else
         {
-          // This must run before the custom button is checked, because RadionBtn_Checked reads
+          // This must run before the custom button is checked, because RadioBtn_Checked reads
           // CustomOutputFormat into OutputFileFormat.
           PageProperties.CustomOutputFormat = fileFormat;
           CustomFormatRadioBtn.IsChecked = true;
@@ -291,7 +291,7 @@ namespace MusicStudio.Pages
       PageProperties.SetTrackListViewStyleTo(type);
     }
 
-    private void RadionBtn_Checked(object sender, RoutedEventArgs e)
+    private void RadioBtn_Checked(object sender, RoutedEventArgs e)
     {
       RadioButton rbut = sender as RadioButton;
       if (rbut == null)

@@ -86,12 +86,12 @@ namespace MusicStudio.Pages
         {
           // Backslashes become forward slashes so that path separators are not reported as invalid
           // characters by the check below.
-          string filteredSUbFolder = format.CustomSubfolder.Replace("\\", "/");
+          string filteredSubFolder = format.CustomSubfolder.Replace("\\", "/");
           // Only local paths (no scheme, "file" or "shellid") are checked for invalid characters;
           // other schemes skip this test.
           bool isLocalFilename = format.SelectedFolder.Scheme == null || format.SelectedFolder.Scheme.Length < 1 || format.SelectedFolder.Scheme == "file" || format.SelectedFolder.Scheme == "shellid";
           // The subfolder is invalid if replacing bad characters with "_" would change it.
-          if (isLocalFilename && Peru.System.FixInvalidCharsInPath(filteredSUbFolder, "_", false) != filteredSUbFolder)
+          if (isLocalFilename && Peru.System.FixInvalidCharsInPath(filteredSubFolder, "_", false) != filteredSubFolder)
           {
             Dialogs.MusicStudioMessagebox.ShowMessage(AppInfo.MainWindow, Lang._("MusicStudio.Messages.Information.Caption", "Information"),
                                    Lang._("MusicStudio.Pages.OutputPage.Message.FolderWithInvalidCharacters.text", "The folder name can not contain any of the following characters:\n < > : \" | ? *"),

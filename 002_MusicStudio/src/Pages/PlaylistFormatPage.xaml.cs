@@ -59,7 +59,7 @@ namespace MusicStudio.Pages
                 if (button == null)
                 {
                     button = CreateNewExtensionButton(playlistExtension.Name);
-                    CodecStackPanel.Children.Add(button);
+                    PlaylistStackPanel.Children.Add(button);
                 }
 
                 button.ApplicationName = playlistExtension.ApplicationName;
@@ -131,7 +131,7 @@ namespace MusicStudio.Pages
         {
             // The panel stays disabled while the selection changes, so a second click cannot
             // interleave. If the exception below is thrown, the panel stays disabled.
-            CodecStackPanel.IsEnabled = false;
+            PlaylistStackPanel.IsEnabled = false;
 
             ISelectedPlaylistExtension ext = AppInfo.GetProjectAs<ISelectedPlaylistExtension>();
 
@@ -166,7 +166,7 @@ namespace MusicStudio.Pages
                 throw new Exception("PlaylistProject not found");
             }
 
-            CodecStackPanel.IsEnabled = true;
+            PlaylistStackPanel.IsEnabled = true;
         }
 
         private PlaylistToggleButton CreateNewExtensionButton(string extensionName)
@@ -195,7 +195,7 @@ namespace MusicStudio.Pages
 
             // FindName finds only elements named in this page's XAML namescope. Buttons created in
             // code are never found, so they are never reused.
-            PlaylistToggleButton button = CodecStackPanel.FindName("PlaylistButton_" + extName) as PlaylistToggleButton;
+            PlaylistToggleButton button = PlaylistStackPanel.FindName("PlaylistButton_" + extName) as PlaylistToggleButton;
 
             if (button != null)
             {

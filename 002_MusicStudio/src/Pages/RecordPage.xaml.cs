@@ -555,8 +555,8 @@ namespace MusicStudio.Pages
                 return;
             }
 
-            bool bModified = false;
-            if (EditFileTagsDialog.UpdateTrack(AppInfo.MainWindow, ref musicTrack, ref bModified, EditFileTagsDialog.EditableTagsEnum.FLAG_ALL, EditFileTagsDialog.EditableTagsEnum.FLAG_None))
+            bool bShowNextButton = false;
+            if (EditFileTagsDialog.UpdateTrack(AppInfo.MainWindow, ref musicTrack, ref bShowNextButton, EditFileTagsDialog.EditableTagsEnum.FLAG_ALL, EditFileTagsDialog.EditableTagsEnum.FLAG_None))
             {
                 TrackFileTag trackTagFile = null;
                 try

@@ -147,8 +147,8 @@ namespace MusicStudio.Pages
             {
                 return;
             }
-            MusicTrack tag = project.Tracks[itemIndex];
-            if (tag == null)
+            MusicTrack track = project.Tracks[itemIndex];
+            if (track == null)
             {
                 return; // can not edit tag
             }
@@ -158,7 +158,7 @@ namespace MusicStudio.Pages
             // The dialog can offer to continue only when a later track exists; with 5 tracks,
             // editing index 4 turns it off.
             Boolean goNextTrack = (itemIndex < (project.Tracks.Count - 1));
-            Boolean isSaved = EditFileTagsDialog.UpdateTrack(AppInfo.MainWindow, ref tag, ref goNextTrack, e, 
+            Boolean isSaved = EditFileTagsDialog.UpdateTrack(AppInfo.MainWindow, ref track, ref goNextTrack, e, 
                 EditFileTagsDialog.EditableTagsEnum.FLAG_TrackNumber);
             if (isSaved)
             {
@@ -457,12 +457,12 @@ namespace MusicStudio.Pages
             if (drive != null && drive.HasDisc && drive.Disc is Adav2.Interop.MixedModeDisc)
             {
                 // with mixed mode disc, pass the data track
-                Adav2.Interop.MixedModeDisc mixedModel = drive.Disc as Adav2.Interop.MixedModeDisc;
+                Adav2.Interop.MixedModeDisc mixedModeDisc = drive.Disc as Adav2.Interop.MixedModeDisc;
                 d.DataTrack = new AdavHelper.TrackOnCd()
                     {
-                        StartBlock = mixedModel.GetStartBlockData(),
-                        LengthBlocks = mixedModel.GetLengthBlocksData(),
-                        Pregap = mixedModel.GetPregapData()
+                        StartBlock = mixedModeDisc.GetStartBlockData(),
+                        LengthBlocks = mixedModeDisc.GetLengthBlocksData(),
+                        Pregap = mixedModeDisc.GetPregapData()
                     };
             }
 
@@ -582,27 +582,27 @@ namespace MusicStudio.Pages
             for (i = 0; i < n; i++)
             {
                 var trackCD = cdInfo.Tracks[i];
-                MusicTrack trackList1 = pM.Tracks[i];
-                trackList1.Artist = trackCD.Artist;
+                MusicTrack track = pM.Tracks[i];
+                track.Artist = trackCD.Artist;
                 // Falls back to the album artist when the lookup gives a track no artist of its
                 // own.
-                if (trackList1.Artist.Length == 0 && pA.Artist.Length > 0)
+                if (track.Artist.Length == 0 && pA.Artist.Length > 0)
                 {
-                    trackList1.Artist = pA.Artist;
+                    track.Artist = pA.Artist;
                 }
-                trackList1.Title = trackCD.Title;
+                track.Title = trackCD.Title;
 
-                trackList1.Genre = cdInfo.Genre;
-                trackList1.Album = cdInfo.AlbumName;
-                trackList1.Year = cdInfo.Year;
+                track.Genre = cdInfo.Genre;
+                track.Album = cdInfo.AlbumName;
+                track.Year = cdInfo.Year;
 
                 // force updating UI
-                trackList1.FireItSelfChanged();
+                track.FireItSelfChanged();
 
                 // Artist in title detect
                 if (i == 0 || bArtistInTitleDetected)
                 {
-                    bArtistInTitleDetected = trackList1.Title.StartsWith(trackList1.Artist);
+                    bArtistInTitleDetected = track.Title.StartsWith(track.Artist);
                 }
             }
             if (bArtistInTitleDetected)

@@ -654,11 +654,11 @@ namespace MusicStudio.Pages
                     }
                     else
                     {
-                        string continuingFileExtension = Utils.getFileExtensionFromFilePath(file);
-                        if (continuingFileExtension == null || continuingFileExtension.Length < 1)
+                        string fileExtension = Utils.getFileExtensionFromFilePath(file);
+                        if (fileExtension == null || fileExtension.Length < 1)
                             return false;
-                        continuingFileExtension = continuingFileExtension.ToLower();
-                        return extensions.Contains(continuingFileExtension) || allowedPlayListExtensions.Contains(continuingFileExtension);
+                        fileExtension = fileExtension.ToLower();
+                        return extensions.Contains(fileExtension) || allowedPlayListExtensions.Contains(fileExtension);
                     }
                 });
 
@@ -927,13 +927,13 @@ namespace MusicStudio.Pages
                         parentFolderNativePath = Pathes.UriToNativePath(nativeDropUri.ParentFolderURI);
 
                         // is the drop a file with an allowed extension?
-                        String continuingFileExtension = nativeDropUri.FileExtension.ToLower();
-                        if (extensions.Contains(continuingFileExtension))
+                        String fileExtension = nativeDropUri.FileExtension.ToLower();
+                        if (extensions.Contains(fileExtension))
                         {
                             log.Debug("Add single file: " + nativeDropPath);
                             allowedFilePaths.Add(nativeDropPath);
                         }
-                        else if (allowedPlayListExtensions.Contains(continuingFileExtension))
+                        else if (allowedPlayListExtensions.Contains(fileExtension))
                         {
                             log.Debug("Add playlist file: " + nativeDropPath);
                             allowedFilePaths.Add(nativeDropPath);

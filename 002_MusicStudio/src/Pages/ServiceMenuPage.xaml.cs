@@ -50,7 +50,7 @@ namespace MusicStudio.Pages
         /// <summary>
         /// Creates the service menu buttons from the menu items and the in-app messages.
         /// </summary>
-        private void OnInitSerciveMenu()
+        private void OnInitServiceMenu()
         {
             // Reused for every fixed menu entry; each entry overwrites id, text pointer and string
             // before building its button.
@@ -330,7 +330,7 @@ namespace MusicStudio.Pages
 
             // Buttons are built on every entry into the page and added to the panel without
             // clearing it first.
-            OnInitSerciveMenu();
+            OnInitServiceMenu();
         }
         public override bool CanLeavePage(bool nextPage)
         {

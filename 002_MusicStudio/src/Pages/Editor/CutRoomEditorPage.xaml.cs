@@ -549,9 +549,8 @@ namespace MusicStudio.Pages.Editor
                     MusicStudio.Dialogs.MusicStudioMessagebox.ShowMessage(AppInfo.MainWindow, caption, message, false);
                 }
 
-                // The name reads the other way round: this is true when the editor held no tracks
-                // before the load, and it triggers the extra ZoomAll below.
-                bool bHasTracks = this.TracksEditor.TrackList.Count == 0;
+                // An editor that was empty before the load gets an extra ZoomAll below.
+                bool bWasEmpty = this.TracksEditor.TrackList.Count == 0;
 
                 // Each pass clears the editor and the source copy before adding its track, so when
                 // several files load only the last one stays on the page.
@@ -583,7 +582,7 @@ namespace MusicStudio.Pages.Editor
                 }
 
 
-                if (bHasTracks)
+                if (bWasEmpty)
                 {
                     this.TracksEditor.ZoomAll();
                 }

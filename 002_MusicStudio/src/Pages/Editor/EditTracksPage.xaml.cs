@@ -221,11 +221,11 @@ namespace MusicStudio.Pages.Editor
                 if (this.TracksEditor.TrackList.Count == 0)
                 {
                     // The hint to open a video is shown only while the single row is empty.
-                    this.showToolTop(this.Video2MusicOpenVideoText, true);
+                    this.showToolTip(this.Video2MusicOpenVideoText, true);
                 }
                 else
                 {
-                    this.showToolTop(this.Video2MusicOpenVideoText, false);
+                    this.showToolTip(this.Video2MusicOpenVideoText, false);
                 }
             }
         }
@@ -1173,7 +1173,7 @@ namespace MusicStudio.Pages.Editor
             }
         }
 
-        private void showToolTop(String text, bool bShow)
+        private void showToolTip(String text, bool bShow)
         {
             if (bShow)
             {
