@@ -229,7 +229,7 @@ namespace MusicStudio.Controls
 			{
 				// Clearing goes through OnCoverArtChanged, which raises CoverChanged and shows the
 				// placeholder.
-				CoverArt = (TrackCoverArtWork)null;
+				CoverArt = null;
 			}
 		}
 

@@ -255,7 +255,7 @@ namespace MusicStudio.Controls
             // dividing by zero.
             if (max > 0)
             {
-                double canvasTickStep = (double)this.ActualWidth / (double)max;
+                double canvasTickStep = this.ActualWidth / (double)max;
                 // Integer halving: for max 5, medStep is 2, so labels on either side of index 2
                 // are pulled toward the middle.
                 double medStep = (double)(max / 2);
@@ -339,13 +339,11 @@ namespace MusicStudio.Controls
                 dt = DriveSpeedSlider.DefaultTickLabelTemplate;
             }
 
-            ContentPresenter cp = new ContentPresenter()
+            return new ContentPresenter()
             {
                 Content = text,
                 ContentTemplate = dt
             };
-
-            return cp;
         }
     }
 }

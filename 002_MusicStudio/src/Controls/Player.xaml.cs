@@ -472,7 +472,7 @@ namespace MusicStudio.Controls
 
         private void PrevTrackButton_Click(object sender, RoutedEventArgs e)
         {
-            (e as RoutedEventArgs).Handled = true;
+            e.Handled = true;
 
             // The playing state is read under the lock before disposal; only a track that was
             // playing starts the new one.
@@ -510,7 +510,7 @@ namespace MusicStudio.Controls
 
         private void NextTrackButton_Click(object sender, RoutedEventArgs e)
         {
-            (e as RoutedEventArgs).Handled = true;
+            e.Handled = true;
 
             bool bIsPlaying = false;
             lock (AppInfo.PlayerLock)
@@ -556,7 +556,7 @@ namespace MusicStudio.Controls
 
         private void PlayPauseButton_Click(object sender, RoutedEventArgs e)
         {
-            (e as RoutedEventArgs).Handled = true;
+            e.Handled = true;
 
             if(PlayPauseButton == null)
             {
@@ -577,7 +577,7 @@ namespace MusicStudio.Controls
 
         private void PlayerSeeker_SeekerPositionChanged(object sender, RoutedPropertyChangedEventArgs<double> e)
         {
-            (e as RoutedPropertyChangedEventArgs<double>).Handled = true;
+            e.Handled = true;
             // The seek is deferred and the value is captured now. A seek on a stopped or missing
             // player is ignored, and the seeker value is then used at the next play.
             this.Dispatcher.BeginInvoke(new Action<double>((double _newValue) =>

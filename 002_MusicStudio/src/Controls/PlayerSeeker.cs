@@ -36,7 +36,7 @@ namespace MusicStudio.Controls
         public static readonly DependencyProperty SeekerPositionProperty =
             DependencyProperty.Register("SeekerPosition", typeof(double), typeof(PlayerSeeker),
                 new FrameworkPropertyMetadata(
-                    (double)0d,
+                    0d,
                     FrameworkPropertyMetadataOptions.BindsTwoWayByDefault,
                     new PropertyChangedCallback(OnSeekerPositionChanged)));
 

@@ -18,7 +18,7 @@ namespace MusicStudio.Controls
         public static readonly DependencyProperty VolumeProperty =
             DependencyProperty.Register("Volume", typeof(double), typeof(PlayerVolumeToggleButton), 
                 new FrameworkPropertyMetadata(
-                    (double)0.0,
+                    0.0,
                     FrameworkPropertyMetadataOptions.BindsTwoWayByDefault,
                     new PropertyChangedCallback(OnVolumeChanged)));
 

@@ -775,8 +775,7 @@ namespace MusicStudio.Controls
             if (uiElement == null)
                 return null;
 
-            TrackListViewItem item = Utils.FindAnchestor<TrackListViewItem>(uiElement, bReturnTopMost);
-            return item; 
+            return Utils.FindAnchestor<TrackListViewItem>(uiElement, bReturnTopMost);
         }
 
         #endregion IDragEnabledItemsControl implementation

@@ -24,7 +24,7 @@ namespace MusicStudio.Dialogs
 
             if (null != m_project)
             {
-                this.ProjectWriteMode = (Adav2.Interop.Types.WriteModes)m_project.ProjectWriteMode;
+                this.ProjectWriteMode = m_project.ProjectWriteMode;
             }
             else
             {

@@ -242,8 +242,7 @@ namespace MusicStudio.Pages
 
         private ToggleButton GetAvailableCodecButton(string codecName)
         {
-            var button = CodecStackPanel.FindName("CodecButton_" + codecName) as ToggleButton;
-            return button ?? null;
+            return CodecStackPanel.FindName("CodecButton_" + codecName) as ToggleButton;
         }
 
         private ToggleButton CreateNewCodecButton(string codecName)

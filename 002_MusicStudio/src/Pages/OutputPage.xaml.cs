@@ -161,7 +161,7 @@ namespace MusicStudio.Pages
 
             if (AppInfo.GetProjectAs<MusicTracksProject>() != null)
             {
-                MusicTracksProject mtp = (MusicTracksProject)AppInfo.GetProjectAs<MusicTracksProject>();
+                MusicTracksProject mtp = AppInfo.GetProjectAs<MusicTracksProject>();
                 // Recomputes the estimate right before the comparison so it reflects the current
                 // track selection, not a value cached earlier.
                 mtp.updateEstimatedSize();

@@ -195,14 +195,7 @@ namespace MusicStudio.Pages
 
             // FindName finds only elements named in this page's XAML namescope. Buttons created in
             // code are never found, so they are never reused.
-            PlaylistToggleButton button = PlaylistStackPanel.FindName("PlaylistButton_" + extName) as PlaylistToggleButton;
-
-            if (button != null)
-            {
-                return button;
-            }
-
-            return null;
+            return PlaylistStackPanel.FindName("PlaylistButton_" + extName) as PlaylistToggleButton;
         }
     }
 }

@@ -332,8 +332,7 @@ namespace MusicStudio.Pages
             };
             // Invoke blocks the worker thread until the dialog closes. The answer is returned as
             // the worker's decision to continue.
-            bool ret = (bool)Application.Current.Dispatcher.Invoke(mb, sMessage, nSecondsToAutoContinue);
-            return ret;
+            return (bool)Application.Current.Dispatcher.Invoke(mb, sMessage, nSecondsToAutoContinue);
         }
 
         private bool worker_Progress(Types.ProgressType progressType, string progressText, double progress)

@@ -832,8 +832,7 @@ namespace MusicStudio.Pages
 
         private void TrackListView_OnFileDrop(object sender, TrackListView.FileDropRoutedEventArgs e)
         {
-            String[] droppedPaths = e.DroppedPaths;
-            StartAddFilesAndFoldersWorker(droppedPaths);
+            StartAddFilesAndFoldersWorker(e.DroppedPaths);
         }
 
         //
