@@ -291,7 +291,7 @@ namespace MusicStudio.Pages.Editor
             Track pasteTrack = trackClipboardContent[0];
 
             // put track to the position after the selection track (the first track of the clipboard content)
-            pasteTrack.TrackStart = Track.TrackEnd + 0.001; // a little space is needed
+            pasteTrack.TrackStart = Track.TrackEnd + TrackConstants.TrackDistance; // tracks sharing a timestamp count as overlapping
 
             m_trackManager.AddTrack(pasteTrack);
             m_trackManager.CreateUndoPoint();
