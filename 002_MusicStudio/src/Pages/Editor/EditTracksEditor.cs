@@ -15,7 +15,7 @@ using Common.Logging.Classes;
 namespace MusicStudio.Pages.Editor
 {
     /// <summary>
-    /// Interaction logic for TracksEditorControl.xaml
+    /// Interaction logic for EditTracksEditor.xaml
     /// </summary>
     public partial class EditTracksEditor : UserControl, INotifyPropertyChanged
     {
