@@ -21,7 +21,7 @@ namespace MusicStudio.Classes
     /// </summary>
     public class TrackConverter
     {
-        private Types.ProgressHandler   bm;
+        private Types.ProgressHandler   m_progressHandler;
         private MusicTrack              track;
         private AudioSource             source;
         private Peru.Uri                targetURI;
@@ -39,24 +39,24 @@ namespace MusicStudio.Classes
         {
             add
             {
-                Types.ProgressHandler handler = bm;
+                Types.ProgressHandler handler = m_progressHandler;
                 Types.ProgressHandler compare;
                 do
                 {
                     compare = handler;
                     Types.ProgressHandler combined = (Types.ProgressHandler)System.Delegate.Combine(compare, value);
-                    handler = System.Threading.Interlocked.CompareExchange<Types.ProgressHandler>(ref bm, combined, compare);
+                    handler = System.Threading.Interlocked.CompareExchange<Types.ProgressHandler>(ref m_progressHandler, combined, compare);
                 } while (handler != compare);
             }
             remove
             {
-                Types.ProgressHandler handler = bm;
+                Types.ProgressHandler handler = m_progressHandler;
                 Types.ProgressHandler compare;
                 do
                 {
                     compare = handler;
                     Types.ProgressHandler removed = (Types.ProgressHandler)System.Delegate.Remove(compare, value);
-                    handler = System.Threading.Interlocked.CompareExchange<Types.ProgressHandler>(ref bm, removed, compare);
+                    handler = System.Threading.Interlocked.CompareExchange<Types.ProgressHandler>(ref m_progressHandler, removed, compare);
                 } while (handler != compare);
             }
         }
@@ -226,7 +226,7 @@ namespace MusicStudio.Classes
                 string sText = Ash_Lang.@_("MusicStudio.trackconverting.progresstext.converting", "Converting: %TRACKNAME%");
                 sText = sText.Replace("%TRACKNAME%", track.Filename);
                 track.ProgressText = sText;
-                if (bm != null) bm(Types.ProgressType.CONVERTING, sText, progress);
+                if (m_progressHandler != null) m_progressHandler(Types.ProgressType.CONVERTING, sText, progress);
             }
 
             // Returning false tells the encoder to stop. With no track set, no progress is

@@ -32,7 +32,7 @@ namespace MusicStudio.Classes.Worker
         /// Backing delegate for UpdateAnalyzeProject. It is read without a lock, so a handler added
         /// during a run may miss the earlier flushes.
         /// </summary>
-        private AnalyzeResultActionHandler bp;
+        private AnalyzeResultActionHandler m_updateAnalyzeProjectHandler;
         /// <summary>
         /// Pending list edits in the order they must be replayed. REMOVE entries carry an index
         /// into the source list, so they only stay valid if applied in order against an unchanged
@@ -108,11 +108,11 @@ namespace MusicStudio.Classes.Worker
             // The correction step's edits are flushed before analysis starts. The analysis loop
             // indexes Tracks_ForAnalysis, and tracks moved there by the correction step must
             // already be in it.
-            if (this.updateAnalyzeProjectActions.Count > 0 && bp != null)
+            if (this.updateAnalyzeProjectActions.Count > 0 && m_updateAnalyzeProjectHandler != null)
             {
                 // The same list instance is passed to the handler and cleared afterwards. A
                 // handler that needs the entries later must copy them.
-                bp(this.updateAnalyzeProjectActions, true);
+                m_updateAnalyzeProjectHandler(this.updateAnalyzeProjectActions, true);
                 this.updateAnalyzeProjectActions.Clear();
             }
 
@@ -128,8 +128,8 @@ namespace MusicStudio.Classes.Worker
 
             // Runs even when the list is empty, so subscribers are still notified that analysis
             // finished.
-            if (bp != null)
-                bp(this.updateAnalyzeProjectActions, true);
+            if (m_updateAnalyzeProjectHandler != null)
+                m_updateAnalyzeProjectHandler(this.updateAnalyzeProjectActions, true);
             return;
         }
 
@@ -785,10 +785,10 @@ namespace MusicStudio.Classes.Worker
                 AnalyzeResultActionHandler prev;
                 do
                 {
-                    prev = bp;
+                    prev = m_updateAnalyzeProjectHandler;
                     comb = (AnalyzeResultActionHandler)Delegate.Combine(prev, value);
                 }
-                while (System.Threading.Interlocked.CompareExchange(ref bp, comb, prev) != prev);
+                while (System.Threading.Interlocked.CompareExchange(ref m_updateAnalyzeProjectHandler, comb, prev) != prev);
             }
             remove
             {
@@ -796,10 +796,10 @@ namespace MusicStudio.Classes.Worker
                 AnalyzeResultActionHandler after;
                 do
                 {
-                    prev = bp;
+                    prev = m_updateAnalyzeProjectHandler;
                     after = (AnalyzeResultActionHandler)Delegate.Remove(prev, value);
                 }
-                while (System.Threading.Interlocked.CompareExchange(ref bp, after, prev) != prev);
+                while (System.Threading.Interlocked.CompareExchange(ref m_updateAnalyzeProjectHandler, after, prev) != prev);
             }
         }
 
