@@ -99,7 +99,7 @@ namespace MusicStudio.Classes
                     // Each tag field gets the localized "Unknown ..." default only when the tag
                     // can hold that field; otherwise the placeholder is replaced with an empty
                     // string.
-                    if (tag.canHave((MusicStudio.Interop.Classes.FileTag.Caps)16))
+                    if (tag.canHave(MusicStudio.Interop.Classes.FileTag.Caps.TrackNo))
                     {
                         language_you01 = Ash_Lang2.Interop.Lang._("MusicStudio.FilenameGenerator.UnknownTrack", "Unknown Track number");
                     }
@@ -109,7 +109,7 @@ namespace MusicStudio.Classes
                     }
                     sFormat = FilenameGenerator.replacePlaceholder(sFormat, "%TRACK%", track.TrackNumber, language_you01, bReplaceSlashes);
 
-                    if (tag.canHave((MusicStudio.Interop.Classes.FileTag.Caps)1))
+                    if (tag.canHave(MusicStudio.Interop.Classes.FileTag.Caps.Title))
                     {
                         language_you01 = Ash_Lang2.Interop.Lang._("MusicStudio.FilenameGenerator.UnknownTitle", "Unknown title");
                     }
@@ -119,7 +119,7 @@ namespace MusicStudio.Classes
                     }
                     sFormat = FilenameGenerator.replacePlaceholder(sFormat, "%TITLE%", track.Title, language_you01, bReplaceSlashes);
 
-                    if (tag.canHave((MusicStudio.Interop.Classes.FileTag.Caps)4))
+                    if (tag.canHave(MusicStudio.Interop.Classes.FileTag.Caps.Album))
                     {
                         language_you01 = Ash_Lang2.Interop.Lang._("MusicStudio.FilenameGenerator.UnknownAlbum", "Unknown album");
                     }
@@ -129,7 +129,7 @@ namespace MusicStudio.Classes
                     }
                     sFormat = FilenameGenerator.replacePlaceholder(sFormat, "%ALBUM%", track.Album, language_you01, bReplaceSlashes);
 
-                    if (tag.canHave((MusicStudio.Interop.Classes.FileTag.Caps)8))
+                    if (tag.canHave(MusicStudio.Interop.Classes.FileTag.Caps.AlbumArtist))
                     {
                         language_you01 = Ash_Lang2.Interop.Lang._("MusicStudio.FilenameGenerator.UnknownAlbumArtist", "Unknown album artist");
                     }
@@ -139,7 +139,7 @@ namespace MusicStudio.Classes
                     }
                     sFormat = FilenameGenerator.replacePlaceholder(sFormat, "%ALBUMARTIST%", track.AlbumArtist, language_you01, bReplaceSlashes);
 
-                    if (tag.canHave((MusicStudio.Interop.Classes.FileTag.Caps)64))
+                    if (tag.canHave(MusicStudio.Interop.Classes.FileTag.Caps.Genre))
                     {
                         language_you01 = Ash_Lang2.Interop.Lang._("MusicStudio.FilenameGenerator.UnknownGenre", "Unknown genre");
                     }
@@ -149,7 +149,7 @@ namespace MusicStudio.Classes
                     }
                     sFormat = FilenameGenerator.replacePlaceholder(sFormat, "%GENRE%", track.Genre, language_you01, bReplaceSlashes);
 
-                    if (tag.canHave((MusicStudio.Interop.Classes.FileTag.Caps)32))
+                    if (tag.canHave(MusicStudio.Interop.Classes.FileTag.Caps.Year))
                     {
                         language_you01 = Ash_Lang2.Interop.Lang._("MusicStudio.FilenameGenerator.UnknownYear", "Unknown year");
                     } 
