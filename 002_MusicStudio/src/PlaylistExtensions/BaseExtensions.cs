@@ -27,10 +27,10 @@ namespace MusicStudio.PlaylistExtensions
         /// <summary>
         /// Looks up the application associated with the file extension and loads its icon.
         /// </summary>
-        public BaseExtensions(string fileExtention)
+        public BaseExtensions(string fileExtension)
         {
             // With no known file type, all association fields are left empty and the icon null.
-            Peru.FileType fileType = Peru.FileTypesManager.GetFileTypeFromExtension(fileExtention);
+            Peru.FileType fileType = Peru.FileTypesManager.GetFileTypeFromExtension(fileExtension);
             if (fileType == null)
             {
                 ApplicationName = string.Empty;

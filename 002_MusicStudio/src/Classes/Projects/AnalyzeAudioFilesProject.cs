@@ -134,7 +134,7 @@ namespace MusicStudio.Classes.Projects
             // The worker gets the action fixed at creation; changing CurrentWorkerAction
             // afterwards does not affect a running worker.
             var worker = new AnalyzeAudioFilesWorker(this, CurrentWorkerAction);
-            worker.UpdateAnalyzeProject += new AnalyzeAudioFilesWorker.AnalyzeResultActionHandler(analyzeworker_UpdateAlayzeProject);
+            worker.UpdateAnalyzeProject += new AnalyzeAudioFilesWorker.AnalyzeResultActionHandler(analyzeworker_UpdateAnalyzeProject);
             return worker;
         }
 
@@ -142,7 +142,7 @@ namespace MusicStudio.Classes.Projects
         /// Called on the worker thread. With bDoUpdateNow the worker waits until the lists are
         /// updated; otherwise the update is queued and the worker continues.
         /// </summary>
-        private void analyzeworker_UpdateAlayzeProject(System.Collections.Generic.List<AnalyzeAudioFilesWorker.UpdateResultAction> actionList, bool bDoUpdateNow)
+        private void analyzeworker_UpdateAnalyzeProject(System.Collections.Generic.List<AnalyzeAudioFilesWorker.UpdateResultAction> actionList, bool bDoUpdateNow)
         {
             var handler = new AnalyzeAudioFilesWorker.AnalyzeResultActionHandler(DoUpdateAnalyzeProject);
 

@@ -25,7 +25,7 @@ namespace MusicStudio.Classes.Projects
 
 
         private AudioRecordingDevice selectedDevice;
-        private ObservableCollection<AudioRecordingDevice> mmSytemDevices = new ObservableCollection<AudioRecordingDevice>();
+        private ObservableCollection<AudioRecordingDevice> mmSystemDevices = new ObservableCollection<AudioRecordingDevice>();
         private ObservableCollection<AudioRecordingDevice> directShowDevices = new ObservableCollection<AudioRecordingDevice>();
         private ObservableCollection<AudioRecordingDevice> wasapiDevices = new ObservableCollection<AudioRecordingDevice>();
 
@@ -51,7 +51,7 @@ namespace MusicStudio.Classes.Projects
                 if (dev.MediaAPI == MediaAPI.MMSYSTEM)
                 {
                     logDevice(dev, "MMSystem");
-                    mmSytemDevices.Add(new AudioRecordingDevice(dev));
+                    mmSystemDevices.Add(new AudioRecordingDevice(dev));
                     continue;
                 }
                 if (dev.MediaAPI == MediaAPI.DIRECTSHOW)
@@ -111,12 +111,12 @@ namespace MusicStudio.Classes.Projects
             // entries disposed below.
             selectedDevice = null;
 
-            for (int i = 0; i < mmSytemDevices.Count; i++)
+            for (int i = 0; i < mmSystemDevices.Count; i++)
             {
-                AudioRecordingDevice dev = mmSytemDevices[i];
+                AudioRecordingDevice dev = mmSystemDevices[i];
                 dev.Dispose();
             }
-            mmSytemDevices.Clear();
+            mmSystemDevices.Clear();
 
             for (int i = 0; i < directShowDevices.Count; i++)
             {
@@ -167,7 +167,7 @@ namespace MusicStudio.Classes.Projects
 
         public ObservableCollection<AudioRecordingDevice> MMSystemDevices
         {
-            get { return mmSytemDevices; }
+            get { return mmSystemDevices; }
         }
         public ObservableCollection<AudioRecordingDevice> DirectShowDevices
         {

@@ -34,7 +34,7 @@ namespace MusicStudio.Classes.Worker
         private ICodec codec;
         bool changeTrackSourceUriToTargetUri; //true, when it's a CopyAudioCDProject
         private AudioEncoder.AudioEncoderCallback progressCallback; // for libmusicstudio audio converter callback
-        private Dictionary<Uri, String> aTacksForPlaylist; // uri of track => track title
+        private Dictionary<Uri, String> aTracksForPlaylist; // uri of track => track title
 
         public RipAudioCDWorker(RipAudioCDProject project)
             : base()
@@ -67,12 +67,12 @@ namespace MusicStudio.Classes.Worker
 
         ~RipAudioCDWorker()
         {
-            aTacksForPlaylist = null;
+            aTracksForPlaylist = null;
         }
 
         private void init(ICodec codec, bool changeTrackSourceUriToTargetUri)
         {
-            aTacksForPlaylist = new Dictionary<Uri, string>();
+            aTracksForPlaylist = new Dictionary<Uri, string>();
             this.codec = codec;
             this.changeTrackSourceUriToTargetUri = changeTrackSourceUriToTargetUri;
             //use the callback func for progress report
@@ -107,7 +107,7 @@ namespace MusicStudio.Classes.Worker
         {
             //FailedFiles --> list of all failed checked source track files, for checked tracks only
             //DoneFiles --> list of all successfully converted source track files, for checked tracks only
-            aTacksForPlaylist.Clear();
+            aTracksForPlaylist.Clear();
             // Project should implement IMusicTracks, ISelectedSourceDrive, IOutputFormat
             IMusicTracks projectIMusicTracks = this.project as IMusicTracks;
             ISelectedSourceDrive projectISelectedSourceDrive = this.project as ISelectedSourceDrive;
@@ -308,7 +308,7 @@ namespace MusicStudio.Classes.Worker
                     {
                         // Keys are clones because targetUri is disposed below. A repeated target
                         // path overwrites the earlier title.
-                        this.aTacksForPlaylist[Utils.ClonePeruUri(targetUri)] = track.Title;
+                        this.aTracksForPlaylist[Utils.ClonePeruUri(targetUri)] = track.Title;
                     }
                     //for RipAudioCDProject targetURI can be null
                     // for CopyAudioCDProject, change source URI to target URI
@@ -340,7 +340,7 @@ namespace MusicStudio.Classes.Worker
                 this.fireProgress(MusicStudio.Types.ProgressType.RIPAUDIOCD, progressText, Utils.calculateAllProgress(1.0, this.trackIndex, this.trackCount));
                 if (playlist != null && targetUri != null)
                 {
-                    foreach (KeyValuePair<Uri, String> kvp in this.aTacksForPlaylist)
+                    foreach (KeyValuePair<Uri, String> kvp in this.aTracksForPlaylist)
                     {
                         playlist.AddItem(kvp.Key, kvp.Value);
                     }
