@@ -62,7 +62,7 @@ namespace MusicStudio
             // Subscribes only while visible; hiding the control stops its updates.
             if (newValue)
             {
-                this.m_propertyChangedCallback = new PropertyChangedEventHandler(this.SizeControl_PropertyChanged);
+                this.m_propertyChangedCallback = new PropertyChangedEventHandler(this.LengthControl_PropertyChanged);
                 this.m_notifyProject.PropertyChanged += this.m_propertyChangedCallback;
 
                 MusicStudio.Interfaces.IMusicTracks tracks = this.m_notifyProject as MusicStudio.Interfaces.IMusicTracks;
@@ -96,7 +96,7 @@ namespace MusicStudio
                 }), strLengthIndicator);
         }
 
-        void SizeControl_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
+        void LengthControl_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
         {
             if (e.PropertyName == "CompleteDuration")
             {

@@ -420,25 +420,25 @@ namespace MusicStudio.Classes
 		{
 			get
 			{
-				string sIconColor = null;
+				string sIconResourceKey = null;
 				if (this.IsLoading) {
-					sIconColor = "MusicStudio.Style.DriveSelectionPage.Drive.Loading";
+					sIconResourceKey = "MusicStudio.Style.DriveSelectionPage.Drive.Loading";
 				} else if (! this.HasDisc) {
-					sIconColor = "MusicStudio.Style.DriveSelectionPage.Drive.NoDisc";
+					sIconResourceKey = "MusicStudio.Style.DriveSelectionPage.Drive.NoDisc";
 				} else if (this.IsDiscOk) {
-					sIconColor = "MusicStudio.Style.DriveSelectionPage.Drive.Ok";
+					sIconResourceKey = "MusicStudio.Style.DriveSelectionPage.Drive.Ok";
 				} else {
-					sIconColor = "MusicStudio.Style.DriveSelectionPage.Drive.NotOk";
+					sIconResourceKey = "MusicStudio.Style.DriveSelectionPage.Drive.NotOk";
 				}
 
 				// Every state above sets a non-empty key. The ".Selected" suffix picks the
 				// highlighted variant of the same resource.
-				if (sIconColor != null && sIconColor.Length > 0) {
+				if (sIconResourceKey != null && sIconResourceKey.Length > 0) {
 					if (this.IsSelected) {
-						sIconColor += ".Selected";
+						sIconResourceKey += ".Selected";
 					}
 
-					return ((System.Windows.Media.ImageSource)System.Windows.Application.Current.Resources[sIconColor]);
+					return ((System.Windows.Media.ImageSource)System.Windows.Application.Current.Resources[sIconResourceKey]);
 				} else {
 					return null;
 				}

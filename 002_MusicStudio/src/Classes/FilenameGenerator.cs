@@ -94,69 +94,69 @@ namespace MusicStudio.Classes
             {
                 try
                 {
-                    string language_you01 = string.Empty;
+                    string sUnknownText = string.Empty;
 
                     // Each tag field gets the localized "Unknown ..." default only when the tag
                     // can hold that field; otherwise the placeholder is replaced with an empty
                     // string.
                     if (tag.canHave(MusicStudio.Interop.Classes.FileTag.Caps.TrackNo))
                     {
-                        language_you01 = Ash_Lang2.Interop.Lang._("MusicStudio.FilenameGenerator.UnknownTrack", "Unknown Track number");
+                        sUnknownText = Ash_Lang2.Interop.Lang._("MusicStudio.FilenameGenerator.UnknownTrack", "Unknown Track number");
                     }
                     else
                     {
-                        language_you01 = "";
+                        sUnknownText = "";
                     }
-                    sFormat = FilenameGenerator.replacePlaceholder(sFormat, "%TRACK%", track.TrackNumber, language_you01, bReplaceSlashes);
+                    sFormat = FilenameGenerator.replacePlaceholder(sFormat, "%TRACK%", track.TrackNumber, sUnknownText, bReplaceSlashes);
 
                     if (tag.canHave(MusicStudio.Interop.Classes.FileTag.Caps.Title))
                     {
-                        language_you01 = Ash_Lang2.Interop.Lang._("MusicStudio.FilenameGenerator.UnknownTitle", "Unknown title");
+                        sUnknownText = Ash_Lang2.Interop.Lang._("MusicStudio.FilenameGenerator.UnknownTitle", "Unknown title");
                     }
                     else
                     {
-                        language_you01 = "";
+                        sUnknownText = "";
                     }
-                    sFormat = FilenameGenerator.replacePlaceholder(sFormat, "%TITLE%", track.Title, language_you01, bReplaceSlashes);
+                    sFormat = FilenameGenerator.replacePlaceholder(sFormat, "%TITLE%", track.Title, sUnknownText, bReplaceSlashes);
 
                     if (tag.canHave(MusicStudio.Interop.Classes.FileTag.Caps.Album))
                     {
-                        language_you01 = Ash_Lang2.Interop.Lang._("MusicStudio.FilenameGenerator.UnknownAlbum", "Unknown album");
+                        sUnknownText = Ash_Lang2.Interop.Lang._("MusicStudio.FilenameGenerator.UnknownAlbum", "Unknown album");
                     }
                     else
                     {
-                        language_you01 = "";
+                        sUnknownText = "";
                     }
-                    sFormat = FilenameGenerator.replacePlaceholder(sFormat, "%ALBUM%", track.Album, language_you01, bReplaceSlashes);
+                    sFormat = FilenameGenerator.replacePlaceholder(sFormat, "%ALBUM%", track.Album, sUnknownText, bReplaceSlashes);
 
                     if (tag.canHave(MusicStudio.Interop.Classes.FileTag.Caps.AlbumArtist))
                     {
-                        language_you01 = Ash_Lang2.Interop.Lang._("MusicStudio.FilenameGenerator.UnknownAlbumArtist", "Unknown album artist");
+                        sUnknownText = Ash_Lang2.Interop.Lang._("MusicStudio.FilenameGenerator.UnknownAlbumArtist", "Unknown album artist");
                     }
                     else
                     {
-                        language_you01 = "";
+                        sUnknownText = "";
                     }
-                    sFormat = FilenameGenerator.replacePlaceholder(sFormat, "%ALBUMARTIST%", track.AlbumArtist, language_you01, bReplaceSlashes);
+                    sFormat = FilenameGenerator.replacePlaceholder(sFormat, "%ALBUMARTIST%", track.AlbumArtist, sUnknownText, bReplaceSlashes);
 
                     if (tag.canHave(MusicStudio.Interop.Classes.FileTag.Caps.Genre))
                     {
-                        language_you01 = Ash_Lang2.Interop.Lang._("MusicStudio.FilenameGenerator.UnknownGenre", "Unknown genre");
+                        sUnknownText = Ash_Lang2.Interop.Lang._("MusicStudio.FilenameGenerator.UnknownGenre", "Unknown genre");
                     }
                     else
                     {
-                        language_you01 = "";
+                        sUnknownText = "";
                     }
-                    sFormat = FilenameGenerator.replacePlaceholder(sFormat, "%GENRE%", track.Genre, language_you01, bReplaceSlashes);
+                    sFormat = FilenameGenerator.replacePlaceholder(sFormat, "%GENRE%", track.Genre, sUnknownText, bReplaceSlashes);
 
                     if (tag.canHave(MusicStudio.Interop.Classes.FileTag.Caps.Year))
                     {
-                        language_you01 = Ash_Lang2.Interop.Lang._("MusicStudio.FilenameGenerator.UnknownYear", "Unknown year");
+                        sUnknownText = Ash_Lang2.Interop.Lang._("MusicStudio.FilenameGenerator.UnknownYear", "Unknown year");
                     } 
                     else {
-                        language_you01 = "";
+                        sUnknownText = "";
                     }
-                    sFormat = FilenameGenerator.replacePlaceholder(sFormat, "%YEAR%", track.Year, language_you01, bReplaceSlashes);
+                    sFormat = FilenameGenerator.replacePlaceholder(sFormat, "%YEAR%", track.Year, sUnknownText, bReplaceSlashes);
                 }
                 catch ( MusicStudio.Interop.Exceptions.FileTagException ex ) 
                 {

@@ -347,7 +347,7 @@ namespace MusicStudio.Classes
 
       if(pluginExtension.Count == 0)
         log.Warning("No plugin extensions found");
-      string sFilterString_NoVideo = "";
+      string sFilterString = "";
       string sFilterString_All = "";
       string sAudioOrVideoExtensions = "";
 
@@ -367,25 +367,25 @@ namespace MusicStudio.Classes
       {
         sAudioOrVideoExtensions = sAudioOrVideoExtensions.Substring(0, sAudioOrVideoExtensions.Length - 1);
 
-        sFilterString_NoVideo += sFilterName;
-        sFilterString_NoVideo += "|" + sAudioOrVideoExtensions + "|";
+        sFilterString += sFilterName;
+        sFilterString += "|" + sAudioOrVideoExtensions + "|";
       }
       if (withAllSupported && sFilterString_All.Length > 0)
       {
         sFilterString_All = sFilterString_All.Substring(0, sFilterString_All.Length - 1);
 
-        sFilterString_NoVideo += Lang._("MusicStudio.codecfactory.filter.allsupportedfiles", "All Supported Files") + "|" +
+        sFilterString += Lang._("MusicStudio.codecfactory.filter.allsupportedfiles", "All Supported Files") + "|" +
           sFilterString_All + "|";
       }
-      if (sFilterString_NoVideo.Length > 0)
+      if (sFilterString.Length > 0)
       {
         // Cuts the final '|' so no empty filter entry is left; with no extensions at all an empty
         // string is returned.
-        sFilterString_NoVideo = sFilterString_NoVideo.Substring(0, sFilterString_NoVideo.Length - 1);
+        sFilterString = sFilterString.Substring(0, sFilterString.Length - 1);
       }
 
-      log.Info("Created file filter: '" + sFilterString_NoVideo + "'");
-      return sFilterString_NoVideo;
+      log.Info("Created file filter: '" + sFilterString + "'");
+      return sFilterString;
     }
     /// <summary>
     /// Builds one "All Supported Files" entry, one entry per codec and a playlist entry. The
@@ -568,20 +568,20 @@ namespace MusicStudio.Classes
       if(filePath == null || filePath.Length < 1)
         return null;
       
-      string sPath = null;
+      string sExtension = null;
       try
       {
         // A null result from PeruUriFromString throws here and is caught, which sends it to the
         // manual fallback.
-        sPath = PeruUriFromString(filePath).FileExtension;
+        sExtension = PeruUriFromString(filePath).FileExtension;
       }
       catch (System.Exception)
       {
-        sPath = null;
+        sExtension = null;
       }
       
       // Extension could not be resolved, let's do it manually
-      if(sPath == null || sPath.Length < 1)
+      if(sExtension == null || sExtension.Length < 1)
       {
         int nPos = filePath.LastIndexOf(".");
         // A dot in the last position does not count, so "name." gives null rather than ".".
@@ -589,10 +589,10 @@ namespace MusicStudio.Classes
         {
           // The fallback keeps any "#fragment" and returns from the last dot on, e.g. "a.mp3#2"
           // gives ".mp3#2".
-          sPath = filePath.Substring(nPos);
+          sExtension = filePath.Substring(nPos);
         }
       }
-      return sPath;
+      return sExtension;
     }
 
 

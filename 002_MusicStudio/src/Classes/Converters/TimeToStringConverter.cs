@@ -30,9 +30,9 @@ namespace MusicStudio.Classes.Converters
 
             // The result follows the default TimeSpan display, which has no days part because
             // hours can exceed 23 here.
-            TimeSpan foo = new TimeSpan(hours, mins, secs);
+            TimeSpan time = new TimeSpan(hours, mins, secs);
             
-            return String.Format("{0}", foo);
+            return String.Format("{0}", time);
         }
 
         /// <summary>

@@ -93,14 +93,14 @@ namespace MusicStudio.Classes.Projects
             {
                 return false;
             }
-            DriveSelectionPage page2 = page as DriveSelectionPage;
+            DriveSelectionPage drivePage = page as DriveSelectionPage;
             // Reading needs an audio CD in the source drive, and writing needs a CD-R in the
             // target drive.
-            if (((page2 != null) && (page2.Mode == DriveType.READ)) && !AdavHelper.IsProjectSourceDriveAnAudioCd())
+            if (((drivePage != null) && (drivePage.Mode == DriveType.READ)) && !AdavHelper.IsProjectSourceDriveAnAudioCd())
             {
                 return false;
             }
-            if (((page2 != null) && (page2.Mode == DriveType.WRITE)) && !AdavHelper.IsProjectTargetDriveDiscTypeCdR())
+            if (((drivePage != null) && (drivePage.Mode == DriveType.WRITE)) && !AdavHelper.IsProjectTargetDriveDiscTypeCdR())
             {
                 return false;
             }
@@ -144,10 +144,10 @@ namespace MusicStudio.Classes.Projects
         public override void OnLeavePage(bool nextPage, IWizardPage page)
         {
             base.OnLeavePage(nextPage, page);
-            DriveSelectionPage page2 = page as DriveSelectionPage;
+            DriveSelectionPage drivePage = page as DriveSelectionPage;
             // The source drive is locked only when moving forward from the read page, so the disc
             // stays in place until it is buffered.
-            if (((page2 != null) && (page2.Mode == DriveType.READ)) && (nextPage && (this.SelectedSourceDrive != null)))
+            if (((drivePage != null) && (drivePage.Mode == DriveType.READ)) && (nextPage && (this.SelectedSourceDrive != null)))
             {
                 this.SelectedSourceDrive.Lock();
             }
@@ -319,11 +319,11 @@ namespace MusicStudio.Classes.Projects
         {
             get
             {
-                ICodec extra = CodecFactory.FindCodecByName("WAV");
-                extra.SampleRate = 44100;
-                extra.Channels = 2;
-                extra.BytesPerSample = 2;
-                return extra;
+                ICodec wavCodec = CodecFactory.FindCodecByName("WAV");
+                wavCodec.SampleRate = 44100;
+                wavCodec.Channels = 2;
+                wavCodec.BytesPerSample = 2;
+                return wavCodec;
             }
             set
             {

@@ -30,7 +30,7 @@ namespace MusicStudio.Classes.Worker
         private NormalizeProject project = null;
 
         private int trackCount = 0;
-        private String currentTargetFile = "";
+        private String currentSourceFileName = "";
 
         /// <summary>
         /// Starts at -1 and is incremented at the top of each loop pass, so it is the zero-based
@@ -82,7 +82,7 @@ namespace MusicStudio.Classes.Worker
                         throw new ArgumentException("Track has no source file.");
                     }
 
-                    currentTargetFile = Common.Util.GetFilenameFromUriWithoutQuotes(musicTrack.SourceURI);
+                    currentSourceFileName = Common.Util.GetFilenameFromUriWithoutQuotes(musicTrack.SourceURI);
 
                     // Fixed at 44100 Hz, 2 channels, 2 bytes per sample for analysis, independent
                     // of the output codec.
@@ -373,7 +373,7 @@ namespace MusicStudio.Classes.Worker
         {
             if (HasProgressListener())
             {
-                String fileProgress = m_sAnalyzeProgressBase.Replace("%FILE%", currentTargetFile);
+                String fileProgress = m_sAnalyzeProgressBase.Replace("%FILE%", currentSourceFileName);
                 double progress = fProgress;
 
                 if (Double.IsNaN(fProgress))
@@ -393,7 +393,7 @@ namespace MusicStudio.Classes.Worker
         {
             if (this.HasProgressListener())
             {
-                String fileProgress = m_sNormalizeProgressBase.Replace("%FILE%", currentTargetFile);
+                String fileProgress = m_sNormalizeProgressBase.Replace("%FILE%", currentSourceFileName);
                 double tProgress = progress;
 
                 if (Double.IsNaN(tProgress))

@@ -164,8 +164,8 @@ namespace MusicStudio.Classes.Worker
             if (this.trackCount < 1)
             { return; }
 
-            // do not keep the encoder instance for reuse
-            const bool cKeepInstance = false;
+            // the ripped file is the final output, not a temp file
+            const bool cIsTempFile = false;
 
             // convert checked tracks / ignore unchecked ones / ignore hidden ones
             foreach (MusicTrack track in projectIMusicTracks.Tracks)
@@ -185,7 +185,7 @@ namespace MusicStudio.Classes.Worker
                     try
                     {
                         // convert file (single file)
-                        converter = new TrackConverter(track, this.codec, targetUri, cKeepInstance);
+                        converter = new TrackConverter(track, this.codec, targetUri, cIsTempFile);
                         converter.ConvertCallback = this.progressCallback;
                         converter.Execute();
                         converter = null;
