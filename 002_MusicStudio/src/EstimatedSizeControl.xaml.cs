@@ -73,7 +73,7 @@ namespace MusicStudio
             {
                 // Assumes the sender implements IMusicTracks; any other sender fails on the null
                 // cast.
-                this.updateSize((long)(sender as MusicStudio.Interfaces.IMusicTracks).EstimatedSize);
+                this.updateSize((sender as MusicStudio.Interfaces.IMusicTracks).EstimatedSize);
             }
         }
 

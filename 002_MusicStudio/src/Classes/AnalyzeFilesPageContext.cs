@@ -396,8 +396,7 @@ namespace MusicStudio.Classes
             {
                 // The total is the sum of all category counts. It equals the real number of files
                 // only if every file falls into exactly one category list.
-                int nCount = this.NumTracksOk + this.NumTracksWithMissingTags + this.NumTracksWithWrongCoversInTags + this.NumTracksWithControlCharactersInTags + this.NumTracksWithWrongExtension + this.NumUnsupportedFiles;
-                return nCount;
+                return this.NumTracksOk + this.NumTracksWithMissingTags + this.NumTracksWithWrongCoversInTags + this.NumTracksWithControlCharactersInTags + this.NumTracksWithWrongExtension + this.NumUnsupportedFiles;
             }
         }
 

@@ -114,14 +114,14 @@ namespace MusicStudio.Classes
             if (sGenre == null || sGenre.Length < 1 || FileTag.GenreList.Contains(sGenre))
             {
                 string sMsg = Ash_Lang2.Interop.Lang._("MusicStudio.GenreComboBox.Message.CanNotDeleteGenre.Text", "The genre '%GENRE_NAME%' is a default value and cannot be deleted.");
-                MusicStudioMessagebox.ShowMessage((Window)(AppInfo.MainWindow), Ash_Lang2.Interop.Lang._("MusicStudio.GenreComboBox.Message.DeleteGenre.Caption", "Delete genre"), sMsg.Replace("%GENRE_NAME%", sGenre), false);
+                MusicStudioMessagebox.ShowMessage(AppInfo.MainWindow, Ash_Lang2.Interop.Lang._("MusicStudio.GenreComboBox.Message.DeleteGenre.Caption", "Delete genre"), sMsg.Replace("%GENRE_NAME%", sGenre), false);
             } 
             else
             {
                 Action<string> act = delegate(string _genre)
                 {
                     string sText = Ash_Lang2.Interop.Lang._("MusicStudio.GenreComboBox.Message.DeleteGenre.Text", "Do you really want to remove the genre '%GENRE_NAME%'?");
-                    if (MusicStudioMessagebox.ShowMessage((Window)(AppInfo.MainWindow), Ash_Lang2.Interop.Lang._("MusicStudio.GenreComboBox.Message.DeleteGenre.Caption", "Delete genre"), sText.Replace("%GENRE_NAME%", _genre), true))
+                    if (MusicStudioMessagebox.ShowMessage(AppInfo.MainWindow, Ash_Lang2.Interop.Lang._("MusicStudio.GenreComboBox.Message.DeleteGenre.Caption", "Delete genre"), sText.Replace("%GENRE_NAME%", _genre), true))
                     {
                         AshInetManager.AnalyticsManagerAddInfo(Codeman.Features.MUSICSTUDIO_FEATURE_USERDEFINEDGENREREMOVED, _genre);
                         AppInfo.GenreList.Remove(_genre);

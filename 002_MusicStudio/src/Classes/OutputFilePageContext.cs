@@ -204,8 +204,7 @@ namespace MusicStudio.Classes {
                     return null;
                 }
                 string sStyleName = "MusicStudio.Style.TrackListViewItem.OutputFilePage." + m_sTrackListViewStyleName;
-                Style oCurrentStyle = Application.Current.Resources[sStyleName] as Style;
-                return oCurrentStyle;
+                return Application.Current.Resources[sStyleName] as Style;
             }
         }
 

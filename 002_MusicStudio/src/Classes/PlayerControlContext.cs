@@ -201,7 +201,7 @@ namespace MusicStudio.Classes
 				if (m_currentTrack != value)
 				{
 					if (m_currentAudioSource != null)
-						((IDisposable)m_currentAudioSource).Dispose();
+						m_currentAudioSource.Dispose();
 					m_currentAudioSource = null;
 					m_currentTrack = value;
 					UpdateReadonlyProperties();
@@ -246,7 +246,7 @@ namespace MusicStudio.Classes
                     if (m_currentTrack != null)
                         m_currentTrack = null;
 					if (m_currentAudioSource != null)
-						((IDisposable)m_currentAudioSource).Dispose();
+						m_currentAudioSource.Dispose();
 					m_currentAudioSource = value;
 					UpdateReadonlyProperties();
                     if (m_currentAudioSource == null)

@@ -204,9 +204,7 @@ namespace MusicStudio.Classes
 
       sNewTrackURI += ".cda";
 
-      Peru.Uri trackURI = new Peru.Uri(sNewTrackURI);
-
-      return trackURI;
+      return new Peru.Uri(sNewTrackURI);
     }
 
     /// <summary>
@@ -265,8 +263,7 @@ namespace MusicStudio.Classes
         // also appears in the path would be changed there too.
         sFileUri = sFileUri.Replace(sFragment, Constants.MusicStudioTempExtension + sFragment);
       }
-      Peru.Uri tempUri = new Peru.Uri(sFileUri);
-      return tempUri;
+      return new Peru.Uri(sFileUri);
     }
 
     public static Peru.Uri getRelativePeruUriFromString(string sPath, bool bIsFolder)
@@ -285,8 +282,7 @@ namespace MusicStudio.Classes
 
       // Always read as a native path; a trailing backslash is what marks a folder for the
       // conversion.
-      Peru.Uri driveUri = Peru.Pathes.NativePathToUri(sTemp);
-      return driveUri;
+      return Peru.Pathes.NativePathToUri(sTemp);
     }
     public static string makeImageFilterStringForCoverArtsDialog()
     {
@@ -712,8 +708,7 @@ namespace MusicStudio.Classes
       if (sInput == null || sInput.Length < 1)
         return "";
 
-      string sResult = System.Text.RegularExpressions.Regex.Replace(sInput, "[\\p{C}]", "");
-      return sResult;
+      return System.Text.RegularExpressions.Regex.Replace(sInput, "[\\p{C}]", "");
     }
 
 

@@ -158,8 +158,7 @@ namespace MusicStudio.Classes
       if (OnAskForContinue == null)
         return bDefaultResult;
 
-      bool shouldContinue = OnAskForContinue(sMessage, nSecondsToAutoContinue);
-      return shouldContinue;
+      return OnAskForContinue(sMessage, nSecondsToAutoContinue);
     }
 
     /// <summary>

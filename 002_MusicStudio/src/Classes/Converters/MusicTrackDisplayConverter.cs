@@ -38,7 +38,7 @@ namespace MusicStudio.Classes.Converters
 
             format = FilenameGenerator.ReplaceTrackValuesInFormatString(track, format, false);
             
-            return (string)format;
+            return format;
         }
 
         /// <summary>
