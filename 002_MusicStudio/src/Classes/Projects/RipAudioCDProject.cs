@@ -159,7 +159,7 @@ namespace MusicStudio.Classes.Projects
         }
 
 
-        #region ---------- ISelectedContext ----------
+        #region ---------- IOutputFormat ----------
 
         /// <summary>
         /// Combines the optional subfolder with the file-name pattern into one relative output
@@ -172,7 +172,7 @@ namespace MusicStudio.Classes.Projects
 
         #endregion
 
-        #region ---------- IOutputFileFormat ----------
+        #region ---------- IOutputFormat ----------
 
         public string OutputFileFormat
         {
@@ -182,7 +182,7 @@ namespace MusicStudio.Classes.Projects
 
         #endregion
 
-        #region ---------- ICustomSubfolder ----------
+        #region ---------- IOutputFormat ----------
 
         public string CustomSubfolder
         {
@@ -192,7 +192,7 @@ namespace MusicStudio.Classes.Projects
 
         #endregion
 
-        #region ---------- ISubfolder ----------
+        #region ---------- IOutputFormat ----------
 
         public bool CreateSubfolder
         {
@@ -220,7 +220,7 @@ namespace MusicStudio.Classes.Projects
         #endregion
 
 
-        #region ---------- ISpyCat ----------
+        #region ---------- ISelectedDrive ----------
 
         public Adav2.Interop.ADAV.DriveChangedCallback DriveChangedCallback
         {
