@@ -9,7 +9,6 @@ using MusicStudio.Interop.Classes;
 using MusicStudio.Interop;
 using AudioEncoder = MusicStudio.Interop.Classes.AudioEncoder;
 
-using Types = Peru.Types;
 using Ash_Lang = Ash_Lang2.Interop.Lang;
 
 namespace MusicStudio.Classes
