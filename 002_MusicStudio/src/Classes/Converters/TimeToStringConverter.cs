@@ -41,7 +41,7 @@ namespace MusicStudio.Classes.Converters
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
             string time = value.ToString();
-            TimeSpan foo;
+            TimeSpan timeSpan;
 
             // The pattern accepts "ss", "mm:ss" or "hh:mm:ss". Minutes and seconds are not limited
             // to 59, so "90" means 90 seconds.
@@ -59,11 +59,11 @@ namespace MusicStudio.Classes.Converters
                 // Digit runs too long for an int make Parse throw an OverflowException.
                 int ss = Int32.Parse(m.Groups["second"].Value);
 
-                foo = new TimeSpan(hh, mi, ss);
+                timeSpan = new TimeSpan(hh, mi, ss);
             }
-            else foo = new TimeSpan(0);
+            else timeSpan = new TimeSpan(0);
 
-            return foo.TotalSeconds;
+            return timeSpan.TotalSeconds;
         }
     }
 }
