@@ -88,24 +88,9 @@ namespace MusicStudio.Classes.Editor
                         }
 
                         // => Equalizer
-                        XmlElement xmlModifierEqualizer = getElementByTagName(xmlModifier, "TrackModifierEqualizer");
-                        if (xmlModifierEqualizer != null)
+                        TrackModifierEqualizer modifierEqualizer = readModifierEqualizer(xmlModifier);
+                        if (modifierEqualizer != null)
                         {
-                            TrackModifierEqualizer modifierEqualizer = new TrackModifierEqualizer();
-                            modifierEqualizer.Timestamp = getDoubleValue(xmlModifier, "Timestamp", 0d);
-                            modifierEqualizer.Duration = getDoubleValue(xmlModifier, "Duration", 0d);
-
-                            double[] fDBValues = new double[10];
-                            XmlElement xmlEqualizerValues = getElementByTagName(xmlModifier, "Values");
-                            if (xmlEqualizerValues != null)
-                            {
-                                foreach (XmlElement xmlEqualizerValue in xmlModifier.GetElementsByTagName("Value"))
-                                {
-                                    int nIndex = getIntAttribute(xmlEqualizerValue, "Index", 0);
-                                    fDBValues[nIndex] = getDoubleValue(xmlEqualizerValue.InnerText, 0d);
-                                }
-                            }
-                            modifierEqualizer.DBValues = fDBValues;
                             track.TrackModifier.Add(modifierEqualizer);
                         }
                     }
@@ -194,29 +179,9 @@ namespace MusicStudio.Classes.Editor
                         }
 
                         // => Equalizer
-                        XmlElement xmlModifierEqualizer = getElementByTagName(xmlModifier, "TrackModifierEqualizer");
-                        if (xmlModifierEqualizer != null)
+                        TrackModifierEqualizer modifierEqualizer = readModifierEqualizer(xmlModifier);
+                        if (modifierEqualizer != null)
                         {
-                            TrackModifierEqualizer modifierEqualizer = new TrackModifierEqualizer();
-                            modifierEqualizer.Timestamp = getDoubleValue(xmlModifier, "Timestamp", 0d);
-                            modifierEqualizer.Duration = getDoubleValue(xmlModifier, "Duration", 0d);
-
-
-                            // Ten equalizer bands; bands missing from the file stay at 0 dB.
-                            double[] fDBValues = new double[10];
-                            XmlElement xmlEqualizerValues = getElementByTagName(xmlModifier, "Values");
-                            if (xmlEqualizerValues != null)
-                            {
-
-                                // Values are searched under the whole Modifier, not only under the
-                                // Values element found above; an Index outside 0..9 throws.
-                                foreach (XmlElement xmlEqualizerValue in xmlModifier.GetElementsByTagName("Value"))
-                                {
-                                    int nIndex = getIntAttribute(xmlEqualizerValue, "Index", 0);
-                                    fDBValues[nIndex] = getDoubleValue(xmlEqualizerValue.InnerText, 0d);
-                                }
-                            }
-                            modifierEqualizer.DBValues = fDBValues;
                             track.TrackModifier.Add(modifierEqualizer);
                         }
                     }
@@ -231,6 +196,37 @@ namespace MusicStudio.Classes.Editor
             return trackList;
         }
 
+
+        /// <summary>
+        /// Reads the equalizer of one Modifier element, or returns null when it holds none.
+        /// </summary>
+        private static TrackModifierEqualizer readModifierEqualizer(XmlElement xmlModifier)
+        {
+            XmlElement xmlModifierEqualizer = getElementByTagName(xmlModifier, "TrackModifierEqualizer");
+            if (xmlModifierEqualizer == null)
+            {
+                return null;
+            }
+            TrackModifierEqualizer modifierEqualizer = new TrackModifierEqualizer();
+            modifierEqualizer.Timestamp = getDoubleValue(xmlModifier, "Timestamp", 0d);
+            modifierEqualizer.Duration = getDoubleValue(xmlModifier, "Duration", 0d);
+
+            // Ten equalizer bands; bands missing from the file stay at 0 dB.
+            double[] fDBValues = new double[10];
+            XmlElement xmlEqualizerValues = getElementByTagName(xmlModifier, "Values");
+            if (xmlEqualizerValues != null)
+            {
+                // Values are searched under the whole Modifier, not only under the
+                // Values element found above; an Index outside 0..9 throws.
+                foreach (XmlElement xmlEqualizerValue in xmlModifier.GetElementsByTagName("Value"))
+                {
+                    int nIndex = getIntAttribute(xmlEqualizerValue, "Index", 0);
+                    fDBValues[nIndex] = getDoubleValue(xmlEqualizerValue.InnerText, 0d);
+                }
+            }
+            modifierEqualizer.DBValues = fDBValues;
+            return modifierEqualizer;
+        }
 
         /// <summary>
         /// Tokens that fail to parse leave 0 at their position, so the result always has one entry
