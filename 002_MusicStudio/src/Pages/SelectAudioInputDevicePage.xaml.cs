@@ -237,7 +237,7 @@ namespace MusicStudio.Pages
 		private void TestAudioDeviceButton_Click(object sender, System.EventArgs e)
 		{
 			IAudioInDevice o = AppInfo.GetProjectAs<IAudioInDevice>();
-			if (o == null)
+			if (o == null || o.AudioInDevice == null)
 			{
 				return;
 			}
