@@ -92,8 +92,15 @@ namespace MusicStudio.Classes.Editor
         {
             // Removing first keeps the track from being compared against itself when its row is
             // searched again.
+            int oldRow = GetRowOf(track);
             DeleteTrack(track);
             int startingRow = AddTrack(track);
+            if (startingRow < 0)
+            {
+                // No row has room for the track at its new place, so it goes back into its old row.
+                InsertTrack(track, oldRow);
+                startingRow = oldRow;
+            }
             if (optimize)
             {
                 // Starts from the row the track landed in; optimizeRows then repacks the rows
