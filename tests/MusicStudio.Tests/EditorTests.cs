@@ -112,11 +112,13 @@ namespace MusicStudio.Tests
             manager.ReplaceWithSilence(track, 2, 5);
             Assert.Equal("0:0-2 5:5-10", Layout(manager));
 
+            // A track that starts within the silence length behind the cut one moves on with it.
             manager = Manager(1);
             track = Clip(0, 0, 10);
             manager.AddTrack(track);
+            manager.AddTrack(Clip(11, 0, 2));
             manager.InsertSilence(track, 4, 3);
-            Assert.Equal("0:0-4 7:4-10", Layout(manager));
+            Assert.Equal("0:0-4 7:4-10 14:0-2", Layout(manager));
         }
 
         [Fact]

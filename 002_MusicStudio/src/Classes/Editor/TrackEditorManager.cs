@@ -118,14 +118,14 @@ namespace MusicStudio.Classes.Editor
             int iRow = this.GetRowOf(selectedTrack);
             DeleteTrack(selectedTrack);
 
-            // End of the selected track after the silence is added; tracks starting after this
-            // point are shifted by the silence length.
+            // End of the selected track after the silence is added; tracks starting at or after
+            // its old end are shifted by the silence length.
             double endOfTrack = selectedTrack.TrackEnd + fSilenceDuration;
             // move all tracks behind selected one:
             ObservableCollection<Track> rowList = m_rowList[iRow];
             foreach (Track curTrack in rowList)
             {
-                if (curTrack.TrackStart > endOfTrack)
+                if (curTrack.TrackStart >= selectedTrack.TrackEnd)
                 {
                     curTrack.TrackStart += fSilenceDuration;
                 }
