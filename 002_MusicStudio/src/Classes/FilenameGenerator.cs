@@ -243,9 +243,9 @@ namespace MusicStudio.Classes
                         }
             }
 
-            // A trailing "%" that is never closed stays in sCommand and is not copied, so "abc%de"
-            // becomes "abc".
-            return newFormat;
+            // A trailing "%" that is never closed is copied with the text behind it, so "abc%de"
+            // stays "abc%de".
+            return newFormat + sCommand;
         }
 
         /// <summary>
