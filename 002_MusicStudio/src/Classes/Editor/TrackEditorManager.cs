@@ -90,9 +90,9 @@ namespace MusicStudio.Classes.Editor
 
         public void UpdateTrack(Track track, bool optimize = false)
         {
+            int oldRow = GetRowOf(track);
             // Removing first keeps the track from being compared against itself when its row is
             // searched again.
-            int oldRow = GetRowOf(track);
             DeleteTrack(track);
             int startingRow = AddTrack(track);
             if (startingRow < 0)
